@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// Destroys its object as soon as its world position leaves the check rect, tested every frame.
+/// </summary>
+public class CheckDestory : MonoBehaviour {
+    public GameObject m_checkTransform;
+    Bounds m_checkRect;
+	// Use this for initialization
+	void Start () {
+        if (m_checkTransform.GetComponent<BoxCollider2D>())
+        {
+            m_checkRect = m_checkTransform.GetComponent<BoxCollider2D>().bounds;
+        }
+        else
+        {
+            // Integer pixel division is used here. A width of 1920 gives a min x of -9.
+            m_checkRect.min = new Vector2(-Camera.main.pixelWidth / 200, -Camera.main.pixelHeight / 200);
+            m_checkRect.size = new Vector2(Camera.main.pixelWidth, Camera.main.pixelHeight);
+        }
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	    if (!m_checkRect.Contains(UnityHelper.GetWorldPos( transform.position)))
+        {
+            Debug.Log("=======Destroy====");
+            Destroy(this.gameObject);
+        }
+	}
+}
