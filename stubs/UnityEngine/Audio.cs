@@ -1,0 +1,47 @@
+// Engine stand-in: audio clips and sources that keep play state against the simulated clock; no sound is made.
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        public float length = 1;
+
+        /// <summary>The placeholder for a clip that has no file: one second of silence.</summary>
+        internal static AudioClip Blank(string name) { return new AudioClip { name = name }; }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1;
+        public float pitch = 1;
+        public bool loop;
+        public bool mute;
+        public bool playOnAwake = true;
+        float m_start, m_end;
+        bool m_playing;
+
+        public bool isPlaying { get { return m_playing && (loop || Time.time < m_end); } }
+        public float time { get { return isPlaying ? Time.time - m_start : 0; } }
+
+        public void Play() { PlayDelayed(0); }
+        public void PlayDelayed(float delay)
+        {
+            m_playing = clip != null;
+            m_start = Time.time + delay;
+            m_end = m_start + (clip != null ? clip.length : 0);
+        }
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1)
+        {
+            if (oneShot == null) return;
+            m_playing = true;
+            m_end = System.Math.Max(isPlaying ? m_end : 0, Time.time + oneShot.length);
+        }
+        public void Stop() { m_playing = false; }
+        public void Pause() { m_playing = false; }
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume = 1;
+    }
+}
