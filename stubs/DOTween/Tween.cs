@@ -42,8 +42,9 @@ namespace DG.Tweening
             started = true;
             elapsed += dt;
             if (TargetDead) { TweenManager.Kill(this, false); return; }
-            Goto(Math.Min(elapsed, FullDuration));
-            if (loops >= 0 && elapsed >= FullDuration - 1e-5f) Finish();
+            bool done = loops >= 0 && elapsed >= FullDuration - 1e-5f;
+            Goto(done ? FullDuration : elapsed);
+            if (done) Finish();
         }
 
         internal void Finish()
@@ -182,7 +183,7 @@ namespace DG.Tweening
                 if (isKilled) return;
                 if (i.callback != null)
                 {
-                    if (m_lastPos < i.start && i.start <= p + 1e-5f)
+                    if (m_lastPos < i.start && i.start <= p)
                     {
                         try { i.callback(); }
                         catch (Exception e) { UnityEngine.Debug.LogException(e); }
