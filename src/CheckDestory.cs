@@ -22,7 +22,7 @@ public class CheckDestory : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-	    if (!m_checkRect.Contains(UnityHelper.GetWorldPos( transform.position)))
+	    if (!m_checkRect.Contains(UnityHelp.GetWorldPos( transform.position)))
         {
             Debug.Log("=======Destroy====");
             Destroy(this.gameObject);

@@ -13,4 +13,11 @@ public class UnityHelp {
 		float cameraWidth = cameraHeight2 * screenRadio;
 		return new Vector2 (cameraWidth, cameraHeight2);
 	}
+
+	/// <summary>
+	/// The position on the 2D plane (z = 0): 2D collider bounds and the screen rect have no depth.
+	/// </summary>
+	public static Vector3 GetWorldPos(Vector3 pos){
+		return new Vector3 (pos.x, pos.y, 0);
+	}
 }
