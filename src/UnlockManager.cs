@@ -23,8 +23,8 @@ public class UnlockManager
     public enum UnlockContent
     {
         None,
-        UnlocKEY_DECORATION = 1,
-        UnlocKEY_FOOD = 2
+        UnlockDecoration = 1,
+        UnlockFood = 2
     }
 
     // Store product ids, set at launch.
@@ -76,7 +76,7 @@ public class UnlockManager
         {
             return false;
         }
-        if ((content == UnlockContent.UnlocKEY_DECORATION && IsSet(KEY_DECORATION)) || (content == UnlockContent.UnlocKEY_FOOD && IsSet(KEY_FOOD)))
+        if ((content == UnlockContent.UnlockDecoration && IsSet(KEY_DECORATION)) || (content == UnlockContent.UnlockFood && IsSet(KEY_FOOD)))
         {
             return false;
         }
