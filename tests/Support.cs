@@ -2,17 +2,21 @@ using System;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from an empty engine: no objects, no scenes, time at zero, empty PlayerPrefs.
+/// Each test starts from an empty engine: no objects, no scenes, time at zero, empty PlayerPrefs. The helpers build
+/// what a scene holds: the camera, /Canvas/GameUILayer with its buttons, /SceneController with the step layers and
+/// /GameLayer.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
     protected GameTest()
     {
         Host.Reset();
+        ScreenCaptureRect.ClearCaptures();
     }
 
     public void Dispose()
@@ -28,5 +32,63 @@ public abstract class GameTest : IDisposable
         go.tag = "MainCamera";
         go.transform.position = new Vector3(0, 0, -10);
         return go.AddComponent<Camera>();
+    }
+
+    /// <summary>/Canvas (tagged "Canvas") with GameUILayer and the named buttons, each with an Image and a UIEffect; hidden until shown.</summary>
+    protected static GameUIManager Ui(params string[] buttons)
+    {
+        GameObject canvas = new GameObject("Canvas", typeof(Canvas));
+        canvas.tag = "Canvas";
+        GameObject layer = new GameObject("GameUILayer");
+        layer.transform.SetParent(canvas.transform);
+        foreach (string name in buttons)
+        {
+            GameObject button = new GameObject(name, typeof(Image), typeof(UIEffect));
+            button.transform.SetParent(layer.transform);
+            button.GetComponent<UIEffect>().autoShow = false;
+            button.SetActive(false);
+        }
+        return layer.AddComponent<GameUIManager>();
+    }
+
+    /// <summary>/SceneController with the step layers; the first layer is the one shown at load.</summary>
+    protected static T Controller<T>(params GameObject[] layers) where T : BasePageManager
+    {
+        T manager = new GameObject("SceneController").AddComponent<T>();
+        manager.m_nextStepLayer = layers;
+        return manager;
+    }
+
+    /// <summary>A step layer under /GameLayer, created inactive so its fields can be wired before it is shown.</summary>
+    protected static T Layer<T>(string name = null) where T : Component
+    {
+        GameObject gameLayer = GameObject.Find("/GameLayer") ?? new GameObject("GameLayer");
+        GameObject go = new GameObject(name ?? typeof(T).Name);
+        go.SetActive(false);
+        go.transform.SetParent(gameLayer.transform);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>A sprite object (a blank 1x1-unit sprite) at a world position, with a box collider when asked.</summary>
+    protected static GameObject Sprite(string name, Vector3 position, Transform parent = null, bool collider = false)
+    {
+        GameObject go = new GameObject(name);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent, false);
+        }
+        go.transform.position = position;
+        go.AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("blank");
+        if (collider)
+        {
+            go.AddComponent<BoxCollider2D>();
+        }
+        return go;
+    }
+
+    /// <summary>Runs the frames a scene needs to wake up (Start, then a first Update).</summary>
+    protected static void Settle()
+    {
+        Host.Step(2);
     }
 }
