@@ -1,0 +1,215 @@
+using System;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class PizzaTests : GameTest
+{
+    GameObject m_next;
+
+    public PizzaTests()
+    {
+        PourIngredient.isPouring = false;
+        MixMananger.Instance.Reset();
+    }
+
+    // The scene around one step: camera, UI buttons, the layer and an empty layer after it.
+    T Scene<T>() where T : BaseLayer
+    {
+        MainCamera();
+        Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back");
+        T layer = Layer<T>();
+        m_next = new GameObject("NextStep");
+        m_next.SetActive(false);
+        Controller<BasePageManager>(layer.gameObject, m_next);
+        return layer;
+    }
+
+    static GameObject Go(string name, Vector3 pos, object parent, bool collider, params Type[] types)
+    {
+        GameObject go = Sprite(name, pos, T(parent), collider);
+        foreach (Type t in types)
+        {
+            go.AddComponent(t);
+        }
+        return go;
+    }
+
+    static GameObject Child(object parent, string name, params Type[] types)
+    {
+        GameObject go = new GameObject(name, types);
+        go.transform.SetParent(T(parent), false);
+        return go;
+    }
+
+    static Transform T(object o)
+    {
+        return o is GameObject ? ((GameObject)o).transform : o != null ? ((Component)o).transform : null;
+    }
+
+    // A draggable tool dropped or hovered on target's colliders.
+    static GameObject Tool(string name, Vector3 pos, object parent, int tag, object target, params Type[] types)
+    {
+        GameObject go = Go(name, pos, parent, true, types.Concat(new[] { typeof(BaseObject), typeof(SpriteDrag), typeof(CollisionSpriteTool), typeof(DynamicAsset) }).ToArray());
+        go.GetComponent<BaseObject>().tag = tag;
+        go.GetComponent<CollisionSpriteTool>().collidersContainer = T(target);
+        return go;
+    }
+
+    static T Box<T>(GameObject go) where T : Container
+    {
+        T c = go.GetComponent<T>() ?? go.AddComponent<T>();
+        c.foodRoot = Child(go, "food");
+        return c;
+    }
+
+    static Progress Bar(object parent)
+    {
+        GameObject go = new GameObject("Progress");
+        go.SetActive(false);
+        go.transform.SetParent(T(parent));
+        Progress p = go.AddComponent<Progress>();
+        p.m_bar = Child(go, "bar", typeof(RectTransform));
+        p.m_check = Child(go, "check");
+        go.AddComponent<UIEffect>();
+        return p;
+    }
+
+    static void Pour(PourIngredient p, GameObject target, bool stays = false)
+    {
+        p.target = target;
+        p.pourTime = 0.5f;
+        p.disAppearAffterEffect = p.destoryAffterDisppear = !stays;
+    }
+
+    static Vector3 Px(Vector3 world)
+    {
+        return Camera.main.WorldToScreenPoint(world);
+    }
+
+    static void Drop(GameObject go, Vector3 to)
+    {
+        Host.Drag(go.transform.position, to, 5);
+    }
+
+    // Holds a tool dragged onto a point for some frames, then lets it go.
+    static void Hold(GameObject go, Vector3 at, int frames)
+    {
+        Host.PointerDown(Px(go.transform.position));
+        Host.Step();
+        Host.PointerMove(Px(at));
+        Host.Step(frames);
+        Host.PointerUp();
+        Host.Step();
+    }
+
+    static void Poured()
+    {
+        Assert.True(Host.RunUntil(() => PourIngredient.isPouring, 1) && Host.RunUntil(() => !PourIngredient.isPouring, 10));
+    }
+
+    static string Url(GameObject go)
+    {
+        return go.GetComponent<DynamicAsset>().url;
+    }
+
+    // ---- 1. Dough ----
+
+    class Dough
+    {
+        public PizzaPage.MixFlourLayer layer;
+        public GameObject bowl, salt, sugar, water, jar, powderSpoon, flourSpoon, sieve, normalIcon, electricIcon;
+    }
+
+    Dough BuildDough()
+    {
+        Dough d = new Dough();
+        PizzaPage.MixFlourLayer l = d.layer = Scene<PizzaPage.MixFlourLayer>();
+        d.bowl = Go("Bowl", new Vector3(0, -2), l, true);
+        l.m_bowl = d.bowl;
+        Box<Container>(d.bowl);
+        l.m_Ingredients = Child(l, "Ingredients");
+        Type[] pour = { typeof(PourIngredient) };
+        d.salt = Tool("Salt", new Vector3(-6, 3), l.m_Ingredients, 0, d.bowl, pour);
+        d.sugar = Tool("Sugar", new Vector3(-4, 3), l.m_Ingredients, 1, d.bowl, pour);
+        d.water = Tool("Water", new Vector3(-2, 3), l.m_Ingredients, 3, d.bowl, pour);
+        foreach (GameObject go in new[] { d.salt, d.sugar, d.water })
+        {
+            Pour(go.GetComponent<PourIngredient>(), d.bowl);
+        }
+        d.jar = l.m_powder = Go("Powder", new Vector3(4, 3), l, true, typeof(UIEffect));
+        d.powderSpoon = l.m_powderSpoon = Tool("PowderSpoon", new Vector3(6, 3), l.m_Ingredients, 2, d.jar, pour);
+        Pour(d.powderSpoon.GetComponent<PourIngredient>(), d.bowl);
+        l.m_flour = Go("Flour", new Vector3(4, 0), l, false, typeof(UIEffect));
+        d.sieve = l.m_sieve = Go("Sieve", new Vector3(0, 1.5f), l, true, typeof(SpriteTouch), typeof(FlourFall), typeof(UIEffect));
+        Box<Container>(d.sieve);
+        d.sieve.GetComponent<FlourFall>().m_fall = Child(d.sieve, "fall");
+        d.sieve.GetComponent<SpriteTouch>().m_target = l.gameObject;
+        d.sieve.GetComponent<SpriteTouch>().m_downMethod = "OnSieveClick";
+        d.flourSpoon = l.m_flourSpoon = Tool("FlourSpoon", new Vector3(6, 0), l.m_Ingredients, 4, d.sieve, typeof(PourIngredient), typeof(UIEffect));
+        Box<Container>(d.flourSpoon);
+        Pour(d.flourSpoon.GetComponent<PourIngredient>(), d.sieve, true);
+        d.normalIcon = l.m_mixToolNormalIcon = Tool("NormalIcon", new Vector3(-6, 0), l, 5, d.bowl, typeof(UIEffect));
+        d.electricIcon = l.m_mixToolElectricIcon = Tool("ElectricIcon", new Vector3(-4, 0), l, 6, d.bowl, typeof(UIEffect));
+        l.m_mixCollider = Go("MixCollider", d.bowl.transform.position, l, true);
+        l.m_mixToolNormal = Tool("Mixer", new Vector3(1, -1), l, 5, l.m_mixCollider, typeof(UIEffect));
+        l.m_mixToolElectric = Tool("Electric", new Vector3(1, 1), l, 6, l.m_mixCollider, typeof(UIEffect));
+        l.m_progress = Bar(l).gameObject;
+        foreach (GameObject go in new[] { d.jar, d.powderSpoon, l.m_flour, d.flourSpoon, d.sieve, d.normalIcon, d.electricIcon, l.m_mixCollider, l.m_mixToolNormal, l.m_mixToolElectric })
+        {
+            go.SetActive(false);
+        }
+        l.gameObject.SetActive(true);
+        Settle();
+        return d;
+    }
+
+    // Salt, sugar and water poured, the powder scooped and poured, three flour spoons into the sieve.
+    void FillSieve(Dough d)
+    {
+        foreach (GameObject go in new[] { d.salt, d.sugar, d.water })
+        {
+            Drop(go, d.bowl.transform.position);
+            Poured();
+        }
+        Assert.True(d.powderSpoon.activeSelf);
+        Drop(d.powderSpoon, d.jar.transform.position);
+        Host.Run(1.5f);
+        Drop(d.powderSpoon, d.bowl.transform.position);
+        Assert.True(Host.RunUntil(() => d.flourSpoon.activeInHierarchy, 10));
+        Host.Run(1.1f);
+        for (int i = 0; i < 3; i++)
+        {
+            Drop(d.flourSpoon, d.sieve.transform.position);
+            Poured();
+            Host.Run(1f);
+        }
+    }
+
+    [Fact]
+    public void DoughIsMixedFromIngredientsSiftedFlourAndAMixer()
+    {
+        Dough d = BuildDough();
+        FillSieve(d);
+        Assert.Equal(4, d.sieve.GetComponent<Container>().foodRoot.transform.childCount);
+        for (int i = 0; i < 3; i++)
+        {
+            Host.Tap(d.sieve.transform.position);
+            Host.Run(2.2f);
+        }
+        Assert.True(Host.RunUntil(() => d.normalIcon.GetComponent<SpriteDrag>().isActiveAndEnabled, 3));
+        Assert.False(d.sieve.activeSelf);
+        Drop(d.normalIcon, d.bowl.transform.position);
+        GameObject mixer = d.layer.m_mixToolNormal;
+        Assert.True(mixer.activeSelf);
+        Host.Run(1.1f);
+        Hold(mixer, d.bowl.transform.position, 810);
+        Transform mix = d.bowl.GetComponent<Container>().foodRoot.transform.Find("mixture");
+        Assert.Equal("pizza/batter/stir4.png", Url(mix.gameObject));
+        Host.Run(1.2f);
+        Assert.True(m_next.activeSelf);
+        Assert.False(d.layer.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+}
