@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using StandIn;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class PizzaTests : GameTest
@@ -28,7 +29,7 @@ public class PizzaTests : GameTest
 
     static GameObject Go(string name, Vector3 pos, object parent, bool collider, params Type[] types)
     {
-        GameObject go = Sprite(name, pos, T(parent), collider);
+        GameObject go = Sprite(name, pos, Tr(parent), collider);
         foreach (Type t in types)
         {
             go.AddComponent(t);
@@ -39,11 +40,11 @@ public class PizzaTests : GameTest
     static GameObject Child(object parent, string name, params Type[] types)
     {
         GameObject go = new GameObject(name, types);
-        go.transform.SetParent(T(parent), false);
+        go.transform.SetParent(Tr(parent), false);
         return go;
     }
 
-    static Transform T(object o)
+    static Transform Tr(object o)
     {
         return o is GameObject ? ((GameObject)o).transform : o != null ? ((Component)o).transform : null;
     }
@@ -53,7 +54,7 @@ public class PizzaTests : GameTest
     {
         GameObject go = Go(name, pos, parent, true, types.Concat(new[] { typeof(BaseObject), typeof(SpriteDrag), typeof(CollisionSpriteTool), typeof(DynamicAsset) }).ToArray());
         go.GetComponent<BaseObject>().tag = tag;
-        go.GetComponent<CollisionSpriteTool>().collidersContainer = T(target);
+        go.GetComponent<CollisionSpriteTool>().collidersContainer = Tr(target);
         return go;
     }
 
@@ -68,7 +69,7 @@ public class PizzaTests : GameTest
     {
         GameObject go = new GameObject("Progress");
         go.SetActive(false);
-        go.transform.SetParent(T(parent));
+        go.transform.SetParent(Tr(parent));
         Progress p = go.AddComponent<Progress>();
         p.m_bar = Child(go, "bar", typeof(RectTransform));
         p.m_check = Child(go, "check");
@@ -104,9 +105,33 @@ public class PizzaTests : GameTest
         Host.Step();
     }
 
+    // Waits for an object to show and its slide-in (1 s) to end.
+    static void Shown(GameObject go, float within)
+    {
+        Assert.True(Host.RunUntil(() => go.activeInHierarchy, within));
+        Host.Run(1.1f);
+    }
+
     static void Poured()
     {
         Assert.True(Host.RunUntil(() => PourIngredient.isPouring, 1) && Host.RunUntil(() => !PourIngredient.isPouring, 10));
+    }
+
+    // A scroll list (ScrollViewController or TypeScrollViewController) of cells for a catalogue key.
+    static T List<T>(object parent, string decType) where T : MonoBehaviour
+    {
+        GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform), typeof(ScrollRect), typeof(UIEffect));
+        go.SetActive(false);
+        go.transform.SetParent(Tr(parent), false);
+        ItemCell cell = Child(go, "Cell", typeof(RectTransform), typeof(ItemCell)).GetComponent<ItemCell>();
+        cell.m_Bg = Child(cell, "Bg", typeof(Image), typeof(DynamicAsset));
+        cell.m_Btn = Child(cell, "Btn", typeof(Image), typeof(DynamicAsset));
+        cell.m_Bg_h = Child(cell, "High", typeof(Image), typeof(DynamicAsset));
+        T c = go.AddComponent<T>();
+        typeof(T).GetField("m_content").SetValue(c, Child(go, "Content", typeof(RectTransform), typeof(GridLayoutGroup)));
+        typeof(T).GetField("m_itemPrefab").SetValue(c, cell.gameObject);
+        typeof(T).GetField("m_decType").SetValue(c, decType);
+        return c;
     }
 
     static string Url(GameObject go)
@@ -177,8 +202,7 @@ public class PizzaTests : GameTest
         Drop(d.powderSpoon, d.jar.transform.position);
         Host.Run(1.5f);
         Drop(d.powderSpoon, d.bowl.transform.position);
-        Assert.True(Host.RunUntil(() => d.flourSpoon.activeInHierarchy, 10));
-        Host.Run(1.1f);
+        Shown(d.flourSpoon, 10);
         for (int i = 0; i < 3; i++)
         {
             Drop(d.flourSpoon, d.sieve.transform.position);
@@ -198,7 +222,7 @@ public class PizzaTests : GameTest
             Host.Tap(d.sieve.transform.position);
             Host.Run(2.2f);
         }
-        Assert.True(Host.RunUntil(() => d.normalIcon.GetComponent<SpriteDrag>().isActiveAndEnabled, 3));
+        Shown(d.normalIcon, 3);
         Assert.False(d.sieve.activeSelf);
         Drop(d.normalIcon, d.bowl.transform.position);
         GameObject mixer = d.layer.m_mixToolNormal;
@@ -210,6 +234,41 @@ public class PizzaTests : GameTest
         Host.Run(1.2f);
         Assert.True(m_next.activeSelf);
         Assert.False(d.layer.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // ---- 2. Shape and roll ----
+
+    [Fact]
+    public void ATappedShapeIsRolledOutOfTheDough()
+    {
+        RollBatterLayer l = Scene<RollBatterLayer>();
+        l.m_shapeScrollView = List<ScrollViewController>(l, "pizza_shape");
+        GameObject root = Child(l, "DoughRoot");
+        l.m_dough = Go("Dough", new Vector3(0, -1), root, true, typeof(DynamicAsset));
+        l.m_flour = Go("Flour", new Vector3(0, -1), l, false);
+        l.m_flourSpoon = Go("FlourSpoon", new Vector3(3, 2), l, false, typeof(UIEffect), typeof(PourIngredient));
+        l.m_bowl = Go("Bowl", new Vector3(-3, 2), l, false, typeof(UIEffect), typeof(PourIngredient));
+        foreach (GameObject go in new[] { l.m_flourSpoon, l.m_bowl })
+        {
+            Box<Container>(go);
+            Pour(go.GetComponent<PourIngredient>(), l.m_dough);
+            go.SetActive(false);
+        }
+        l.m_tool = Tool("Pin", new Vector3(4, -3), l, 0, l.m_dough, typeof(SortLayerManager), typeof(UIEffect));
+        l.m_tool.SetActive(false);
+        l.gameObject.SetActive(true);
+        Settle();
+
+        Host.Click(l.m_shapeScrollView.ItemsList[2]);
+        Assert.Equal(2, GameDatas.Instance.m_shapeIndex);
+        Shown(l.m_tool, 15);
+        Assert.False(l.m_shapeScrollView.gameObject.activeSelf);
+        Hold(l.m_tool, l.m_dough.transform.position, 810);
+        Assert.Equal("pizza/roll/tortilla3.png", Url(l.m_dough));
+        Assert.Equal(Vector3.one * 1.1f, root.transform.localScale);
+        Host.Run(2.2f);
+        Assert.True(m_next.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
 }
