@@ -112,6 +112,22 @@ public class PizzaTests : GameTest
         Host.Run(1.1f);
     }
 
+    // Drags a tool onto at, then along the offsets from it, a frame each.
+    static void Rub(GameObject go, Vector3 at, params float[] path)
+    {
+        Host.PointerDown(Px(go.transform.position));
+        Host.Step();
+        for (int i = -2; i < path.Length; i += 2)
+        {
+            Host.PointerMove(Px(i < 0 ? at : at + new Vector3(path[i], path[i + 1])));
+            Host.Step();
+        }
+        Host.PointerUp();
+        Host.Step();
+    }
+
+    static readonly float[] Square = { -0.3f, -0.3f, 0.3f, -0.3f, 0.3f, 0.3f, -0.3f, 0.3f, -0.3f, -0.3f };
+
     static void Poured()
     {
         Assert.True(Host.RunUntil(() => PourIngredient.isPouring, 1) && Host.RunUntil(() => !PourIngredient.isPouring, 10));
@@ -269,6 +285,123 @@ public class PizzaTests : GameTest
         Assert.Equal(Vector3.one * 1.1f, root.transform.localScale);
         Host.Run(2.2f);
         Assert.True(m_next.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // ---- 3. Toppings ----
+
+    class Deco
+    {
+        public PizzaPage.DecorateLayer layer;
+        public GameObject pan;
+        public TypeScrollViewController types;
+        public ScrollViewController items;
+    }
+
+    GameObject PaintTool(string name, Vector3 pos, object parent, object target)
+    {
+        GameObject go = Tool(name, pos, parent, 0, target, typeof(UIEffect), typeof(SortLayerManager));
+        go.GetComponent<SpriteDrag>().triggerPos = Child(go, "Tip").transform;
+        return go;
+    }
+
+    static ScribbleCheckData Check()
+    {
+        ScribbleCheckData data = ScriptableObject.CreateInstance<ScribbleCheckData>();
+        data.points = new[] { 0.2f, 0.5f, 0.8f }.SelectMany(x => new[] { 0.2f, 0.5f, 0.8f }.Select(y => new Vector2(x, y))).ToArray();
+        return data;
+    }
+
+    Deco BuildDeco(int shape)
+    {
+        GameDatas.Instance.m_shapeIndex = shape;
+        Deco d = new Deco();
+        PizzaPage.DecorateLayer l = d.layer = Scene<PizzaPage.DecorateLayer>();
+        d.types = List<TypeScrollViewController>(l, "pizza");
+        d.types.m_autoLoad = true;
+        l.m_typeScrollView = d.types.gameObject;
+        d.items = List<ScrollViewController>(l, "vegetable");
+        l.m_decorateionScrollView = d.items.gameObject;
+        l.m_banner = Go("Banner", Vector3.zero, l, false, typeof(UIEffect));
+        Vector3 at = new Vector3(0, -1);
+        d.pan = l.m_pan = Go("Pan", at, l, true);
+        Box<Container>(d.pan);
+        l.m_oilRender = Go("Oil", at, l, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker)).GetComponent<RenderTexturePainter>();
+        l.m_sauceRender = Go("Sauce", at, l, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker)).GetComponent<RenderTexturePainter>();
+        l.m_cheeseSlices = Go("CheeseSlices", at, l, false, typeof(SpriteMask2));
+        l.checkData = Enumerable.Repeat(Check(), 4).ToArray();
+        l.m_shapeCol = Enumerable.Range(0, 4).Select(i => Go("Shape" + i, at, l, true)).ToArray();
+        l.m_decorations = Child(l, "Decorations").transform;
+        l.m_oilPlate = Go("OilPlate", new Vector3(-5, 2), l, true, typeof(UIEffect));
+        l.m_oilBrush = PaintTool("Brush", new Vector3(-3, 2), l, l.m_oilPlate);
+        l.m_saucePlate = Go("SaucePlate", new Vector3(5, 2), l, true, typeof(UIEffect));
+        l.m_sauceSpoon = PaintTool("Spoon", new Vector3(3, 2), l, l.m_saucePlate);
+        l.m_grater = PaintTool("Grater", new Vector3(-5, -3), l, d.pan);
+        l.m_cheesePlate = Go("CheesePlate", new Vector3(5, -3), l, false, typeof(UIEffect));
+        l.m_cheese = PaintTool("Cheese", new Vector3(3, -3), l, d.pan);
+        foreach (GameObject go in new[] { d.types.gameObject, d.items.gameObject, l.m_banner, l.m_decorations.gameObject, l.m_saucePlate, l.m_sauceSpoon, l.m_grater, l.m_cheesePlate, l.m_cheese })
+        {
+            go.SetActive(false);
+        }
+        l.gameObject.SetActive(true);
+        Settle();
+        return d;
+    }
+
+    // Oil and sauce painted, the grater set on the pan, the cheese grated: the topping bar shows.
+    void Prepare(Deco d)
+    {
+        PizzaPage.DecorateLayer l = d.layer;
+        Vector3 at = d.pan.transform.position;
+        Host.Run(1.1f);
+        Drop(l.m_oilBrush, l.m_oilPlate.transform.position);
+        Host.Run(1f);
+        Rub(l.m_oilBrush, at, Square);
+        Assert.True(l.m_oilRender.GetComponent<PaintCompleteChecker>().Progress >= 0.95f);
+        Shown(l.m_sauceSpoon, 1);
+        Drop(l.m_sauceSpoon, l.m_saucePlate.transform.position);
+        Host.Run(1f);
+        Rub(l.m_sauceSpoon, at, Square);
+        Shown(l.m_grater, 1);
+        Drop(l.m_grater, at);
+        Shown(l.m_cheese, 1);
+        Hold(l.m_cheese, at, 260);
+        Assert.Equal(125, l.m_cheeseSlices.transform.childCount);
+        Assert.True(Host.RunUntil(() => d.types.m_content.transform.childCount == 3, 2));
+    }
+
+    [Fact]
+    public void ToppingsGoOnAPizzaPreparedWithOilSauceAndCheese()
+    {
+        Deco d = BuildDeco(1);
+        Prepare(d);
+        Transform decorations = d.layer.m_decorations;
+        Vector3 on = d.pan.transform.position, off = new Vector3(6, 0);
+        // A tap before a topping is chosen places nothing.
+        Host.Tap(on);
+        Assert.Equal(0, decorations.childCount);
+
+        Host.Click(d.types.m_content.transform.GetChild(0).gameObject);
+        Host.Click(d.items.ItemsList[2]);
+        Host.Tap(on);
+        Host.Tap(off);
+        GameObject topping = decorations.GetChild(0).gameObject;
+        Assert.Equal(1, decorations.childCount);
+        Assert.Equal("pizza/bake/before/vegetable/3.png", Url(topping));
+        Assert.Equal("pizza/bake/after/vegetable/3.png", topping.GetComponent<BakeUtil>().m_pathPre + topping.GetComponent<BakeUtil>().m_backedName);
+        GameObject falling = d.layer.GetComponentsInChildren<BakeUtil>().Single(b => b.transform.parent == d.layer.transform).gameObject;
+        Host.Run(2.1f);
+        Assert.True(falling == null);
+
+        Host.Click(GameObject.Find("Btn_Reset"));
+        Host.Step();
+        Assert.Equal(0, decorations.childCount);
+        Host.Tap(on);
+        Host.Run(0.6f);
+        Host.Click(GameObject.Find("Btn_Next"));
+        Host.Run(1.6f);
+        Assert.True(m_next.activeSelf);
+        Assert.Equal(1, decorations.childCount);
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -50,7 +50,7 @@ namespace PizzaPage {
         GameObject m_slicePrefab;
 
         DecorationUtil m_curUtil;
-        int m_curIndex = 0;
+        int m_curIndex = -1;
 
         bool m_canTouchDec = false;
 
