@@ -83,7 +83,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
+            // A farewell may create an object (an OnDestroy asking a singleton's Instance): it goes in the next pass.
+            for (int pass = 0; pass < 3; pass++)
+                foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
             s_objects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
             s_active = s_building = null;
