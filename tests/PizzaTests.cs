@@ -404,4 +404,65 @@ public class PizzaTests : GameTest
         Assert.Equal(1, decorations.childCount);
         Assert.Empty(Host.Exceptions);
     }
+
+    // ---- 4. Bake ----
+
+    static GameObject Topping(object parent, string before, string type, int n)
+    {
+        GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/BakeUtil"));
+        go.transform.SetParent(Tr(parent), false);
+        go.GetComponent<DynamicAsset>().url = "pizza/bake/before/" + type + "/" + n + ".png";
+        go.GetComponent<BakeUtil>().m_pathPre = "pizza/bake/after/" + type + "/";
+        go.GetComponent<BakeUtil>().m_backedName = n + ".png";
+        return go;
+    }
+
+    [Fact]
+    public void ThePeelBakesThePizzaInTheOvenAndBringsItOutForItsPicture()
+    {
+        GameDatas.Instance.m_shapeIndex = 1;
+        PizzaPage.BakeLayer l = Scene<PizzaPage.BakeLayer>();
+        l.m_bg = Go("Oven", new Vector3(3, 1), l, true);
+        l.m_tool = Tool("Peel", new Vector3(-6, -2), l, 0, l.m_bg);
+        Transform tip = l.m_tool.GetComponent<SpriteDrag>().triggerPos = Child(l.m_tool, "Tip").transform;
+        tip.localPosition = new Vector3(1, 0);
+        l.m_pan = Child(tip, "Pan");
+        Box<Container>(l.m_pan);
+        l.m_cheese = Go("Cheese", Vector3.zero, l, false);
+        Go("Piece", Vector3.zero, l.m_cheese, false);
+        l.m_decoration = Child(l, "Decoration");
+        GameObject topping = Topping(l.m_decoration, "before", "meat", 2);
+        l.m_light = Go("Light", new Vector3(3, 1), l, false);
+        l.m_progress = Bar(l).gameObject;
+        l.m_capture = Child(l, "PizzaCapture", typeof(ScreenCaptureRect)).GetComponent<ScreenCaptureRect>();
+        l.gameObject.SetActive(true);
+        Settle();
+        Container pan = l.m_pan.GetComponent<Container>();
+        Assert.Equal(new[] { "pizza/ingredient/tortilla2.png", "pizza/ingredient/oil2.png", "pizza/ingredient/sauce2.png" },
+            pan.foodRoot.GetComponentsInChildren<DynamicAsset>().Select(a => a.url));
+
+        Host.Run(2.1f);
+        Host.Drag(l.m_tool.transform.position, l.m_tool.transform.position + l.m_bg.transform.position - tip.position, 5);
+        Assert.Same(l.m_bg.transform, l.m_pan.transform.parent);
+        Host.Run(2f + 2.4f);
+        Assert.Equal("pizza/bake/before/meat/2.png", Url(topping));
+        Host.Run(0.3f);
+        Assert.Equal("pizza/bake/after/meat/2.png", Url(topping));
+        Assert.Equal("pizza/bake/tortilla2.png", Url(pan.foodRoot.transform.GetChild(pan.foodRoot.transform.childCount - 1).gameObject));
+        Assert.True(Host.RunUntil(() => l.m_tool.GetComponent<SpriteDrag>().canDrag, 10));
+        Host.Run(0.2f);
+
+        Host.Drag(l.m_tool.transform.position, l.m_tool.transform.position + l.m_bg.transform.position - tip.position, 5);
+        Assert.Same(l.m_tool.transform, l.m_pan.transform.parent);
+        Host.Run(2.1f);
+        Assert.Equal(Vector3.one, l.m_bg.transform.localScale);
+        Assert.Equal(new Vector3(0, -1), l.m_pan.transform.position);
+        Assert.Equal(new Vector2(100, 120), new Vector2(l.m_capture.texture.width, l.m_capture.texture.height));
+        Assert.Equal(1f, l.m_capture.texture.GetPixel(50, 70).a);
+        Host.Run(1.1f);
+        Assert.True(m_next.activeSelf);
+        Assert.Same(topping.transform, l.m_decoration.transform.Cast<Transform>().Single());
+        Assert.Equal(new[] { "pizza/bake/tortilla2.png" }, pan.foodRoot.GetComponentsInChildren<DynamicAsset>(true).Select(a => a.url));
+        Assert.Empty(Host.Exceptions);
+    }
 }

@@ -104,7 +104,6 @@ namespace PizzaPage
                 seq.AppendInterval(1.0f);
                 seq.Append(m_bg.transform.DOMove(Vector3.zero, 0.5f));
                 seq.Join(m_bg.transform.DOScale(Vector3.one, 0.5f));
-                seq.Join(m_bg.transform.DOScale(Vector3.one * 2, 0.5f));
                 seq.Join(m_tool.transform.DOMove(new Vector3(-2, -2, 0), 0.5f));
                 seq.AppendCallback(() =>
                 {
@@ -172,7 +171,7 @@ namespace PizzaPage
             {
                 if (section == 1)
                 {
-                    m_pan.GetComponent<Container>().m_sortingLayerName = "Defualt";
+                    m_pan.GetComponent<Container>().m_sortingLayerName = "Default";
                     // The count of 8 is passed the same way to PourFood, AddFood and Bake so that
                     // the baked tortilla and toppings change together.
                     m_pan.GetComponent<Container>().PourFood(true, 8);
