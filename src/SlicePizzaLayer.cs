@@ -113,8 +113,8 @@ public class SlicePizzaLayer : BaseLayer
 		{
 			if (go.GetComponent<BaseObject> ().flag == 0) {
 				go.GetComponent<BaseObject> ().flag = 1;
-				// The line and its texture are chosen by m_cutCount. Painting below only runs once
-				// the asynchronous load has set m_curCutLine.
+				// The line and its texture are chosen by m_cutCount. Painting below waits for the
+				// painter's Init in the asynchronous load callback.
 				m_curCutLine = m_pizza.transform.Find ("Line" + m_cutCount).gameObject;
 				ResManager.Instance.LoadAsset (new ResManager.Asset ("pizza/cut/pizza" + (m_shapeIndex + 1) + "/line" + (m_cutCount + 1) + ".png", ResManager.AssetType.Sprite, ResManager.AssetPath.StreamingAssets, false), (ResManager.Asset asset) => {
 					m_curCutLine.GetComponent<RenderTexturePainter> ().sourceTexture = asset.sprite.texture;
@@ -164,9 +164,12 @@ public class SlicePizzaLayer : BaseLayer
 				}
 
 				Vector3 pos =Camera.main.WorldToScreenPoint( m_knife.GetComponent<SpriteDrag>().triggerPos.transform.position);
-				m_curCutLine.GetComponent<RenderTexturePainter> ().Drawing (pos);
-				m_curCutLine.GetComponent<PaintCompleteChecker> ().Drawing (pos);
-				float progress = m_curCutLine.GetComponent<PaintCompleteChecker> ().Progress * 100;
+				float progress = 0;
+				if (m_curCutLine.GetComponent<RenderTexturePainter> ().isInited) {
+					m_curCutLine.GetComponent<RenderTexturePainter> ().Drawing (pos);
+					m_curCutLine.GetComponent<PaintCompleteChecker> ().Drawing (pos);
+					progress = m_curCutLine.GetComponent<PaintCompleteChecker> ().Progress * 100;
+				}
 				// Progress is 0..1 from the checker. A line counts as cut at 70 percent, and the
 				// knife is disabled until the slice animation finishes.
 				if (progress >= 70f) {
@@ -281,10 +284,11 @@ public class SlicePizzaLayer : BaseLayer
 			{
 				go.GetComponent<BaseObject> ().flag = 0;
 			}
-			// This is reached even when no line is active, once m_curCutLine is null after a
-			// finished cut.
-			m_curCutLine.GetComponent<RenderTexturePainter> ().EndDraw ();
-			m_curCutLine.GetComponent<PaintCompleteChecker> ().EndDraw ();
+			// No line is active once m_curCutLine is null after a finished cut.
+			if (m_curCutLine) {
+				m_curCutLine.GetComponent<RenderTexturePainter> ().EndDraw ();
+				m_curCutLine.GetComponent<PaintCompleteChecker> ().EndDraw ();
+			}
 		}
 
 

@@ -305,10 +305,10 @@ public class PizzaTests : GameTest
         return go;
     }
 
-    static ScribbleCheckData Check()
+    static ScribbleCheckData Check(params float[] at)
     {
         ScribbleCheckData data = ScriptableObject.CreateInstance<ScribbleCheckData>();
-        data.points = new[] { 0.2f, 0.5f, 0.8f }.SelectMany(x => new[] { 0.2f, 0.5f, 0.8f }.Select(y => new Vector2(x, y))).ToArray();
+        data.points = at.SelectMany(x => at.Select(y => new Vector2(x, y))).ToArray();
         return data;
     }
 
@@ -329,7 +329,7 @@ public class PizzaTests : GameTest
         l.m_oilRender = Go("Oil", at, l, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker)).GetComponent<RenderTexturePainter>();
         l.m_sauceRender = Go("Sauce", at, l, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker)).GetComponent<RenderTexturePainter>();
         l.m_cheeseSlices = Go("CheeseSlices", at, l, false, typeof(SpriteMask2));
-        l.checkData = Enumerable.Repeat(Check(), 4).ToArray();
+        l.checkData = Enumerable.Repeat(Check(0.2f, 0.5f, 0.8f), 4).ToArray();
         l.m_shapeCol = Enumerable.Range(0, 4).Select(i => Go("Shape" + i, at, l, true)).ToArray();
         l.m_decorations = Child(l, "Decorations").transform;
         l.m_oilPlate = Go("OilPlate", new Vector3(-5, 2), l, true, typeof(UIEffect));
@@ -463,6 +463,85 @@ public class PizzaTests : GameTest
         Assert.True(m_next.activeSelf);
         Assert.Same(topping.transform, l.m_decoration.transform.Cast<Transform>().Single());
         Assert.Equal(new[] { "pizza/bake/tortilla2.png" }, pan.foodRoot.GetComponentsInChildren<DynamicAsset>(true).Select(a => a.url));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // ---- 5. Cut ----
+
+    static RecipeLayer Recipe(object parent)
+    {
+        GameObject go = new GameObject("Recipe", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(Tr(parent));
+        go.AddComponent<UIEffect>().autoShow = false;
+        RecipeLayer r = go.AddComponent<RecipeLayer>();
+        r.m_btnNext = Child(go, "Next", typeof(Image));
+        r.m_btnPhoto = Child(go, "Photo", typeof(Image));
+        r.m_food = Child(go, "Food", typeof(RectTransform), typeof(Image));
+        r.m_foodFrame = Child(go, "Frame", typeof(Image), typeof(DynamicAsset));
+        r.m_mask = Child(go, "Mask", typeof(RectTransform));
+        r.m_photoMask = Child(go, "Flash", typeof(Image)).GetComponent<Image>();
+        return r;
+    }
+
+    // Drags the knife from its place along a guide line y = a x + b across the pizza.
+    static void Cut(GameObject knife, float a, float b)
+    {
+        Host.PointerDown(Px(knife.transform.position));
+        Host.Step();
+        for (float x = -1.6f; x <= 1.3f; x += 0.2f)
+        {
+            Host.PointerMove(Px(new Vector3(x, a * x + b)));
+            Host.Step();
+        }
+        Host.PointerUp();
+        Host.Step();
+    }
+
+    [Fact]
+    public void ThreeCutsAlongTheGuidesPartSixSlices()
+    {
+        GameDatas.Instance.m_shapeIndex = 1;
+        SlicePizzaLayer l = Scene<SlicePizzaLayer>();
+        l.m_decoration = Go("Decoration", Vector3.zero, l, false);
+        l.m_decoration.SetActive(false);
+        l.m_pizza = Go("Pizza", Vector3.zero, l, true, typeof(UIEffect));
+        l.m_pizza.GetComponent<BoxCollider2D>().size = new Vector2(4, 3.8f);
+        Child(l.m_pizza, "Pieces");
+        for (int i = 0; i < 3; i++)
+        {
+            Go("Line" + i, Vector3.zero, l.m_pizza, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker));
+        }
+        l.m_pizzaCenter = Child(l.m_pizza, "Center").transform;
+        l.m_knife = Tool("Knife", new Vector3(3, 3), l, 0, l.m_pizza, typeof(UIEffect), typeof(SortLayerManager));
+        l.m_knife.GetComponent<SpriteDrag>().triggerPos = Child(l.m_knife, "Triggle1").transform;
+        Child(l.m_knife, "Triggle2");
+        Child(l.m_knife, "Triggle3");
+        l.checkData = Enumerable.Repeat(Check(0.5f), 12).ToArray();
+        RecipeLayer recipe = Recipe(l);
+        l.m_recipy = recipe.gameObject;
+        l.gameObject.SetActive(true);
+        Settle();
+        Host.Run(1.1f);
+
+        Cut(l.m_knife, -0.8f, -0.2f);
+        Assert.False(l.m_knife.GetComponent<SpriteDrag>().enabled);
+        Host.Run(1.1f);
+        Assert.Equal("pizza/tool/knife2.png", Url(l.m_knife));
+        Cut(l.m_knife, 0.8f, -0.1f);
+        Host.Run(1.1f);
+        Assert.Equal("Triggle3", l.m_knife.GetComponent<SpriteDrag>().triggerPos.name);
+        Cut(l.m_knife, 0, -0.1f);
+        Host.Run(1.3f);
+        Transform pieces = l.m_pizza.transform.Find("Pieces");
+        Assert.Equal(Enumerable.Range(1, 6).Select(i => "pizza/cut/pizza2/" + i + ".png"), pieces.Cast<Transform>().Select(t => Url(t.gameObject)));
+        float d = 0.08f;
+        Vector3[] parted = { new Vector3(0, 3 * d), new Vector3(2 * d, d), new Vector3(2 * d, -d), new Vector3(-2 * d, d), new Vector3(-2 * d, -d), new Vector3(0, -3 * d) };
+        Assert.Equal(parted, pieces.Cast<Transform>().Select(t => t.localPosition));
+        Assert.Equal("recipe/recipe_cupcake.png", Url(recipe.m_foodFrame));
+        Assert.NotNull(recipe.m_food.GetComponent<Image>().sprite);
+        Host.Run(1f);
+        Assert.True(m_next.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
 }
