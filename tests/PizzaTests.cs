@@ -544,4 +544,65 @@ public class PizzaTests : GameTest
         Assert.True(m_next.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
+
+    // ---- 6. Eat ----
+
+    static float Left(Transform slice)
+    {
+        return slice.GetComponentsInChildren<RenderTexturePainter>(true).Sum(r => r.GetComponent<SpriteRenderer>().sprite.texture.GetPixels().Sum(c => c.a));
+    }
+
+    // Each slice dragged from the middle of the pizza and let go is eaten in three bites.
+    static void EatAll(Transform pizza)
+    {
+        for (int i = 0; i < 6; i++)
+        {
+            Host.Drag(pizza.position, pizza.position + Vector3.down, 3);
+            Host.Run(1f);
+        }
+    }
+
+    [Fact]
+    public void SlicesAreEatenTwiceThenTheRecipeLeadsBackToTheFoodChoice()
+    {
+        GameDatas.Instance.m_shapeIndex = 1;
+        PizzaPage.EatLayer l = Scene<PizzaPage.EatLayer>();
+        l.m_decoration = Go("Decoration", Vector3.zero, l, false);
+        l.m_pizza = Child(l, "Pizza");
+        l.m_tapEat = Go("TapEat", new Vector3(0, 3), l, false, typeof(UIEffect));
+        RecipeLayer recipe = Recipe(l);
+        l.m_recipy = recipe.gameObject;
+        l.gameObject.SetActive(true);
+        Settle();
+        Host.Run(0.6f);
+        Transform[] slices = l.m_pizza.transform.Cast<Transform>().ToArray();
+        Assert.Equal(6, slices.Length);
+        Assert.Equal("pizza/cut/pizza2/6.png", Url(slices[0].gameObject));
+        float whole = Left(slices[0]);
+
+        EatAll(l.m_pizza.transform);
+        Assert.All(slices, t => Assert.False(t.gameObject.activeSelf));
+        Assert.InRange(Left(slices[0]), 0, whole * 0.9f);
+        GameObject again = GameObject.Find("Btn_EatAgain");
+        Assert.True(GameObject.Find("Btn_Next") != null && again != null);
+
+        Host.Run(0.3f);
+        Host.Click(again);
+        Host.Run(0.6f);
+        Assert.All(slices, t => Assert.True(t.gameObject.activeSelf));
+        Assert.Equal(whole, Left(slices[0]));
+        EatAll(l.m_pizza.transform);
+        Assert.All(slices, t => Assert.False(t.gameObject.activeSelf));
+
+        Host.Run(0.6f);
+        Host.Click(GameObject.Find("Btn_Next"));
+        Host.Run(1.2f);
+        Assert.Empty(Host.Exceptions);
+        // Leaving the scene, EatLayer.OnEnd may meet the UI layer already gone (unload order).
+        Host.Click(recipe.m_btnNext);
+        Host.Run(1.2f);
+        Assert.Equal("ChooseScene", ActiveScene);
+        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
+    }
 }

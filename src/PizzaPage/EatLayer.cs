@@ -333,14 +333,13 @@ namespace PizzaPage
             {
                 AudioManager.Instance.PlaySoundEffect(SoundConifgs.Sound_click_button, 0);
                 m_gameUI.ShowButton("Btn_EatAgain", false);
-                // Every slice is restored and its painted canvases cleared. SpriteDrag stays
-                // disabled here, so this loop alone does not make slices draggable again.
+                // Every slice is restored, draggable again, and its painted canvases cleared.
                 foreach (Transform child in m_pizza.transform)
                 {
                     child.GetComponent<SpriteRenderer>().enabled = true;
                     child.gameObject.SetActive(true);
                     child.GetComponent<SpriteDrag>().BackPosition();
-                    child.GetComponent<SpriteDrag>().enabled = false;
+                    child.GetComponent<SpriteDrag>().enabled = true;
 
                     var render0 = child.transform.Find("Render0").GetComponent<RenderTexturePainter>();
                     render0.ResetCanvas();
