@@ -12,7 +12,6 @@ public class PizzaTests : GameTest
     public PizzaTests()
     {
         PourIngredient.isPouring = false;
-        MixMananger.Instance.Reset();
     }
 
     // The scene around one step: camera, UI buttons, the layer and an empty step after it.
@@ -376,7 +375,7 @@ public class PizzaTests : GameTest
         Drop(l.m_grater, pan);
         Shown(l.m_cheese, 1);
         Rub(l.m_cheese, on, 260);
-        Assert.Equal(125, l.m_cheeseSlices.transform.childCount);
+        Assert.Equal(125, l.m_cheeseSlices.GetComponent<SpriteMask2>().maskRenderer.Count);
         Assert.True(Host.RunUntil(() => types.m_content.transform.childCount == 3, 2));
 
         // A tap before a topping is chosen places nothing.
