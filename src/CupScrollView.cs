@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The cup list: Start builds m_cupCount cup icons in a row under m_content; a tap on one raises
+/// onCupClick(cell, index). Each cell's BaseObject tag is its index.
+/// </summary>
+public class CupScrollView : MonoBehaviour
+{
+    public GameObject m_content;
+    public int m_cupCount = 6;
+    public string m_iconPath = "soda/cup/icon/";
+    public float m_cellWidth = 220;
+
+    public System.Action<GameObject, int> onCupClick;
+
+    void Start()
+    {
+        for (int i = 0; i < m_cupCount; i++)
+        {
+            int index = i;
+            GameObject cell = new GameObject("cup" + i, typeof(Image), typeof(DynamicAsset));
+            cell.transform.SetParent(m_content.transform, false);
+            cell.transform.localPosition = new Vector3(m_cellWidth * (i + 0.5f), 0, 0);
+            cell.GetComponent<DynamicAsset>().url = m_iconPath + (i + 1) + ".png";
+            cell.AddComponent<BaseObject>().tag = i;
+            PointerClickListener.Get(cell).onClick = (GameObject go) =>
+            {
+                if (onCupClick != null)
+                {
+                    onCupClick(go, index);
+                }
+            };
+        }
+        ((RectTransform)m_content.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, m_cellWidth * m_cupCount);
+    }
+}
