@@ -44,13 +44,13 @@ public class GameUIManager : MonoBehaviour
 	bool m_btnClick = false;
 
 	/// <summary>
-	/// Only names in this list get a listener; sHomeShop is not added, so a Btn_Shop child never
-	/// reaches the shop case below.
+	/// Only names in this list get a listener.
 	/// </summary>
 	void Start()
 	{
 		List<string> btnNames = new List<string> ();
 		btnNames.Add (sHomeStart);
+		btnNames.Add (sHomeShop);
 		btnNames.Add (sHomeRate);
 		btnNames.Add (sHomePolicy);
 		btnNames.Add (sNext);

@@ -39,6 +39,7 @@ public class InterstitialAds : MonoBehaviour
     {
         PluginManager.Instance.OnAdsShowHandler += OnAdsShowHander;
         PluginManager.Instance.OnAdsRemoveHandler += removeAdsView;
+        PluginManager.Instance.OnAdsFailedHandler += OnAdsFailedHandler;
 
     }
 
@@ -46,6 +47,7 @@ public class InterstitialAds : MonoBehaviour
     {
         PluginManager.Instance.OnAdsShowHandler -= OnAdsShowHander;
         PluginManager.Instance.OnAdsRemoveHandler -= removeAdsView;
+        PluginManager.Instance.OnAdsFailedHandler -= OnAdsFailedHandler;
     }
 
     void OnAdsRewardHandler(string itemName, int amount, bool isSkipped)

@@ -276,6 +276,7 @@ public class LockIcon : MonoBehaviour
 
 	public void SetLocked()
 	{
+		isLocked = true;
 		if (m_lockImg == null && lockSprite!=null) {
 			var lockIcon = new GameObject ("lockImg");
 			m_lockImg = lockIcon;

@@ -81,6 +81,12 @@ public class PurchaseController : SoundView {
 		PluginManager.Instance.OnRestoreSuccessEvent += OnRestoreSuccess;
 		PluginManager.Instance.OnStartIapEvent += OnProductRequestBegin;
 		PluginManager.Instance.OnEndIapEvent += OnProductRequestEnd;
+		PluginManager.Instance.OnPurchaseFailedEvent += OnPurchaseFailed;
+		PluginManager.Instance.OnPurchaseCancelledEvent += OnPurchaseCancelled;
+		PluginManager.Instance.OnRestoreFailedEvent += OnRestoreFailed;
+		PluginManager.Instance.OnRestoreCancelledEvent += OnRestoreCancelled;
+		PluginManager.Instance.OnNoRestoreEvent += OnNoRestore;
+		PluginManager.Instance.OnProductsNotReadyEvent += OnProductsNotReady;
 	}
 
 	void OnDisable()
@@ -90,6 +96,12 @@ public class PurchaseController : SoundView {
 		PluginManager.Instance.OnRestoreSuccessEvent -= OnRestoreSuccess;
 		PluginManager.Instance.OnStartIapEvent -= OnProductRequestBegin;
 		PluginManager.Instance.OnEndIapEvent -= OnProductRequestEnd;
+		PluginManager.Instance.OnPurchaseFailedEvent -= OnPurchaseFailed;
+		PluginManager.Instance.OnPurchaseCancelledEvent -= OnPurchaseCancelled;
+		PluginManager.Instance.OnRestoreFailedEvent -= OnRestoreFailed;
+		PluginManager.Instance.OnRestoreCancelledEvent -= OnRestoreCancelled;
+		PluginManager.Instance.OnNoRestoreEvent -= OnNoRestore;
+		PluginManager.Instance.OnProductsNotReadyEvent -= OnProductsNotReady;
 	}
 
 	void OnPurchaseSuccess(string iapId)
