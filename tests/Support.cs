@@ -17,6 +17,7 @@ public abstract class GameTest : IDisposable
     {
         Host.Reset();
         ScreenCaptureRect.ClearCaptures();
+        Messenger.Cleanup();
     }
 
     public void Dispose()
