@@ -12,11 +12,6 @@ public class ShopTests : GameTest
 {
     int m_picked = -1;
 
-    public ShopTests()
-    {
-        Messenger.Cleanup();
-    }
-
     static PluginManager Sdk { get { return PluginManager.Instance; } }
     static List<string> Alerts { get { return PluginManager.Instance.internalSDk.Alerts; } }
 
