@@ -30,7 +30,8 @@ public class AlertPopUp : SoundView {
         {
             onClose();
             this.enabled = false;
-            m_viewEffect.disAppear(true);
+            // Through Effect, so ViewEffect's disAppear (shrink, then destroy) runs, not UIEffect's overload.
+            ((Effect)m_viewEffect).disAppear();
         }
     }
 	// Update is called once per frame

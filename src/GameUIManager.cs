@@ -204,16 +204,20 @@ public class GameUIManager : MonoBehaviour
 			if (uiEffect) 
 			{
 				if (show) {
+					// A hide still sliding out must not switch the button off when it ends.
+					DOTween.Kill (btnObj.transform);
 					btnObj.SetActive (show);
 					uiEffect.delayShow (0.3f);
 				} else {
 					uiEffect.disAppear (true);
-					// The deactivate handler is added on every hide and never removed, so repeated
-					// hides stack handlers.
-					uiEffect.OnDisAppearEnd += () => 
+					// The handler removes itself, so hides do not stack handlers.
+					System.Action hide = null;
+					hide = () => 
 					{
+						uiEffect.OnDisAppearEnd -= hide;
 						btnObj.SetActive (show);
 					};
+					uiEffect.OnDisAppearEnd += hide;
 				}
 
 

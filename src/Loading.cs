@@ -247,9 +247,6 @@ public class Loading : MonoBehaviour {
 		_go.transform.localPosition = Vector3.zero;
 	}
 
-	/// <summary>
-	/// nextScene and delay are not applied to the returned instance; callers must set them.
-	/// </summary>
 	public static Loading Create(string nextScene, float delay = 0f)
 	{
 		Debug.Log ("=====================0");
@@ -259,7 +256,10 @@ public class Loading : MonoBehaviour {
 
 			GameObject o = Instantiate(Resources.Load("Prefab/Loading2")) as GameObject;
 			o.name = "[Loading]";
-			return o.GetComponent<Loading>();
+			Loading loading = o.GetComponent<Loading>();
+			loading.nextScene = nextScene;
+			loading.delay = delay;
+			return loading;
 		}
 		else {
 			return current;

@@ -83,7 +83,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
+            // Further passes catch objects made by OnDestroy handlers (a singleton asked for again).
+            for (int pass = 0; pass < 3 && s_objects.Count > 0; pass++)
+                foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
             s_objects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
             s_active = s_building = null;
