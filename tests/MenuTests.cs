@@ -30,16 +30,20 @@ public class MenuTests : GameTest
         return painter.GetComponent<SpriteRenderer>().sprite.texture.GetPixels().Count(c => c.a > 0);
     }
 
-    HomeSceneController BuildHome(params GameObject[] logos)
+    HomeSceneController BuildHome(params string[] logos)
     {
-        MainCamera();
-        m_ui = Ui("Btn_Start", "Btn_Rateus", "Btn_Policy");
-        new GameObject("GameLayer");
-        RenderTexturePainter painter = new GameObject("StartPainter").AddComponent<RenderTexturePainter>();
-        painter.sourceTexture = Resources.Load<Texture2D>("home/sparkle");
-        HomeSceneController home = Controller<HomeSceneController>();
-        home.m_logoItems = logos;
-        home.m_startPainter = painter;
+        HomeSceneController home = null;
+        Host.LoadScene("HomeScene", () =>
+        {
+            MainCamera();
+            m_ui = Ui("Btn_Start", "Btn_Rateus", "Btn_Policy");
+            new GameObject("GameLayer");
+            RenderTexturePainter painter = new GameObject("StartPainter").AddComponent<RenderTexturePainter>();
+            painter.sourceTexture = Resources.Load<Texture2D>("home/sparkle");
+            home = Controller<HomeSceneController>();
+            home.m_logoItems = logos.Select(name => Inactive(name)).ToArray();
+            home.m_startPainter = painter;
+        });
         Settle();
         return home;
     }
@@ -47,8 +51,8 @@ public class MenuTests : GameTest
     [Fact]
     public void HomeShowsLogosThenButtonsAndSparkleAndStartGoesToChooseScene()
     {
-        GameObject[] logos = { Inactive("Logo0"), Inactive("Logo1") };
-        HomeSceneController home = BuildHome(logos);
+        HomeSceneController home = BuildHome("Logo0", "Logo1");
+        GameObject[] logos = home.m_logoItems;
         GameObject start = Button("Btn_Start");
         Assert.True(Playing(SoundConifgs.Vo_home_them));
 
@@ -67,6 +71,7 @@ public class MenuTests : GameTest
 
         Host.Click(start);
         Assert.True(start.transform.Find("Win(Clone)").GetComponent<Particle2DSystem>().isPlaying);
+        Assert.Contains("[ads] no ad available for 2723", Host.Log);
         Host.Step(2);
         Assert.Equal("ChooseScene", ActiveScene);
         Assert.Contains("lets_start", PluginManager.Instance.analyticsPlugin.Events);
@@ -248,5 +253,285 @@ public class MenuTests : GameTest
         Assert.Null(GameObject.Find("/Canvas/RateUsPopUp(Clone)"));
         Assert.Equal(4, PlayerPrefs.GetInt("FromSonApp"));
         Assert.Empty(Host.Exceptions);
+    }
+
+    static void CameraScene(string name)
+    {
+        Host.Scenes[name] = () => MainCamera();
+    }
+
+    [Fact]
+    public void ReplaceSceneNoAdsFadesTheLoadingSceneOverlayInLoadsAndFadesItOut()
+    {
+        Host.LoadScene("HomeScene", () => MainCamera());
+        MySceneManager.Instance.replaceSceneNoAds("ChooseScene");
+        LoadingScene overlay = GameObject.Find("/LoadingScene(Clone)").GetComponent<LoadingScene>();
+        Host.Run(0.45f);
+        Assert.Equal(0f, overlay.group.alpha);
+        Assert.Equal(4, overlay.points.Cast<Transform>().Count(p => p.gameObject.activeSelf));
+        Host.Run(0.5f);
+        Assert.Equal("HomeScene", ActiveScene);
+        Assert.InRange(overlay.group.alpha, 0.9f, 1f);
+        Host.Run(0.1f);
+        Assert.Equal("ChooseScene", ActiveScene);
+        Assert.Equal(1f, overlay.group.alpha);
+        Assert.DoesNotContain("scene_choosescene", PluginManager.Instance.analyticsPlugin.Events);
+        Host.Run(0.75f);
+        Assert.True(overlay == null);
+        Assert.Contains("scene_choosescene", PluginManager.Instance.analyticsPlugin.Events);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void WhileBuyingTheLoadingSceneOverlayDropsAnIdleLoad()
+    {
+        Host.LoadScene("HomeScene", () => MainCamera());
+        PluginManager.Instance.isIap = true;
+        MySceneManager.Instance.replaceSceneNoAds("ChooseScene");
+        Host.Run(2);
+        Assert.Null(GameObject.Find("/LoadingScene(Clone)"));
+        Assert.Equal("HomeScene", ActiveScene);
+    }
+
+    [Fact]
+    public void PushSceneLoadsOnTopAndAnUndelayedTransitionGoesThroughTransitionScene()
+    {
+        List<string> loads = new List<string>();
+        Host.LoadScene("ChooseScene", () => MainCamera());
+        Host.Scenes["TransitionScene"] = () => new GameObject("TransitionSceneManager").AddComponent<TransitionSceneManager>();
+        SceneManager.sceneLoaded += (scene, mode) => loads.Add(scene.name + " " + mode);
+
+        MySceneManager.Instance.PushScene("MakeJuiceScene", 0.2f);
+        Host.Run(0.15f);
+        Assert.Empty(loads);
+        Host.Run(0.1f);
+        Assert.Equal(new[] { "ChooseScene", "MakeJuiceScene" }, Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name));
+
+        MySceneManager.Instance.ReplaceScene("SodaMakeScene", 0, true);
+        Host.Run(0.1f);
+        Assert.Equal(new[] { "MakeJuiceScene Additive", "TransitionScene Single", "SodaMakeScene Single" }, loads);
+        Assert.Equal(1, SceneManager.sceneCount);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheLoadingOverlayShowsLoadingPageThenTheNextSceneAndRemoveFadesIt()
+    {
+        Host.LoadScene("HomeScene", () => MainCamera());
+        CameraScene("LoadingPage");
+        CameraScene("ChooseScene");
+        Loading loading = Loading.Create("ChooseScene", 0.5f);
+        Assert.Same(loading, Loading.Instance);
+        Assert.True(InputUtil.isOnUI);
+        List<string> events = new List<string>();
+        loading.OnLoadEnd += l => events.Add("end");
+        loading.OnRemoved += l => events.Add("removed");
+        GameObject anim = loading.studioAnim;
+
+        Host.Run(0.45f);
+        Assert.False(anim.activeSelf);
+        Host.Run(0.1f);
+        Assert.Equal(1, anim.GetComponent<Bone2D.Armature>().animIndex);
+        Host.Step(2);
+        Assert.Equal("LoadingPage", ActiveScene);
+        Host.Run(2.9f);
+        Assert.Equal("LoadingPage", ActiveScene);
+        Host.Run(0.2f);
+        Assert.Equal("ChooseScene", ActiveScene);
+        Assert.Equal(new[] { "end" }, events);
+        Assert.Same(loading, Loading.current);
+
+        loading.Remove();
+        Host.Run(0.15f);
+        Assert.True(loading.content == null);
+        Assert.True(Loading.current != null);
+        Host.Run(0.1f);
+        Assert.True(loading == null);
+        Assert.True(Loading.current == null);
+        Assert.False(InputUtil.isOnUI);
+        Assert.Equal(new[] { "end", "removed" }, events);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    class StepLayer : BaseLayer
+    {
+        public int starts;
+        protected override void OnStart() { starts++; }
+        public void Next(float delay, int step = -1) { OnNextStep(delay, step); }
+        public void Back() { GoBack(); }
+    }
+
+    StepLayer[] BuildSteps(int count, params BasePageManager.Asset[] preload)
+    {
+        MainCamera();
+        m_ui = Ui("Btn_Next", "Btn_Home");
+        StepLayer[] layers = Enumerable.Range(0, count).Select(i => Layer<StepLayer>("Step" + i)).ToArray();
+        BasePageManager manager = Controller<BasePageManager>(layers.Select(l => l.gameObject).ToArray());
+        manager.m_nextScene = "HomeScene";
+        manager.preLoadTextures = preload;
+        layers[0].gameObject.SetActive(true);
+        Settle();
+        return layers;
+    }
+
+    static BasePageManager.Asset Asset(string path, BasePageManager.AssetPath folder, BasePageManager.AssetType type)
+    {
+        return new BasePageManager.Asset { path = path, folder = folder, type = type };
+    }
+
+    [Fact]
+    public void StepsAdvanceJumpGoBackAndPastTheLastLayerLoadTheNextScene()
+    {
+        StepLayer[] layers = BuildSteps(4);
+        Assert.Same(m_ui, layers[0].m_gameUI);
+        Assert.True(Button("Btn_Home").activeSelf);
+        Host.PressKey(KeyCode.Escape);
+        Host.Step();
+        Assert.True(ConfirmPopUpController.Instance.curDialog == null);
+
+        layers[0].Next(1);
+        Particle2DSystem finish = GameObject.Find("/GameLayer/FinishParticle").GetComponent<Particle2DSystem>();
+        Assert.True(finish.isPlaying && finish.sortingLayerName == "UI");
+        Assert.True(Playing(SoundConifgs.Sound_magic_effect));
+        Host.Run(0.95f);
+        Assert.False(layers[1].gameObject.activeSelf);
+        Host.Run(0.1f);
+        Assert.Equal(new[] { false, true, false, false }, layers.Select(l => l.gameObject.activeSelf));
+        Assert.Equal(1, layers[1].starts);
+
+        layers[1].Next(0, 3);
+        Host.Step();
+        Assert.Equal(new[] { false, false, false, true }, layers.Select(l => l.gameObject.activeSelf));
+        layers[3].Back();
+        Assert.Equal(new[] { false, true, false, false }, layers.Select(l => l.gameObject.activeSelf));
+        Assert.Equal(2, layers[1].starts);
+        Assert.Single(GameObject.Find("/GameLayer").GetComponentsInChildren<Particle2DSystem>());
+
+        layers[1].Next(0);
+        Host.Step();
+        Assert.True(layers[2].gameObject.activeSelf);
+        layers[2].Next(0);
+        Host.Step();
+        layers[3].Next(0);
+        Host.Step(2);
+        Assert.Equal("HomeScene", ActiveScene);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void PreloadFillsTheCachesFromResourcesAndStreamingAssetsAndTheSceneEndClearsThem()
+    {
+        BuildSteps(1,
+            Asset("Texture/bg", BasePageManager.AssetPath.Resources, BasePageManager.AssetType.Sprite),
+            Asset("cake/plate.png", BasePageManager.AssetPath.StreamingAssets, BasePageManager.AssetType.Sprite),
+            Asset("cake/mask.png", BasePageManager.AssetPath.StreamingAssets, BasePageManager.AssetType.Texture2D),
+            Asset("Sounds/x", BasePageManager.AssetPath.Resources, BasePageManager.AssetType.Audio));
+        Assert.DoesNotContain("=> PreLoadComplete", Host.Log);
+        Host.Run(0.15f);
+        Assert.Contains("=> PreLoadComplete", Host.Log);
+        Assert.Equal(new[] { "Texture/bg", "cake/plate.png" }, BasePageManager.cacheSprite.Keys.OrderByDescending(k => k));
+        Assert.Equal(3, BasePageManager.cacheTexture2D.Count);
+        Assert.Equal(100, BasePageManager.cacheSprite["cake/plate.png"].texture.width);
+
+        MySceneManager.Instance.ReplaceScene("HomeScene");
+        Host.Step(2);
+        Assert.Empty(BasePageManager.cacheSprite);
+        Assert.Empty(BasePageManager.cacheTexture2D);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void BtnNextHidesItselfAndShowingItAgainSoonAfterKeepsItUp()
+    {
+        BuildSteps(1);
+        m_ui.ShowButton("Btn_Next");
+        Host.Run(1.5f);
+        GameObject next = Button("Btn_Next");
+        Host.Click(next);
+        Assert.False(next.GetComponent<EventTriggerListener>().enabled);
+        Host.Run(1.1f);
+        Assert.False(next.activeSelf);
+        Assert.Null(typeof(Effect).GetField("OnDisAppearEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(next.GetComponent<UIEffect>()));
+
+        Host.Run(0.5f);
+        m_ui.ShowButton("Btn_Next");
+        Host.Run(0.5f);
+        Host.Click(next);
+        Host.Run(0.5f);
+        m_ui.ShowButton("Btn_Next");
+        Host.Run(2f);
+        Assert.True(next.activeSelf);
+        Assert.True(next.GetComponent<EventTriggerListener>().enabled);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    static int ClickSounds()
+    {
+        return GameObject.Find("[AudioManager]").GetComponentsInChildren<AudioSource>().Count(a => a.name == SoundConifgs.Sound_click_button);
+    }
+
+    [Fact]
+    public void AnAlertOpensUnderTheLastScenesCanvasAndItsCloseButtonRemovesItOnce()
+    {
+        Host.LoadScene("HomeScene", () => { MainCamera(); Ui(); });
+        GameObject canvas = null;
+        Host.LoadScene("Popups", () => canvas = new GameObject("Canvas", typeof(Canvas)), LoadSceneMode.Additive);
+        AlertPopUp alert = AlertPopUp.CreateAlert();
+        alert.Show("No network");
+        Assert.Same(canvas.transform, alert.transform.parent);
+        Assert.Equal("No network", alert.txtInfo.text);
+        Image mask = alert.GetComponent<ViewEffect>().mask;
+        Host.Run(0.5f);
+        Assert.Equal(0.5f, mask.color.a, 2);
+
+        GameObject close = alert.transform.Find("Content/ButtonClose").gameObject;
+        Host.UIPointerDown(close);
+        Host.Run(0.1f);
+        Host.UIPointerDown(close);
+        Assert.Equal(1, ClickSounds());
+        Host.Run(0.25f);
+        Assert.True(alert == null);
+        Assert.Equal(0f, mask.color.a);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void BlockLayerShowsAndIsRemovedAfterTheDelay()
+    {
+        BlockLayer.Show();
+        Host.Step();
+        BlockLayer.Remove(0.5f);
+        Host.Run(0.45f);
+        Assert.NotNull(GameObject.Find("/BlockLayer(Clone)"));
+        Host.Run(0.1f);
+        Assert.Null(GameObject.Find("/BlockLayer(Clone)"));
+        BlockLayer.Show();
+        Host.Step();
+        BlockLayer.Remove();
+        Host.Step();
+        Assert.Null(GameObject.Find("/BlockLayer(Clone)"));
+    }
+
+    [Fact]
+    public void PopUpManagerCountsItsViewsAndReportsAddsAndRemoves()
+    {
+        List<string> events = new List<string>();
+        System.Action<Transform> added = t => events.Add("+" + t.name), removed = t => events.Add("-" + t.name);
+        PopUpManager popUps = PopUpManager.Instance;
+        popUps.removeAll();
+        popUps.OnAdded += added;
+        popUps.OnRemoved += removed;
+        Transform a = new GameObject("A").transform, b = new GameObject("B").transform;
+        popUps.addView(a);
+        popUps.addView(b);
+        Assert.Equal(2, popUps.getViewCount());
+        popUps.removeView(a);
+        popUps.removeView(a);
+        Assert.Equal(1, popUps.getViewCount());
+        popUps.removeAll();
+        popUps.OnAdded -= added;
+        popUps.OnRemoved -= removed;
+        Assert.Equal(0, popUps.getViewCount());
+        Assert.Equal(new[] { "+A", "+B", "-A" }, events);
     }
 }
