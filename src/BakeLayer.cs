@@ -108,7 +108,7 @@ public class BakeLayer : BaseLayer
 				OnNextStep (1, -1);
 			});
 		};
-		m_pan.GetComponent<Container> ().m_sortingLayerName = "Defualt";
+		m_pan.GetComponent<Container> ().m_sortingLayerName = "Default";
 		// The baked cake sprite is added on top of the batter during the bake.
 		m_pan.GetComponent<Container> ().AddFood("cake/mod/cake1.png",null,true,7);
     }

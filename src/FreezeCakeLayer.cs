@@ -137,7 +137,9 @@ public class FreezeCakeLayer : BaseLayer
                         if (state == Freezer.FreezeState.FreezeBad)
                         {
                             // A bad freeze fades out all three parts; the freezer's fade-end
-                            // handler then restarts the step.
+                            // handler then restarts the step, so the freezer and pan stay active.
+                            m_freezer.GetComponent<UIEffect>().disAppearAffterEffect = false;
+                            m_pan.GetComponent<UIEffect>().disAppearAffterEffect = false;
                             m_freezer.GetComponent<UIEffect>().disAppear(true);
                             m_pan.GetComponent<UIEffect>().disAppear(true);
                             m_progress.GetComponent<UIEffect>().disAppear(true);

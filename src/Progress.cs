@@ -253,7 +253,7 @@ public class Progress : MonoBehaviour
 							newImage.AddComponent<Image>();
 							var img = newImage.GetComponent<Image>();
 							img.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f);
-							img.GetComponent<RectTransform>().sizeDelta = new Vector2(m_checkTexture.width, m_checkTexture.height);
+							img.GetComponent<RectTransform>().sizeDelta = new Vector2(tex.width, tex.height);
 							newImage.transform.SetParent(m_check.transform, false);
 							newImage.transform.position = m_bar.transform.position;
 
