@@ -83,7 +83,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
+            // Objects made by OnDestroy handlers during the sweep (singletons fetched through Instance) go too.
+            for (int pass = 0; pass < 10 && s_objects.Any(o => !o.m_destroyed && o.transform.m_parent == null); pass++)
+                foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
             s_objects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
             s_active = s_building = null;
