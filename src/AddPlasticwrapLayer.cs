@@ -141,6 +141,7 @@ public class AddPlasticwrapLayer : BaseLayer
 					seq.AppendInterval (1.0f);
 					m_pan.GetComponent<UIEffect>().disAppear();
 					m_pan = m_pans[m_addCount];
+					m_pan.SetActive(true);
 					m_plasticwrap.GetComponent<CollisionSpriteTool>().collidersContainer = m_pan.transform;
 					m_plasticwrap.GetComponent<CollisionSpriteTool>().updateContainer();
 					var sequence = DOTween.Sequence ();

@@ -44,6 +44,8 @@ public class RollRiceLayer : BaseLayer
         {
             //最后一个口味米饭
             m_moldAddTotal = 3;
+            // A soda visit leaves a 4-entry array here (AddCreamLayer), so each mold gets its three slots anew.
+            GameDatas.Instance.m_flavorsIndex = new int[m_pans.Length * 3];
             for (int i = 0; i < 3; i++) {
                 m_riceMatList.Add(Resources.Load("Material/RiceMask"+i) as Material);
             }
