@@ -217,6 +217,7 @@ public class FryRiceLayer :BaseLayer {
 			{
 				OnNextStep(2,2);
 			}else{
+				m_plate.SetActive(true);
 				m_plate.GetComponent<UIEffect> ().show ();
 				m_plate2.GetComponent<UIEffect> ().disAppear (true);
 			}

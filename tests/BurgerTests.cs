@@ -15,9 +15,9 @@ public class BurgerTests : GameTest
     // BurgerMakeScene with its ten step slots; the layer under test is the current step.
     T Step<T>(int at, int flavor = 0) where T : BaseLayer
     {
+        T layer = Layer<T>();
         MainCamera();
         m_ui = Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back", "Btn_Home");
-        T layer = Layer<T>();
         m_steps = new GameObject[10];
         for (int i = 0; i < 10; i++)
         {
@@ -385,6 +385,287 @@ public class BurgerTests : GameTest
         Assert.True(Reached(6));
         Assert.Equal("burger/make/rice1/container.png", layer.m_pans[1].GetComponent<DynamicAsset>().url);
         Assert.False(layer.m_plasticwrapBox.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // Presses on the object and moves it through the points, ten frames per leg, then lets go.
+    static void Trace(GameObject go, params Vector3[] points)
+    {
+        Vector3 from = go.transform.position;
+        Host.PointerDown(Camera.main.WorldToScreenPoint(from));
+        Host.Step();
+        foreach (Vector3 to in points)
+        {
+            for (int i = 1; i <= 10; i++)
+            {
+                Host.PointerMove(Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, i / 10f)));
+                Host.Step();
+            }
+            from = to;
+        }
+        Host.PointerUp();
+        Host.Step();
+    }
+
+    [Fact]
+    public void OilCoversThePanAndEachRiceCakeIsFriedAndStackedOnTheSecondPlate()
+    {
+        FryRiceLayer layer = Step<FryRiceLayer>(6, 5);
+        layer.m_stove = Obj("Stove", new Vector3(0, -1, 0), layer, false);
+        layer.m_fire = Obj("Fire", new Vector3(0, -1.5f, 0), layer, false);
+        layer.m_pan = Obj("Pan", Vector3.zero, layer, true);
+        layer.m_pan.GetComponent<BoxCollider2D>().size = new Vector2(2, 2);
+        layer.m_oilRender = Obj("Oil", Vector3.zero, layer.m_pan.transform, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker)).GetComponent<RenderTexturePainter>();
+        layer.m_plate = Obj("Plate", new Vector3(-4, -2, 0), layer, false, typeof(UIEffect));
+        for (int i = 0; i < 2; i++)
+        {
+            Tool<SpriteDrag>(Obj("Cake" + i, new Vector3(-4.5f + i, -2, 0), layer.m_plate.transform, true, typeof(BaseObject), typeof(DynamicAsset)), layer.m_pan);
+        }
+        layer.m_plate.SetActive(false);
+        layer.m_plate2 = Obj("Plate2", new Vector3(4, -2, 0), layer, true, typeof(UIEffect));
+        layer.m_plate2.SetActive(false);
+        layer.m_oilBottle = Obj("Bottle", new Vector3(4, 2, 0), layer, true, typeof(BaseObject), typeof(DynamicAsset), typeof(UIEffect));
+        Tool<SpriteDrag>(layer.m_oilBottle, layer.m_pan, true);
+        Begin(layer);
+        Host.Run(1.5f);
+
+        Trace(layer.m_oilBottle, new Vector3(0.4f, 0.4f, 0), new Vector3(0.4f, -0.4f, 0), new Vector3(-0.4f, -0.4f, 0));
+        Assert.False(layer.m_plate.activeSelf);
+        Trace(layer.m_oilBottle, new Vector3(-0.4f, 0.4f, 0), new Vector3(0.4f, 0.4f, 0));
+        Assert.True(layer.m_plate.activeSelf);
+        Assert.Equal("burger/make/fry/oil2.png", layer.m_oilBottle.GetComponent<DynamicAsset>().url);
+        Host.Run(1.5f);
+
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject cake = layer.m_plate.transform.GetChild(0).gameObject;
+            DragTo(cake, Vector3.zero);
+            Host.Run(5.5f);
+            DragTo(cake, layer.m_plate2.transform.position);
+            Host.Run(1.5f);
+            Assert.Equal(new Vector3(0, 0.27f + 0.2f * i, 0), cake.transform.localPosition);
+            Assert.Equal("burger/make/fry/rice_cake2.png", cake.GetComponent<DynamicAsset>().url);
+        }
+
+        Assert.True(Reached(2));
+        Assert.Equal(2, layer.m_plate2.transform.childCount);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void EachBallIsUnwrappedAndSesameIsShakenOnEach()
+    {
+        AddRiceTopLayer layer = Step<AddRiceTopLayer>(7, 7);
+        GameDatas.Instance.m_flavorsIndex = new[] { 2, 0, 1, 1, 2, 0 };
+        layer.m_balls = Obj("Balls", Vector3.zero, layer, false, typeof(UIEffect));
+        layer.m_riceBalls = new GameObject[2];
+        for (int i = 0; i < 2; i++)
+        {
+            RiceBall ball = Obj("RiceBall" + i, new Vector3(4 * i - 2, 0, 0), layer.m_balls.transform, false, typeof(RiceBall)).GetComponent<RiceBall>();
+            ball.m_ball = Box("Ball", ball.transform.position, ball).gameObject;
+            ball.m_plastic = Tool<SpriteDrag>(Obj("Plastic", ball.transform.position, ball, true), ball.m_ball).gameObject;
+            layer.m_riceBalls[i] = ball.gameObject;
+        }
+        layer.m_sesame = Obj("Sesame", new Vector3(0, 3, 0), layer, true, typeof(UIEffect));
+        PourIngredient pour = Tool<PourIngredient>(layer.m_sesame, layer.m_balls);
+        pour.disAppearAffterEffect = pour.destoryAffterDisppear = false;
+        layer.m_sesame.SetActive(false);
+        Begin(layer);
+        Host.Run(1.5f);
+
+        foreach (GameObject ball in layer.m_riceBalls)
+        {
+            GameObject plastic = ball.GetComponent<RiceBall>().m_plastic;
+            DragTo(plastic, plastic.transform.position + new Vector3(0, 2, 0));
+        }
+        Assert.True(layer.m_sesame.activeSelf);
+        Host.Run(1.5f);
+        foreach (GameObject ball in layer.m_riceBalls)
+        {
+            DragTo(layer.m_sesame, ball.transform.position);
+            Host.Run(6f);
+        }
+
+        Assert.True(Reached(2));
+        Assert.Equal(new[] { "burger/make/finish/rice_up3.png", "burger/make/finish/rice_up1.png", "burger/make/finish/rice_up2.png", "burger/make/ingredient/sesame0.png" },
+            Urls(layer.m_riceBalls[0].GetComponent<RiceBall>().m_ball.GetComponent<Container>().foodRoot));
+        Assert.Equal(new[] { "burger/make/finish/rice_up2.png", "burger/make/finish/rice_up3.png", "burger/make/finish/rice_up1.png", "burger/make/ingredient/sesame0.png" },
+            Urls(layer.m_riceBalls[1].GetComponent<RiceBall>().m_ball.GetComponent<Container>().foodRoot));
+        Assert.Equal(10f, layer.m_riceBalls[1].GetComponent<RiceBall>().m_plastic.transform.position.x, 2);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    TypeScrollViewController Types(string type, Component parent)
+    {
+        GameObject content;
+        TypeScrollViewController list = Picker(type, parent, out content).AddComponent<TypeScrollViewController>();
+        list.m_content = content;
+        list.m_itemPrefab = m_cell;
+        list.m_decType = type;
+        list.m_autoLoad = true;
+        return list;
+    }
+
+    // The recipe card: waits off screen (above) until shown.
+    GameObject Recipe()
+    {
+        GameObject card = new GameObject("Recipe", typeof(RectTransform));
+        card.SetActive(false);
+        card.transform.SetParent(m_ui.transform.parent, false);
+        UIEffect fx = card.AddComponent<UIEffect>();
+        fx.autoShow = fx.showScreen = false;
+        fx.appearDirection = UIEffect.AppearDirection.Up;
+        fx.appearOffset = 10;
+        RecipeLayer recipe = card.AddComponent<RecipeLayer>();
+        recipe.m_btnNext = UiPart("Next", card);
+        recipe.m_btnPhoto = UiPart("Photo", card);
+        recipe.m_food = UiPart("Food", card);
+        recipe.m_foodFrame = UiPart("Frame", card);
+        recipe.m_mask = UiPart("Mask", card);
+        recipe.m_photoMask = UiPart("Flash", card).GetComponent<Image>();
+        return card;
+    }
+
+    static ScreenCaptureRect Capture(Component root)
+    {
+        ScreenCaptureRect capture = new GameObject("Capture").AddComponent<ScreenCaptureRect>();
+        capture.m_captureList = new[] { root.transform };
+        capture.m_leftTop = root.transform.position + new Vector3(-1, 1, 0);
+        capture.m_rightBottom = root.transform.position + new Vector3(1, -1, 0);
+        return capture;
+    }
+
+    [Fact]
+    public void ThePattyGoesOnTheBunToppingsStackAndNextCoversAndCapturesTheBurger()
+    {
+        BurgerPage.DecorateLayer layer = Step<BurgerPage.DecorateLayer>(8, 2);
+        GameDatas.Instance.m_meatIndex = 1;
+        GameDatas.Instance.m_packageIndex = 1;
+        layer.m_typeScrollView = Types("burger", m_ui).gameObject;
+        ScrollViewController items = Items("", m_ui);
+        items.m_autoLoad = false;
+        layer.m_decorateionScrollView = items.gameObject;
+        layer.m_banner = UiPart("Banner", m_ui.gameObject);
+        layer.m_banner.AddComponent<UIEffect>();
+        layer.m_banner.SetActive(false);
+        Burger burger = Obj("Burger", new Vector3(0, -1, 0), layer, true, typeof(Burger)).GetComponent<Burger>();
+        burger.m_down = Box("Down", burger.transform.position, burger).gameObject;
+        burger.m_up = Box("Up", burger.transform.position, burger).gameObject;
+        burger.m_meat = Child("Meat", burger.gameObject);
+        burger.m_decoration = new GameObject("Decoration");
+        burger.m_decoration.transform.SetParent(burger.transform, false);
+        burger.m_up.SetActive(false);
+        burger.m_meat.SetActive(false);
+        layer.m_burger = burger;
+        layer.m_meatPlate = Obj("MeatPlate", new Vector3(4, -2, 0), layer, false, typeof(UIEffect));
+        layer.m_meat = Tool<SpriteDrag>(Obj("LooseMeat", new Vector3(4, -2, 0), layer.m_meatPlate.transform, true, typeof(DynamicAsset)), burger.gameObject).gameObject;
+        layer.m_capture = Capture(burger);
+        layer.m_recipy = Recipe();
+        Begin(layer);
+        Host.Run(1.5f);
+
+        Assert.Equal(new[] { "burger/bread/down3.png", "burger/bread/up3.png", "burger/roast/2/4.png" }, Urls(burger.gameObject));
+        DragTo(layer.m_meat, burger.transform.position);
+        Assert.True(burger.m_meat.activeSelf);
+        Assert.False(layer.m_meat.activeSelf);
+        Settle();
+        Host.Click(layer.m_typeScrollView.GetComponent<TypeScrollViewController>().m_content.transform.GetChild(1).gameObject);
+        Host.Click(items.ItemsList[2]);
+        Press("Btn_Reset");
+        Host.Step();
+        Assert.Equal(0, burger.m_decoration.transform.childCount);
+        Host.Click(items.ItemsList[0]);
+        Host.Click(items.ItemsList[3]);
+        Assert.Equal(new[] { "burger/dec/cheese/1.png", "burger/dec/cheese/4.png" }, Urls(burger.m_decoration));
+
+        Press("Btn_Next");
+        Assert.True(Reached(9));
+        Assert.True(burger.m_up.activeSelf);
+        Assert.Equal(1.4f, burger.m_up.transform.localPosition.y, 3);
+        Assert.Contains(layer.m_capture.texture.GetPixels(), c => c.a > 0);
+        Assert.Equal("recipe/recipe_icecream.png", layer.m_recipy.GetComponent<RecipeLayer>().m_foodFrame.GetComponent<DynamicAsset>().url);
+        Assert.NotNull(layer.m_recipy.GetComponent<RecipeLayer>().m_food.GetComponent<Image>().sprite);
+        Assert.False(items.gameObject.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    BurgerPage.EatLayer Eat()
+    {
+        BurgerPage.EatLayer layer = Step<BurgerPage.EatLayer>(9);
+        layer.m_foodRender = Obj("Food", Vector3.zero, layer, false, typeof(RenderTexturePainter)).GetComponent<RenderTexturePainter>();
+        layer.m_foodRender.isErase = true;
+        layer.m_foodRender.sourceTexture = Resources.Load<Texture2D>("burger/eat/burger");
+        layer.m_tapEat = Obj("TapEat", new Vector3(3, 3, 0), layer, false, typeof(UIEffect));
+        layer.m_capture = Capture(layer.m_foodRender);
+        layer.m_recipy = Recipe();
+        m_ui.GetButton("Btn_Back").SetActive(true);
+        return layer;
+    }
+
+    static float Left(BurgerPage.EatLayer layer)
+    {
+        Color[] pixels = layer.m_foodRender.GetComponent<SpriteRenderer>().sprite.texture.GetPixels();
+        return pixels.Sum(c => c.a) / pixels.Length;
+    }
+
+    [Fact]
+    public void BitesEatTheBurgerAndNextShowsTheRecipeCardThenCountsTheLevel()
+    {
+        BurgerPage.EatLayer layer = Eat();
+        Begin(layer);
+        Host.Run(1f);
+
+        for (int i = 0; i < 7; i++)
+        {
+            Host.Tap(Vector3.zero);
+        }
+        Assert.False(m_ui.GetButton("Btn_Next").activeSelf);
+        foreach (float x in new[] { -0.33f, 0.33f })
+        {
+            foreach (float y in new[] { -0.33f, 0, 0.33f })
+            {
+                Host.Tap(new Vector3(x, y, 0));
+            }
+        }
+        Assert.InRange(Left(layer), 0f, 0.4f);
+        Assert.True(m_ui.GetButton("Btn_Next").activeSelf);
+        Assert.NotNull(layer.transform.Find("eat_particle"));
+        Press("Btn_EatAgain");
+        Assert.Equal(1f, Left(layer), 3);
+
+        Press("Btn_Next");
+        RecipeLayer recipe = layer.m_recipy.GetComponent<RecipeLayer>();
+        Host.Run(1f);
+        Assert.True(Host.RunUntil(() => recipe.m_btnNext.activeSelf, 5));
+        Host.Tap(Vector3.zero);
+        Assert.Equal(1f, Left(layer), 3);
+        Host.Click(recipe.m_btnNext);
+        Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 5));
+        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count", 0));
+        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void BackLeavesTheBitesAndReturnsToDecorating()
+    {
+        BurgerPage.EatLayer layer = Eat();
+        m_manager.m_stepIndex = 8;
+        m_steps[8].SetActive(true);
+        Settle();
+        m_manager.FinishByStep(0);
+        Settle();
+        Host.Tap(new Vector3(0.3f, 0, 0));
+
+        Press("Btn_Back");
+        Host.Step();
+        Assert.True(m_steps[8].activeSelf);
+        Assert.False(layer.gameObject.activeSelf);
+        Assert.True(m_ui.GetButton("Btn_Reset").activeSelf);
+        float left = Left(layer);
+        Host.Tap(Vector3.zero);
+        Assert.Equal(left, Left(layer));
+        Assert.InRange(left, 0.6f, 0.9f);
         Assert.Empty(Host.Exceptions);
     }
 }
