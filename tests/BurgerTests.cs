@@ -51,9 +51,9 @@ public class BurgerTests : GameTest
         return go;
     }
 
-    static GameObject Child(string name, GameObject parent, params Type[] types)
+    static GameObject Child(string name, GameObject parent)
     {
-        GameObject go = Obj(name, parent.transform.position, parent.transform, false, types);
+        GameObject go = Obj(name, parent.transform.position, parent.transform, false);
         go.AddComponent<DynamicAsset>();
         return go;
     }
@@ -81,9 +81,29 @@ public class BurgerTests : GameTest
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static void DragTo(GameObject go, Vector3 to, int steps = 10)
+    static void DragTo(GameObject go, Vector3 to)
     {
-        Host.Drag(go.transform.position, to, steps);
+        Host.Drag(go.transform.position, to);
+    }
+
+    // Presses on the object, moves it through the points (ten frames a leg), holds it some frames and lets go.
+    static void Trace(GameObject go, int hold, params Vector3[] points)
+    {
+        Vector3 from = go.transform.position;
+        Host.PointerDown(Camera.main.WorldToScreenPoint(from));
+        Host.Step();
+        foreach (Vector3 to in points)
+        {
+            for (int i = 1; i <= 10; i++)
+            {
+                Host.PointerMove(Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, i / 10f)));
+                Host.Step();
+            }
+            from = to;
+        }
+        Host.Step(hold);
+        Host.PointerUp();
+        Host.Step();
     }
 
     static string[] Urls(GameObject root)
@@ -158,22 +178,6 @@ public class BurgerTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
-    // Presses on the object, moves it to a point and holds it there for some frames before letting go.
-    static void Hold(GameObject go, Vector3 to, int frames)
-    {
-        Vector3 from = go.transform.position;
-        Host.PointerDown(Camera.main.WorldToScreenPoint(from));
-        Host.Step();
-        for (int i = 1; i <= 10; i++)
-        {
-            Host.PointerMove(Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, i / 10f)));
-            Host.Step();
-        }
-        Host.Step(frames);
-        Host.PointerUp();
-        Host.Step();
-    }
-
     [Fact]
     public void TheKnifeHeldOnTheBreadCutsItAndTheTopLifts()
     {
@@ -186,9 +190,9 @@ public class BurgerTests : GameTest
         Begin(layer);
         Host.Run(1.5f);
 
-        Hold(layer.m_knife, new Vector3(0, 0.3f, 0), 30);
+        Trace(layer.m_knife, 30, new Vector3(0, 0.3f, 0));
         Assert.Equal(0f, layer.m_breadUp.transform.localPosition.y);
-        Hold(layer.m_knife, new Vector3(0.2f, 0.3f, 0), 30);
+        Trace(layer.m_knife, 30, new Vector3(0.2f, 0.3f, 0));
 
         Assert.True(Reached(2));
         Assert.Equal(new[] { "burger/bread/down3.png", "burger/bread/up3.png" }, Urls(layer.m_bread));
@@ -388,25 +392,6 @@ public class BurgerTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
-    // Presses on the object and moves it through the points, ten frames per leg, then lets go.
-    static void Trace(GameObject go, params Vector3[] points)
-    {
-        Vector3 from = go.transform.position;
-        Host.PointerDown(Camera.main.WorldToScreenPoint(from));
-        Host.Step();
-        foreach (Vector3 to in points)
-        {
-            for (int i = 1; i <= 10; i++)
-            {
-                Host.PointerMove(Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, i / 10f)));
-                Host.Step();
-            }
-            from = to;
-        }
-        Host.PointerUp();
-        Host.Step();
-    }
-
     [Fact]
     public void OilCoversThePanAndEachRiceCakeIsFriedAndStackedOnTheSecondPlate()
     {
@@ -429,9 +414,9 @@ public class BurgerTests : GameTest
         Begin(layer);
         Host.Run(1.5f);
 
-        Trace(layer.m_oilBottle, new Vector3(0.4f, 0.4f, 0), new Vector3(0.4f, -0.4f, 0), new Vector3(-0.4f, -0.4f, 0));
+        Trace(layer.m_oilBottle, 0, new Vector3(0.4f, 0.4f, 0), new Vector3(0.4f, -0.4f, 0), new Vector3(-0.4f, -0.4f, 0));
         Assert.False(layer.m_plate.activeSelf);
-        Trace(layer.m_oilBottle, new Vector3(-0.4f, 0.4f, 0), new Vector3(0.4f, 0.4f, 0));
+        Trace(layer.m_oilBottle, 0, new Vector3(-0.4f, 0.4f, 0), new Vector3(0.4f, 0.4f, 0));
         Assert.True(layer.m_plate.activeSelf);
         Assert.Equal("burger/make/fry/oil2.png", layer.m_oilBottle.GetComponent<DynamicAsset>().url);
         Host.Run(1.5f);
@@ -535,10 +520,9 @@ public class BurgerTests : GameTest
         return capture;
     }
 
-    [Fact]
-    public void ThePattyGoesOnTheBunToppingsStackAndNextCoversAndCapturesTheBurger()
+    BurgerPage.DecorateLayer Decorate(int flavor)
     {
-        BurgerPage.DecorateLayer layer = Step<BurgerPage.DecorateLayer>(8, 2);
+        BurgerPage.DecorateLayer layer = Step<BurgerPage.DecorateLayer>(8, flavor);
         GameDatas.Instance.m_meatIndex = 1;
         GameDatas.Instance.m_packageIndex = 1;
         layer.m_typeScrollView = Types("burger", m_ui).gameObject;
@@ -563,6 +547,15 @@ public class BurgerTests : GameTest
         layer.m_recipy = Recipe();
         Begin(layer);
         Host.Run(1.5f);
+        return layer;
+    }
+
+    [Fact]
+    public void ThePattyGoesOnTheBunToppingsStackAndNextCoversAndCapturesTheBurger()
+    {
+        BurgerPage.DecorateLayer layer = Decorate(2);
+        Burger burger = layer.m_burger;
+        ScrollViewController items = layer.m_decorateionScrollView.GetComponent<ScrollViewController>();
 
         Assert.Equal(new[] { "burger/bread/down3.png", "burger/bread/up3.png", "burger/roast/2/4.png" }, Urls(burger.gameObject));
         DragTo(layer.m_meat, burger.transform.position);
@@ -666,6 +659,20 @@ public class BurgerTests : GameTest
         Host.Tap(Vector3.zero);
         Assert.Equal(left, Left(layer));
         Assert.InRange(left, 0.6f, 0.9f);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AFlavourSevenBunIsStackedFromTheRiceKindsOfBothMoulds()
+    {
+        GameDatas.Instance.m_flavorsIndex = new[] { 2, 0, 1, 1, 2, 0 };
+        Burger burger = Decorate(7).m_burger;
+
+        Assert.Equal(new[] { "burger/make/finish/rice_down3.png", "burger/make/finish/rice_down1.png", "burger/make/finish/rice_down2.png" },
+            Urls(burger.m_down.GetComponent<Container>().foodRoot));
+        Assert.Equal(new[] { "burger/make/finish/rice_up2.png", "burger/make/finish/rice_up3.png", "burger/make/finish/rice_up1.png", "burger/make/ingredient/sesame0.png" },
+            Urls(burger.m_up.GetComponent<Container>().foodRoot));
+        Assert.Equal(0.2f, burger.m_down.transform.localPosition.y, 3);
         Assert.Empty(Host.Exceptions);
     }
 }
