@@ -93,9 +93,10 @@ public class TypeScrollViewController : MonoBehaviour
 	{
 		Debug.Log("=====m_allowScroll====="+m_allowScroll);
 
-		// The original axes are read here, so the allowScroll setter works only after Start.
+		// The original axes are read here; a value set before Start is applied to them now.
 		m_horizontal = gameObject.GetComponent<ScrollRect>().horizontal;
 		m_vertical = gameObject.GetComponent<ScrollRect>().vertical;
+		allowScroll = m_allowScroll;
 
 		if (m_autoLoad)
 		{
