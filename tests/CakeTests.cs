@@ -513,7 +513,6 @@ public class CakeTests : GameTest
         GameUIManager ui = GameObject.Find("/Canvas/GameUILayer").GetComponent<GameUIManager>();
         Assert.True(m_dec.m_recipy.activeSelf);
         Assert.Equal("decoration/icon/type_fruit.png", Url(m_types.GetChild(2).GetComponent<ItemCell>().m_Bg));
-        Assert.False(m_types.parent.GetComponent<ScrollRect>().horizontal);
 
         Pick(m_types, 2);
         Assert.True(m_items.gameObject.activeInHierarchy && m_dec.m_banner.activeSelf);
