@@ -59,20 +59,18 @@ namespace SlushyPage
             {
                 return;
             }
-            canTouch = false;
             AudioManager.Instance.PlaySoundEffect(SoundConifgs.Sound_slushy_cup);
             AudioManager.Instance.PlaySoundEffect(SoundConifgs.GreateChoice(), 0.5f);
             var rewardUtil = gameObject.GetComponent<RewardManager>();
             if (rewardUtil != null)
             {
                 var notReawd = rewardUtil.Requeset(go.gameObject, go.GetComponent<BaseObject>().tag);
-                // This return leaves canTouch false, so no other cup can be chosen afterwards on
-                // this screen.
                 if (notReawd)
                 {
                     return;
                 }
             }
+            canTouch = false;
             m_ok.SetActive(true);
             m_ok.GetComponent<ScaleEffect>().show();
             m_ok.transform.SetParent(go.transform);
