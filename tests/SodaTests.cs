@@ -59,6 +59,37 @@ public class SodaTests : GameTest
         return layer;
     }
 
+    static Material Mat() { return new Material((Shader)null); }
+
+    static GameObject Art(string name, Vector3 pos, Transform parent, bool collider = false, bool active = true)
+    {
+        GameObject go = Sprite(name, pos, parent, collider);
+        go.AddComponent<DynamicAsset>();
+        go.SetActive(active);
+        return go;
+    }
+
+    /// <summary>The soda at (0,-1): a 2x3 cup with a collider and a lid, hidden juice and straw (a SpriteTouch), the cream top.</summary>
+    static Drink MakeDrink(Transform parent)
+    {
+        GameObject go = new GameObject("Drink");
+        go.transform.SetParent(parent, false);
+        go.transform.position = new Vector3(0, -1, 0);
+        Drink d = go.AddComponent<Drink>();
+        go.AddComponent<SpriteMask>().maskMaterials = new[] { Mat() };
+        d.m_cupMat = Mat();
+        GameObject cup = Art("cup", go.transform.position, go.transform, true);
+        cup.transform.localScale = new Vector3(2, 3, 1);
+        d.m_cup = cup.AddComponent<UICup>();
+        d.m_cup.m_lid = Art("lid", go.transform.position + Vector3.up, cup.transform, false, false);
+        d.m_juice = Art("juice", go.transform.position, go.transform, false, false);
+        d.m_top = new GameObject("top");
+        d.m_top.transform.SetParent(go.transform, false);
+        d.m_straw = Art("straw", go.transform.position + new Vector3(0.5f, 2, 0), go.transform, true, false);
+        d.m_straw.AddComponent<SpriteTouch>();
+        return d;
+    }
+
     [Fact]
     public void ChoosingACupMovesTheTickSlidesThePreviewInAndStoresTheCup()
     {
@@ -101,5 +132,119 @@ public class SodaTests : GameTest
         Host.Click(cells.Find("cup3").gameObject);
         Assert.Equal(3, GameDatas.Instance.m_cupIndex);
         Assert.NotNull(layer.GetComponentInChildren<UICup>());
+    }
+
+    [Fact]
+    public void TheIceMouldDroppedOnTheCupPoursItsIceIntoTheCup()
+    {
+        Begin();
+        GameDatas.Instance.m_cupIndex = 1;
+        GameDatas.Instance.m_shapeIndex = 2;
+        PourIceCupLayer layer = Layer<PourIceCupLayer>();
+        layer.m_drink = MakeDrink(layer.transform);
+        GameObject mould = Art("mould", new Vector3(-4, 2, 0), layer.transform, true);
+        layer.m_model = mould;
+        mould.AddComponent<Container>().foodRoot = new GameObject("food");
+        mould.GetComponent<Container>().foodRoot.transform.SetParent(mould.transform, false);
+        mould.AddComponent<SpriteDrag>();
+        mould.AddComponent<CollisionSpriteTool>().collidersContainer = layer.m_drink.transform;
+        mould.AddComponent<PourIngredient>().target = layer.m_drink.gameObject;
+        Scene(layer.gameObject);
+
+        Assert.Equal("tool/module/mold/3.png", mould.GetComponent<DynamicAsset>().url);
+        Assert.Equal(new[] { "tool/module/3/ice1.png", "tool/module/3/ice2.png", "tool/module/3/ice3.png", "tool/module/3/ice4.png" },
+            mould.GetComponentsInChildren<DynamicAsset>().Skip(1).Select(a => a.url));
+        Assert.Equal("soda/cup/2.png", layer.m_drink.m_cup.GetComponent<DynamicAsset>().url);
+
+        Host.Drag(mould.transform.position, layer.m_drink.transform.position);
+        Host.Run(3.5f);
+        Assert.Equal(1, mould.transform.childCount);
+        SpriteRenderer[] ice = layer.m_drink.GetComponentsInChildren<SpriteRenderer>().Where(r => r.name == "ice(Clone)").ToArray();
+        Assert.Equal(4, ice.Length);
+        Assert.All(ice, r => Assert.Equal("tool/module/ice/ice3.png", r.GetComponent<DynamicAsset>().url));
+        Assert.All(ice, r => Assert.Same(layer.m_drink.GetComponent<SpriteMask>().maskMaterials[0], r.material));
+        Assert.False(m_after.activeSelf);
+        Host.Run(3f);
+        Assert.True(m_after.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    /// <summary>The juice step: a pager at 1/100 scale (a 19.2-unit page) with Page1..Page12 side by side.</summary>
+    FillCupLayer FillCup(out PageView pager)
+    {
+        Begin();
+        FillCupLayer layer = Layer<FillCupLayer>();
+        layer.m_drink = MakeDrink(layer.transform);
+        GameObject view = Rect("pager", layer.transform, typeof(PageView), typeof(UIEffect));
+        view.transform.localScale = Vector3.one * 0.01f;
+        ((RectTransform)view.transform).sizeDelta = new Vector2(1920, 1080);
+        pager = view.GetComponent<PageView>();
+        pager.content = (RectTransform)Rect("content", view.transform).transform;
+        for (int i = 0; i < 12; i++) Rect("Page" + (i + 1), pager.content).transform.localPosition = new Vector3(1920 * i, 0, 0);
+        layer.m_scrollView = view;
+        Scene(layer.gameObject);
+        return layer;
+    }
+
+    static JuiceMachine Machine(PageView pager, int page)
+    {
+        return pager.content.Find("Page" + (page + 1) + "/Machine").GetComponent<JuiceMachine>();
+    }
+
+    [Fact]
+    public void HoldingAMachineHandlePoursItsFlavourUntilTheCupIsFullAndNextStoresIt()
+    {
+        PageView pager;
+        FillCupLayer layer = FillCup(out pager);
+        Assert.Equal("juice_machine/1/flavor12.png", Machine(pager, 11).m_Tag.GetComponent<DynamicAsset>().url);
+
+        Host.UIDrag(pager.gameObject, new Vector2(1500, 500), new Vector2(300, 500));
+        Host.Run(0.5f);
+        Assert.Equal(1, pager.currentPage);
+        Vector3 handle = Machine(pager, 1).m_handleButton.transform.position;
+        Assert.InRange(handle.x, 0f, 1f);
+
+        Host.PointerDown(Camera.main.WorldToScreenPoint(handle));
+        Host.Run(0.6f);
+        Host.PointerUp();
+        Host.Run(1f);
+        GameObject juice = layer.m_drink.m_juice;
+        Assert.True(juice.activeSelf);
+        Assert.Equal("soda/juice/2.png", juice.GetComponent<DynamicAsset>().url);
+        float part = juice.transform.localPosition.y;
+        Assert.InRange(part, -2f, -0.5f);
+        Assert.False(pager.horizontal);
+        Assert.False(Btn("Btn_Next").activeSelf);
+
+        Host.PointerDown(Camera.main.WorldToScreenPoint(handle));
+        Host.Run(2f);
+        Host.PointerUp();
+        Assert.Equal(0f, juice.transform.localPosition.y, 3);
+        Click("Btn_Next");
+        Host.Run(1.1f);
+        Assert.Equal(1, GameDatas.Instance.m_flavorIndex);
+        Assert.True(m_after.activeSelf);
+        Assert.True(pager.horizontal);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void TheNewFlavourButtonHandsOverToMakeJuiceSceneAndTheReturnOpensThatFlavoursPage()
+    {
+        PageView pager;
+        FillCupLayer layer = FillCup(out pager);
+        Machine(pager, 4).OnNewButtonClick();
+        Assert.Equal(4, GameDatas.Instance.m_flavorIndex);
+        Assert.False(layer.gameObject.activeSelf);
+        Assert.False(pager.gameObject.activeSelf);
+        Assert.Same(layer.gameObject, GameDatas.Instance.m_preSceneObj);
+        Host.Step(2);
+        Assert.Equal("MakeJuiceScene", UnityEngine.SceneManagement.SceneManager.GetSceneAt(1).name);
+
+        GameDatas.Instance.m_preSceneObj.SetActive(true);
+        Host.Run(1.5f);
+        Assert.Equal(4, pager.currentPage);
+        Assert.Equal(-4 * 1920f, pager.content.localPosition.x, 1);
+        Assert.Empty(Host.Exceptions);
     }
 }
