@@ -155,6 +155,7 @@ public class AddCreamLayer : BaseLayer
                 else
                 {
                     obj = GameObject.Instantiate(Resources.Load("Prefab/Dec") as GameObject);
+                    obj.name = "DecParticle";
                     obj.transform.SetParent(transform);
                 }
                 obj.GetComponent<Particle2DSystem>().sortingLayerName = "UI";

@@ -247,4 +247,96 @@ public class SodaTests : GameTest
         Assert.Equal(-4 * 1920f, pager.content.localPosition.x, 1);
         Assert.Empty(Host.Exceptions);
     }
+
+    static GameObject Idle()
+    {
+        GameObject go = new GameObject("Idle");
+        go.SetActive(false);
+        return go;
+    }
+
+    /// <summary>The ice-cream step as layer 0 of nine (the next is layer 8): ten tubs in a column at the left, the spoon at (4,0).</summary>
+    AddCreamLayer AddCream()
+    {
+        Begin();
+        GameDatas.Instance.m_flavorIndex = 2;
+        AddCreamLayer layer = Layer<AddCreamLayer>();
+        layer.m_drink = MakeDrink(layer.transform);
+        GameObject view = Rect("creams", layer.transform, typeof(ScrollRect), typeof(UIEffect), typeof(IcecreamScrollView));
+        view.transform.position = new Vector3(-6, 3, 0);
+        view.transform.localScale = Vector3.one * 0.01f;
+        view.GetComponent<ScrollRect>().horizontal = false;
+        IcecreamScrollView tubs = layer.m_creamScrollview = view.GetComponent<IcecreamScrollView>();
+        tubs.m_content = Rect("content", view.transform);
+        tubs.m_decType = "icecream_box";
+        tubs.m_cellSize = new Vector2(150, 150);
+        tubs.m_autoLoadItem = true;
+        GameObject spoon = Sprite("spoon", new Vector3(4, 0, 0), layer.transform, true);
+        foreach (System.Type t in new[] { typeof(SpriteDrag), typeof(CollisionSpriteTool), typeof(UIEffect), typeof(BaseObject), typeof(SortLayerManager) }) spoon.AddComponent(t);
+        Art("ball", spoon.transform.position, spoon.transform, false, false);
+        new GameObject("Triggle").transform.SetParent(spoon.transform, false);
+        layer.m_spoon = spoon;
+        layer.m_prefab = new GameObject("FlavourScreen");
+        Scene(layer.gameObject, Idle(), Idle(), Idle(), Idle(), Idle(), Idle(), Idle());
+        Host.Run(1.2f);
+        return layer;
+    }
+
+    [Fact]
+    public void TheSpoonScoopsAFullTubAndDropsTheScoopOnTheDrinkThenNextJumpsToLayerEight()
+    {
+        AddCreamLayer layer = AddCream();
+        Drink drink = layer.m_drink;
+        Assert.Equal("soda/juice/3.png", drink.m_juice.GetComponent<DynamicAsset>().url);
+        Assert.Equal(4, drink.GetComponentsInChildren<CircleCollider2D>().Length);
+        GameObject spoon = layer.m_spoon;
+
+        Host.Drag(spoon.transform.position, layer.m_creamScrollview.GetBox(2).transform.position);
+        Host.Run(2.5f);
+        GameObject ball = spoon.transform.Find("ball").gameObject;
+        Assert.True(ball.activeSelf);
+        Assert.Equal("make_cream/cream/ball3.png", ball.GetComponent<DynamicAsset>().url);
+
+        Host.Drag(spoon.transform.position, drink.transform.position);
+        Host.Run(2.5f);
+        Assert.False(ball.activeSelf);
+        Assert.Equal("make_cream/cream/ball3.png", drink.m_top.transform.Find("cream0").GetComponent<DynamicAsset>().url);
+        SpriteRenderer melt = drink.m_top.transform.Find("cream").GetComponent<SpriteRenderer>();
+        Assert.Equal("make_cream/cream/thaw3.png", melt.GetComponent<DynamicAsset>().url);
+        Assert.Same(drink.m_cupMat, melt.material);
+
+        Click("Btn_Next");
+        Host.Run(2f);
+        Assert.True(m_after.activeSelf);
+        Assert.False(layer.gameObject.activeSelf);
+        Assert.Equal(new Vector3(0, -1, 0), drink.transform.position);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void AnEmptyTubHandsOverToTheFlavourScreenAndTheReturnMarksItWithOneParticle()
+    {
+        AddCreamLayer layer = AddCream();
+        IcecreamBox tub = layer.m_creamScrollview.GetBox(5).GetComponent<IcecreamBox>();
+        Assert.True(tub.Empty);
+        Host.Click(tub.m_boxGray);
+        Assert.Equal(5, GameDatas.Instance.m_creamIndex);
+        Assert.Equal(new[] { 4, 3, 7, 8 }, GameDatas.Instance.m_flavorsIndex);
+        Assert.False(layer.gameObject.activeSelf);
+        Assert.False(layer.m_drink.gameObject.activeSelf);
+        Assert.Same(layer.gameObject, GameDatas.Instance.m_preSceneObj);
+        Assert.NotNull(GameObject.Find("/FlavourScreen(Clone)"));
+
+        GameDatas.Instance.m_icecreamUnlock.Add(5);
+        for (int i = 0; i < 2; i++)
+        {
+            layer.gameObject.SetActive(false);
+            layer.gameObject.SetActive(true);
+            Host.Step();
+        }
+        Assert.False(tub.Empty);
+        Assert.True(tub.m_decoration.activeSelf);
+        Assert.Single(layer.GetComponentsInChildren<Particle2DSystem>());
+        Assert.Empty(Host.Exceptions);
+    }
 }
