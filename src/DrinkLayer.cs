@@ -84,6 +84,7 @@ public class DrinkLayer : BaseLayer
                 m_gameUI.GetComponent<GameUIManager>().ShowButton("Btn_Next", false);
                 m_gameUI.GetComponent<GameUIManager>().ShowButton("Btn_Back", false);
 
+                m_gameUI.GetComponent<GameUIManager>().GetButton("Btn_DrinkAgain").GetComponent<UIEffect>().OnDisAppearEnd -= EnableDrink;
                 m_gameUI.GetComponent<GameUIManager>().ShowButton("Btn_DrinkAgain", false);
                 m_recipy.SetActive(true);
                 m_recipy.GetComponent<UIEffect>().show();
@@ -105,13 +106,11 @@ public class DrinkLayer : BaseLayer
                 break;
             case "Btn_DrinkAgain":
                 // Sipping stays off until the drink-again button has finished disappearing. The
-                // handler is added on every click and never removed, so handlers pile up.
+                // handler is added once; Next removes it.
                 m_drink.drinkEnable = false;
                 m_gameUI.GetComponent<GameUIManager>().ShowButton("Btn_DrinkAgain", false);
-                m_gameUI.GetComponent<GameUIManager>().GetButton("Btn_DrinkAgain").GetComponent<UIEffect>().OnDisAppearEnd += () =>
-                    {
-                        m_drink.drinkEnable = true;
-                    };
+                m_gameUI.GetComponent<GameUIManager>().GetButton("Btn_DrinkAgain").GetComponent<UIEffect>().OnDisAppearEnd -= EnableDrink;
+                m_gameUI.GetComponent<GameUIManager>().GetButton("Btn_DrinkAgain").GetComponent<UIEffect>().OnDisAppearEnd += EnableDrink;
                 // Stops any sip in progress before the drink is refilled.
                 m_drink.StopDrink();
                 m_drink.DrinkAgain();
@@ -119,5 +118,10 @@ public class DrinkLayer : BaseLayer
             default:
                 break;
         }
+    }
+
+    private void EnableDrink()
+    {
+        m_drink.drinkEnable = true;
     }
 }

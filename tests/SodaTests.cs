@@ -21,9 +21,11 @@ public class SodaTests : GameTest
         return c;
     }
 
+    /// <summary>Camera, /GameLayer above /Canvas (the steps' OnEnd still reach the UI when the scene unloads) and the buttons.</summary>
     void Begin()
     {
         MainCamera();
+        new GameObject("GameLayer");
         m_ui = Ui("Btn_Next", "Btn_Back", "Btn_Reset", "Btn_DrinkAgain", "Btn_Home");
     }
 
@@ -337,6 +339,216 @@ public class SodaTests : GameTest
         Assert.False(tub.Empty);
         Assert.True(tub.m_decoration.activeSelf);
         Assert.Single(layer.GetComponentsInChildren<Particle2DSystem>());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    static Transform Picker<T>(string name, Transform parent, GameObject cell, string type) where T : MonoBehaviour
+    {
+        GameObject view = Rect(name, parent, typeof(ScrollRect), typeof(UIEffect), typeof(T));
+        GameObject content = Rect("content", view.transform, typeof(GridLayoutGroup));
+        T list = view.GetComponent<T>();
+        typeof(T).GetField("m_content").SetValue(list, content);
+        typeof(T).GetField("m_itemPrefab").SetValue(list, cell);
+        typeof(T).GetField("m_decType").SetValue(list, type);
+        typeof(T).GetField("m_autoLoad").SetValue(list, type != "");
+        return content.transform;
+    }
+
+    /// <summary>The decorate step: a type bar ("soda"), an item list and the drink's 2x3 shape at (0,-1).</summary>
+    SodaPage.DecorateLayer Decorate(out Transform types, out Transform items)
+    {
+        Begin();
+        SodaPage.DecorateLayer layer = Layer<SodaPage.DecorateLayer>();
+        GameObject cell = Rect("cell", null, typeof(ItemCell));
+        ItemCell c = cell.GetComponent<ItemCell>();
+        c.m_Bg = Rect("Bg", cell.transform, typeof(Image), typeof(DynamicAsset));
+        c.m_Btn = Rect("Btn", cell.transform, typeof(Image), typeof(DynamicAsset));
+        c.m_Bg_h = Rect("Bg_h", cell.transform, typeof(Image), typeof(DynamicAsset));
+        types = Picker<TypeScrollViewController>("types", layer.transform, cell, "soda");
+        items = Picker<ScrollViewController>("items", layer.transform, cell, "");
+        layer.m_typeScrollView = types.parent.gameObject;
+        layer.m_decorateionScrollView = items.parent.gameObject;
+        layer.m_banner = new GameObject("banner", typeof(UIEffect));
+        layer.m_drink = MakeDrink(layer.transform);
+        layer.m_foodShapCol = new GameObject("shapes");
+        Sprite("shape", new Vector3(0, -1, 0), layer.m_foodShapCol.transform).transform.localScale = new Vector3(2, 3, 1);
+        layer.m_decorations = new GameObject("decorations").transform;
+        layer.m_recipy = new GameObject("recipe");
+        Scene(layer.gameObject);
+        return layer;
+    }
+
+    void Pick(Transform types, string type, Transform items, string item)
+    {
+        Host.Click(types.Find(type).gameObject);
+        Host.Step();
+        Host.Click(items.Find(item).gameObject);
+    }
+
+    [Fact]
+    public void ChosenSprinklesAndCandyStickToTheDrinkMaskedByTheCupAndAMissFallsAway()
+    {
+        Transform types, items;
+        SodaPage.DecorateLayer layer = Decorate(out types, out items);
+        Pick(types, "1", items, "2");
+        Host.Tap(new Vector3(0, -1, 0));
+        SpriteRenderer sprinkle = layer.m_decorations.GetChild(0).GetComponent<SpriteRenderer>();
+        Assert.Equal("decoration/sprinkle/3.png", sprinkle.GetComponent<DynamicAsset>().url);
+        Assert.Equal(10, sprinkle.sortingOrder);
+        Assert.Same(layer.m_drink.m_cupMat, sprinkle.material);
+
+        Pick(types, "0", items, "0");
+        Host.Tap(new Vector3(0.5f, 0, 0));
+        Assert.Equal(2, layer.m_decorations.childCount);
+        SpriteRenderer candy = layer.m_decorations.GetChild(1).GetComponent<SpriteRenderer>();
+        Assert.Equal("decoration/candy/1.png", candy.GetComponent<DynamicAsset>().url);
+        Assert.Equal(12, candy.sortingOrder);
+        Assert.Equal(new Vector3(0.5f, 0, 0), candy.transform.position);
+
+        Host.Tap(new Vector3(5, 3, 0));
+        Assert.Equal(2, layer.m_decorations.childCount);
+        BakeUtil miss = layer.GetComponentsInChildren<BakeUtil>().Single(b => b.transform.parent == layer.transform);
+        Host.Run(2.1f);
+        Assert.True(miss == null);
+
+        Click("Btn_Reset");
+        Host.Step();
+        Assert.Equal(0, layer.m_decorations.childCount);
+        Click("Btn_Next");
+        Assert.False(types.parent.gameObject.activeSelf);
+        Assert.False(items.parent.gameObject.activeSelf);
+        Host.Run(1.6f);
+        Assert.True(m_after.activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    static GameObject Tool(string name, Vector3 pos, Transform parent, Transform target)
+    {
+        GameObject go = Art(name, pos, parent, true);
+        go.AddComponent<SpriteDrag>();
+        go.AddComponent<CollisionSpriteTool>().collidersContainer = target;
+        return go;
+    }
+
+    [Fact]
+    public void TheLidClosesTheCupAndADraggedStrawGoesIntoTheDrinkWhileTheTraysStrawReturns()
+    {
+        Begin();
+        AddStrawLayer layer = Layer<AddStrawLayer>();
+        Drink drink = layer.m_drink = MakeDrink(layer.transform);
+        layer.m_cap = Tool("cap", new Vector3(5, 2, 0), layer.transform, drink.transform);
+        layer.m_cap.AddComponent<UIEffect>();
+        layer.m_straws = new GameObject("straws");
+        layer.m_straws.transform.SetParent(layer.transform, false);
+        layer.m_straws.transform.position = new Vector3(5, -3, 0);
+        UIEffect tray = layer.m_straws.AddComponent<UIEffect>();
+        tray.autoShow = tray.showScreen = false;
+        tray.appearDirection = UIEffect.AppearDirection.down;
+        tray.appearOffset = 5;
+        for (int i = 0; i < 5; i++)
+        {
+            Tool("straw" + (i + 1), new Vector3(3.5f + i * 0.8f, -3, 0), layer.m_straws.transform, drink.transform).AddComponent<BaseObject>().tag = i;
+        }
+        Scene(layer.gameObject);
+        Host.Run(1.2f);
+        Assert.Equal(new Vector3(-1.23f, -0.92f, 0), drink.transform.position);
+        Assert.Equal(-8f, layer.m_straws.transform.position.y, 3);
+
+        Host.Drag(layer.m_cap.transform.position, drink.transform.position);
+        Assert.False(layer.m_cap.activeSelf);
+        Assert.True(drink.m_cup.m_lid.activeSelf);
+        Host.Run(1.2f);
+        Assert.Equal(-3f, layer.m_straws.transform.position.y, 3);
+
+        GameObject straw = layer.m_straws.transform.Find("straw3").gameObject;
+        Assert.Equal("soda/straw/3.png", straw.GetComponent<DynamicAsset>().url);
+        Host.Drag(straw.transform.position, drink.transform.position);
+        Assert.True(drink.m_straw.activeSelf);
+        Assert.Equal("soda/straw/3.png", drink.m_straw.GetComponent<DynamicAsset>().url);
+        Assert.Equal(2, GameDatas.Instance.m_strawIndex);
+        Host.Run(0.6f);
+        Assert.True(straw.activeSelf);
+        Assert.Equal(new Vector3(5.1f, -3, 0), straw.transform.position);
+
+        Click("Btn_Next");
+        Host.Run(1.1f);
+        Assert.True(m_after.activeSelf);
+        Assert.True(Btn("Btn_Back").activeSelf);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    /// <summary>The last step with a full drink (as the ice-cream step left it), straw 3, the tap hint and the recipe card off screen.</summary>
+    DrinkLayer DrinkStep(out RecipeLayer recipe)
+    {
+        Begin();
+        GameDatas.Instance.m_strawIndex = 2;
+        GameDatas.Instance.m_packageIndex = 4;
+        DrinkLayer layer = Layer<DrinkLayer>();
+        layer.m_drink = MakeDrink(layer.transform);
+        layer.m_drink.ShowJuice(0);
+        layer.m_tapEat = new GameObject("tap", typeof(UIEffect));
+        layer.m_tapEat.GetComponent<UIEffect>().autoShow = false;
+        layer.m_tapEat.transform.SetParent(layer.transform, false);
+        GameObject card = Rect("recipe", GameObject.Find("/Canvas").transform, typeof(UIEffect), typeof(RecipeLayer));
+        UIEffect show = card.GetComponent<UIEffect>();
+        show.autoShow = show.showScreen = false;
+        show.appearDirection = UIEffect.AppearDirection.Up;
+        show.appearOffset = 10;
+        recipe = card.GetComponent<RecipeLayer>();
+        recipe.m_btnNext = Rect("next", card.transform, typeof(Image));
+        recipe.m_btnPhoto = Rect("photo", card.transform, typeof(Image));
+        recipe.m_food = Rect("food", card.transform, typeof(Image));
+        recipe.m_foodFrame = Rect("frame", card.transform, typeof(Image), typeof(DynamicAsset));
+        recipe.m_mask = Rect("mask", card.transform);
+        recipe.m_photoMask = Rect("flash", card.transform, typeof(Image)).GetComponent<Image>();
+        recipe.m_contentName = new[] { "recipe_cake", "recipe_burger", "recipe_corndog", "recipe_pizza", "recipe_soda" };
+        layer.m_recipy = card;
+        return layer;
+    }
+
+    void Sip(Drink drink, float seconds)
+    {
+        Host.PointerDown(Camera.main.WorldToScreenPoint(drink.m_straw.transform.position));
+        Host.Run(seconds);
+        Host.PointerUp();
+        Host.Step();
+    }
+
+    [Fact]
+    public void SippingEmptiesTheDrinkDrinkAgainRefillsItAndNextShowsTheRecipeThenChooseScene()
+    {
+        RecipeLayer recipe;
+        DrinkLayer layer = DrinkStep(out recipe);
+        Drink drink = layer.m_drink;
+        Scene(layer.gameObject);
+        Host.Run(1.2f);
+        Assert.Equal("soda/straw/3.png", drink.m_straw.GetComponent<DynamicAsset>().url);
+        Assert.Equal("recipe/recipe_soda.png", recipe.m_foodFrame.GetComponent<DynamicAsset>().url);
+        Transform juice = drink.m_juice.transform;
+
+        Sip(drink, 1f);
+        float part = juice.localPosition.y;
+        Assert.InRange(part, -1.2f, -0.2f);
+        Host.Run(1f);
+        Assert.Equal(part, juice.localPosition.y);
+        Assert.False(layer.m_tapEat.activeSelf);
+        Assert.False(Btn("Btn_Next").activeSelf);
+
+        Sip(drink, 3f);
+        Assert.False(juice.gameObject.activeSelf);
+        Click("Btn_DrinkAgain");
+        Assert.True(juice.gameObject.activeSelf);
+        Assert.Equal(0f, juice.localPosition.y);
+        Click("Btn_Next");
+        Host.Run(1.5f);
+        Sip(drink, 0.5f);
+        Assert.Equal(0f, juice.localPosition.y);
+
+        Assert.True(recipe.m_btnNext.activeSelf);
+        Host.Click(recipe.m_btnNext);
+        Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 3));
+        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
+        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
         Assert.Empty(Host.Exceptions);
     }
 }

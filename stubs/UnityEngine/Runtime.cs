@@ -83,7 +83,10 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
+            // Objects made during the teardown (a singleton getter in an OnDisable or OnDestroy) go too.
+            GameObject[] left;
+            while ((left = s_objects.Where(go => !go.m_destroyed && go.transform.m_parent == null).ToArray()).Length > 0)
+                foreach (GameObject go in left) DestroyNow(go);
             s_objects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
             s_active = s_building = null;
