@@ -231,6 +231,22 @@ public class SodaTests : GameTest
     }
 
     [Fact]
+    public void APressThatTurnsIntoASwipePoursNothing()
+    {
+        PageView pager;
+        FillCupLayer layer = FillCup(out pager);
+        Host.PointerDown(Camera.main.WorldToScreenPoint(Machine(pager, 0).m_handleButton.transform.position));
+        Host.Step();
+        Host.UIDrag(pager.gameObject, new Vector2(1500, 500), new Vector2(1200, 500), 5);
+        Host.Run(1f);
+        Host.PointerUp();
+        Host.Step();
+        Assert.False(layer.m_drink.m_juice.activeSelf);
+        Assert.Equal(0f, pager.content.localPosition.x, 3);
+        Assert.True(pager.horizontal);
+    }
+
+    [Fact]
     public void TheNewFlavourButtonHandsOverToMakeJuiceSceneAndTheReturnOpensThatFlavoursPage()
     {
         PageView pager;
@@ -430,12 +446,11 @@ public class SodaTests : GameTest
         return go;
     }
 
-    [Fact]
-    public void TheLidClosesTheCupAndADraggedStrawGoesIntoTheDrinkWhileTheTraysStrawReturns()
+    /// <summary>The lid and straw step: the lid at (5,2), the tray of straws 1..5 below the screen until shown.</summary>
+    static AddStrawLayer StrawStep(Drink drink)
     {
-        Begin();
         AddStrawLayer layer = Layer<AddStrawLayer>();
-        Drink drink = layer.m_drink = MakeDrink(layer.transform);
+        layer.m_drink = drink;
         layer.m_cap = Tool("cap", new Vector3(5, 2, 0), layer.transform, drink.transform);
         layer.m_cap.AddComponent<UIEffect>();
         layer.m_straws = new GameObject("straws");
@@ -449,6 +464,15 @@ public class SodaTests : GameTest
         {
             Tool("straw" + (i + 1), new Vector3(3.5f + i * 0.8f, -3, 0), layer.m_straws.transform, drink.transform).AddComponent<BaseObject>().tag = i;
         }
+        return layer;
+    }
+
+    [Fact]
+    public void TheLidClosesTheCupAndADraggedStrawGoesIntoTheDrinkWhileTheTraysStrawReturns()
+    {
+        Begin();
+        Drink drink = MakeDrink(GameObject.Find("/GameLayer").transform);
+        AddStrawLayer layer = StrawStep(drink);
         Scene(layer.gameObject);
         Host.Run(1.2f);
         Assert.Equal(new Vector3(-1.23f, -0.92f, 0), drink.transform.position);
@@ -484,7 +508,7 @@ public class SodaTests : GameTest
         GameDatas.Instance.m_strawIndex = 2;
         GameDatas.Instance.m_packageIndex = 4;
         DrinkLayer layer = Layer<DrinkLayer>();
-        layer.m_drink = MakeDrink(layer.transform);
+        layer.m_drink = MakeDrink(GameObject.Find("/GameLayer").transform);
         layer.m_drink.ShowJuice(0);
         layer.m_tapEat = new GameObject("tap", typeof(UIEffect));
         layer.m_tapEat.GetComponent<UIEffect>().autoShow = false;
@@ -549,6 +573,33 @@ public class SodaTests : GameTest
         Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 3));
         Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
         Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void BackRefillsTheDrinkAndReturnsToTheStrawStepShowingTheChosenStraw()
+    {
+        RecipeLayer recipe;
+        DrinkLayer layer = DrinkStep(out recipe);
+        Drink drink = layer.m_drink;
+        AddStrawLayer straws = StrawStep(drink);
+        SlushyMakeSceneController c = Scene(Idle(), straws.gameObject, layer.gameObject);
+        c.FinishByStep(0);
+        Host.Run(1.2f);
+        Click("Btn_Next");
+        Host.Run(1.2f);
+        Assert.True(layer.gameObject.activeSelf);
+        Sip(drink, 1f);
+        Assert.True(drink.m_juice.transform.localPosition.y < -0.2f);
+
+        Click("Btn_Back");
+        Assert.Equal(0f, drink.m_juice.transform.localPosition.y);
+        Assert.False(layer.gameObject.activeSelf);
+        Assert.True(straws.gameObject.activeSelf);
+        Assert.Equal("soda/straw/3.png", drink.m_straw.GetComponent<DynamicAsset>().url);
+        Host.Run(0.6f);
+        Assert.True(Btn("Btn_Next").activeSelf);
+        Assert.Equal(new Vector3(-1.23f, -0.92f, 0), drink.transform.position);
         Assert.Empty(Host.Exceptions);
     }
 }
