@@ -74,14 +74,11 @@ public class CorndogOven : MonoBehaviour {
 	}
 
 	private List<GameObject> m_decList = new List<GameObject>();
-	/// <summary>
-	/// The list is not cleared here, so it keeps references to destroyed objects and grows across
-	/// calls.
-	/// </summary>
 	public void CleanDecoration(){
 		foreach(GameObject go in m_decList){
 			Destroy(go);
 		}
+		m_decList.Clear();
 	}
 		
 	public void AddDecoration(int index, string path, float scale=1, float dt = 0){

@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Captures a world rectangle at 100 pixels per unit. The picture is composed from the pixels of the visible
 /// SpriteRenderers under the capture roots (painters show their canvas through theirs), in sorting order, tinted by
-/// their colour; the rest is transparent.
+/// their colour and clipped by a SpriteMask2 above them that lists them; the rest is transparent.
 /// </summary>
 public class ScreenCaptureRect : MonoBehaviour
 {
@@ -81,6 +81,8 @@ public class ScreenCaptureRect : MonoBehaviour
             bool asReset = untouched && painter != null && painter.isInited;
             Color[] source = asReset ? painter.untouched : sprite.texture.GetPixels();
             int stride = sprite.texture.width;
+            SpriteMask2 mask = r.GetComponentInParent<SpriteMask2>();
+            bool clipped = mask != null && mask.maskRenderer.Contains(r);
             // Sprite pixel under the centre of capture pixel (i, j) is origin + i * dx + j * dy.
             Vector3 origin = ToSprite(r, new Vector3(left + 0.005f, bottom + 0.005f));
             Vector3 dx = ToSprite(r, new Vector3(left + 0.015f, bottom + 0.005f)) - origin;
@@ -91,6 +93,10 @@ public class ScreenCaptureRect : MonoBehaviour
                 {
                     Vector3 s = origin + dx * i + dy * j;
                     if (s.x < 0 || s.y < 0 || s.x >= sprite.rect.width || s.y >= sprite.rect.height)
+                    {
+                        continue;
+                    }
+                    if (clipped && !mask.Inside(new Vector3(left + 0.005f + i * 0.01f, bottom + 0.005f + j * 0.01f)))
                     {
                         continue;
                     }

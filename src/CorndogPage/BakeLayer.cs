@@ -110,9 +110,9 @@ namespace CorndogPage
             {
                 case "Btn_Next":
                     m_gameUI.ShowButton("Btn_Next", false);
-                    // Disabling the scroll view stops later taps from calling OnDecorationClick
+                    // Turning item clicks off stops later taps from calling OnDecorationClick
                     // and rewriting the sprinkles.
-                    m_decScrollView.GetComponent<ScrollViewController>().enabled = false;
+                    m_decScrollView.GetComponent<ScrollViewController>().SetItemClickedEnable(false);
                     m_decScrollView.GetComponent<UIEffect>().disAppear(true);
 
                     m_step = Step.eStepAddBatterUp;

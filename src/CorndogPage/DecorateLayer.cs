@@ -42,7 +42,7 @@ namespace CorndogPage
         public ScreenCaptureRect m_capture;
 
         DecorationUtil m_curUtil;
-        int m_curIndex;
+        int m_curIndex = -1;
         bool m_canTouchDec = false;
 
         int m_step = 0;
