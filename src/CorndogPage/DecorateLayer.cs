@@ -196,11 +196,10 @@ namespace CorndogPage
                     particle.GetComponent<Particle2DSystem>().sortingLayerName = "UI";
                     particle.GetComponent<Particle2DSystem>().Play();
                 }
-                if(m_curUtil.typeName == "sprinkle"){
+                if(m_curUtil.typeName == "corndog_sprinkle2"){
                     AudioManager.Instance.PlaySoundEffect(SoundConifgs.Sound_shake_sprinkles);
                 }else{
-                    // Anything that is not "sprinkle", including corndog_sprinkle2, is raised from
-                    // order 10 to 12.
+                    // Candy is raised from order 10 to 12, above the sprinkles.
                     tmpDec.GetComponent<SpriteRenderer>().sortingOrder = 12;
                     AudioManager.Instance.PlaySoundEffect(SoundConifgs.Sound_click_button);
                 }

@@ -83,7 +83,10 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray()) if (go.transform.m_parent == null) DestroyNow(go);
+            // Until none is left: an OnDisable/OnDestroy may make a singleton's object (TouchManager.Instance) meanwhile.
+            GameObject[] roots;
+            while ((roots = s_objects.Where(o => !o.m_destroyed && o.transform.m_parent == null).ToArray()).Length > 0)
+                foreach (GameObject go in roots) DestroyNow(go);
             s_objects.Clear(); s_behaviours.Clear(); s_pendingStart.Clear(); s_coroutines.Clear();
             s_invokes.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
             s_active = s_building = null;
