@@ -594,10 +594,10 @@ public class CorndogTests : GameTest
         Func<int> left = () => renders.Sum(r => Opaque(r));
         Assert.Equal(30000, left());
 
-        foreach (RenderTexturePainter render in renders)
-        {
-            Bite(render);
-        }
+        Bite(layer.m_foodRender);
+        Assert.False(Shown("Btn_Next"));
+        Bite(layer.m_dishRender);
+        Bite(layer.m_sauceRender);
         Assert.True(left() < 3000);
         Host.Run(0.5f);
         Assert.False(layer.m_tapEat.activeSelf);
