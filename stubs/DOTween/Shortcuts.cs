@@ -15,17 +15,25 @@ namespace DG.Tweening
             return new Tweener(t, d, () => { s = get(); e = end(s); }, k => set(options.Apply(Vector3.LerpUnclamped(s, e, k))));
         }
 
+        /// <summary>Tweens one axis (0 x, 1 y); the other axes keep whatever value they have meanwhile.</summary>
+        static Tweener Axis(Transform t, float d, Func<Vector3> get, Action<Vector3> set, int axis, float endValue, bool snapping = false)
+        {
+            float s = 0;
+            return new Tweener(t, d, () => s = get()[axis], k =>
+            {
+                Vector3 v = get();
+                v[axis] = s + (endValue - s) * k;
+                set(new VectorOptions { snapping = snapping }.Apply(v));
+            });
+        }
+
         public static Tweener DOMove(this Transform t, Vector3 endValue, float duration, bool snapping = false)
         {
             return Vector(t, duration, () => t.position, v => t.position = v, s => endValue, new VectorOptions { snapping = snapping });
         }
         public static Tweener DOMoveX(this Transform t, float endValue, float duration, bool snapping = false)
         {
-            return Vector(t, duration, () => t.position, v => t.position = v, s => new Vector3(endValue, s.y, s.z), new VectorOptions { snapping = snapping });
-        }
-        public static Tweener DOMoveY(this Transform t, float endValue, float duration, bool snapping = false)
-        {
-            return Vector(t, duration, () => t.position, v => t.position = v, s => new Vector3(s.x, endValue, s.z), new VectorOptions { snapping = snapping });
+            return Axis(t, duration, () => t.position, v => t.position = v, 0, endValue, snapping);
         }
         public static Tweener DOLocalMove(this Transform t, Vector3 endValue, float duration, bool snapping = false)
         {
@@ -33,11 +41,11 @@ namespace DG.Tweening
         }
         public static Tweener DOLocalMoveX(this Transform t, float endValue, float duration, bool snapping = false)
         {
-            return Vector(t, duration, () => t.localPosition, v => t.localPosition = v, s => new Vector3(endValue, s.y, s.z), new VectorOptions { snapping = snapping });
+            return Axis(t, duration, () => t.localPosition, v => t.localPosition = v, 0, endValue, snapping);
         }
         public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration, bool snapping = false)
         {
-            return Vector(t, duration, () => t.localPosition, v => t.localPosition = v, s => new Vector3(s.x, endValue, s.z), new VectorOptions { snapping = snapping });
+            return Axis(t, duration, () => t.localPosition, v => t.localPosition = v, 1, endValue, snapping);
         }
 
         public static Tweener DOScale(this Transform t, Vector3 endValue, float duration)
@@ -47,11 +55,11 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform t, float endValue, float duration) { return t.DOScale(Vector3.one * endValue, duration); }
         public static Tweener DOScaleX(this Transform t, float endValue, float duration)
         {
-            return Vector(t, duration, () => t.localScale, v => t.localScale = v, s => new Vector3(endValue, s.y, s.z), new VectorOptions());
+            return Axis(t, duration, () => t.localScale, v => t.localScale = v, 0, endValue);
         }
         public static Tweener DOScaleY(this Transform t, float endValue, float duration)
         {
-            return Vector(t, duration, () => t.localScale, v => t.localScale = v, s => new Vector3(s.x, endValue, s.z), new VectorOptions());
+            return Axis(t, duration, () => t.localScale, v => t.localScale = v, 1, endValue);
         }
 
         /// <summary>Fast takes the shortest way to each angle; the axis-add modes turn by the given angles, whole turns included.</summary>
