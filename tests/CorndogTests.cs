@@ -486,6 +486,7 @@ public class CorndogTests : GameTest
         Assert.False(layer.m_sauceBottles[0].activeSelf);
         Component types = layer.m_typeScrollView.GetComponent<TypeScrollViewController>();
         Component items = layer.m_decorateionScrollView.GetComponent<ScrollViewController>();
+        Assert.False(types.GetComponent<ScrollRect>().horizontal);
         Pick(types, 1);
         Pick(items, 2);
         Host.Tap(new Vector3(0.45f, 0.2f, 0));
