@@ -9,12 +9,6 @@ public class CakeTests : GameTest
 {
     GameObject m_next;
 
-    public CakeTests()
-    {
-        PourIngredient.isPouring = false;
-        CrackEgg.isCracking = false;
-    }
-
     static Vector2 Scr(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
     /// <summary>Presses at the first point, moves through the others (steps frames each), holds, releases.</summary>

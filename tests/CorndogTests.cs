@@ -16,12 +16,6 @@ public class CorndogTests : GameTest
     GameObject m_next;
     GameObject m_prefabs;
 
-    public CorndogTests()
-    {
-        PourIngredient.isPouring = false;
-        CrackEgg.isCracking = false;
-    }
-
     // Camera, the layer under test (inactive until Begin), the step after it, then the game UI: a scene change
     // disables the layers before the UI they unsubscribe from goes.
     T Scene<T>() where T : BaseLayer

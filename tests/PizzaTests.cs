@@ -9,11 +9,6 @@ public class PizzaTests : GameTest
 {
     GameObject m_next;
 
-    public PizzaTests()
-    {
-        PourIngredient.isPouring = false;
-    }
-
     // The scene around one step: camera, UI buttons, the layer and an empty step after it.
     T Scene<T>(int shape = 1) where T : BaseLayer
     {

@@ -7,7 +7,8 @@ using UnityEngine.UI;
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from an empty engine: no objects, no scenes, time at zero, empty PlayerPrefs. The helpers build
+/// Each test starts from an empty engine (no objects, no scenes, time at zero, empty PlayerPrefs) and clears the game's
+/// static state (captures, event listeners, pour and crack flags). The helpers build
 /// what a scene holds: the camera, /Canvas/GameUILayer with its buttons, /SceneController with the step layers and
 /// /GameLayer.
 /// </summary>
@@ -18,6 +19,8 @@ public abstract class GameTest : IDisposable
         Host.Reset();
         ScreenCaptureRect.ClearCaptures();
         Messenger.Cleanup();
+        PourIngredient.isPouring = false;
+        CrackEgg.isCracking = false;
     }
 
     public void Dispose()
