@@ -10,16 +10,14 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack, InOutBack }
-    public enum LoopType { Restart, Yoyo }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack, InOutBack }
+    public enum RotateMode { Fast, WorldAxisAdd, LocalAxisAdd }
 
     public abstract class Tween
     {
         internal object target, id;
         internal float duration, delay;
         internal int loops = 1;
-        internal LoopType loopType;
         internal Ease ease = Ease.Unset;
         internal TweenCallback onComplete;
         internal bool isPlaying = true, isComplete, isKilled, inSequence, started;
@@ -87,7 +85,6 @@ namespace DG.Tweening
                 float frac = local - loop * duration;
                 if (loops >= 0 && loop >= loops) { loop = loops - 1; frac = duration; }
                 t = frac / duration;
-                if (loopType == LoopType.Yoyo && loop % 2 == 1) t = 1 - t;
             }
             if (TargetDead) return;
             m_apply(EaseManager.Evaluate(ease, t));
@@ -162,7 +159,6 @@ namespace DG.Tweening
                 m_loop++;
             }
             float p = local - loop * m_end;
-            if (loopType == LoopType.Yoyo && loop % 2 == 1) p = m_end - p;
             RunTo(Math.Min(p, m_end));
         }
 
@@ -227,15 +223,6 @@ namespace DG.Tweening
             foreach (Tween t in found) t.isPlaying = false;
             return found.Length;
         }
-
-        public static int Play(object targetOrId)
-        {
-            Tween[] found = TweenManager.Find(targetOrId);
-            foreach (Tween t in found) t.isPlaying = true;
-            return found.Length;
-        }
-
-        public static void KillAll() { foreach (Tween t in TweenManager.Find(null)) TweenManager.Kill(t, false); }
     }
 
     /// <summary>Completion of a tween as a coroutine yield.</summary>
@@ -250,7 +237,6 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops == 0 ? 1 : loops; return t; }
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { t.loopType = loopType; return t.SetLoops(loops); }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
@@ -258,7 +244,6 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t) { return s.Append(t); }
         public static Sequence Join(this Sequence s, Tween t) { return s.Join(t); }
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s.Insert(atPosition, t); }
         public static Sequence AppendInterval(this Sequence s, float interval) { return s.AppendInterval(interval); }
         public static Sequence PrependInterval(this Sequence s, float interval) { return s.PrependInterval(interval); }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return s.InsertCallback(s.Duration, callback); }
@@ -268,11 +253,6 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween { t.isPlaying = true; return t; }
-        public static T Pause<T>(this T t) where T : Tween { t.isPlaying = false; return t; }
-        public static void Kill(this Tween t, bool complete = false) { TweenManager.Kill(t, complete); }
-        public static void Complete(this Tween t) { TweenManager.Kill(t, true); }
-        public static bool IsActive(this Tween t) { return !t.isKilled && !t.isComplete; }
-        public static bool IsPlaying(this Tween t) { return t.IsActive() && t.isPlaying; }
         public static YieldInstruction WaitForCompletion(this Tween t) { return new TweenYield(t); }
     }
 }

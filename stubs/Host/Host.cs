@@ -124,31 +124,28 @@ namespace StandIn
 
         // ---- uGUI: the event system's part for a press on a UI object ----
 
-        static PointerEventData Data(GameObject go)
+        static PointerEventData Data()
         {
-            return new PointerEventData(EventSystem.current) { position = Input.mousePosition, pointerPress = go };
+            return new PointerEventData(EventSystem.current) { position = Input.mousePosition };
         }
 
         /// <summary>A tap on a UI object: pointer down, up and click, as the event system sends them.</summary>
         public static void Click(GameObject ui)
         {
-            ExecuteEvents.ExecuteHierarchy(ui, Data(ui), ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.ExecuteHierarchy(ui, Data(ui), ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.ExecuteHierarchy(ui, Data(ui), ExecuteEvents.pointerClickHandler);
+            ExecuteEvents.ExecuteHierarchy(ui, Data(), ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(ui, Data(), ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(ui, Data(), ExecuteEvents.pointerClickHandler);
         }
 
-        public static void UIPointerDown(GameObject ui) { ExecuteEvents.ExecuteHierarchy(ui, Data(ui), ExecuteEvents.pointerDownHandler); }
-        public static void UIPointerUp(GameObject ui) { ExecuteEvents.ExecuteHierarchy(ui, Data(ui), ExecuteEvents.pointerUpHandler); }
+        public static void UIPointerDown(GameObject ui) { ExecuteEvents.ExecuteHierarchy(ui, Data(), ExecuteEvents.pointerDownHandler); }
 
         /// <summary>A uGUI drag of an object by a screen-space delta, in even steps a frame apart.</summary>
         public static void UIDrag(GameObject ui, Vector2 from, Vector2 to, int steps = 10)
         {
-            PointerEventData d = Data(ui);
-            d.position = d.pressPosition = from;
-            d.pointerDrag = ui;
+            PointerEventData d = Data();
+            d.position = from;
             ExecuteEvents.ExecuteHierarchy(ui, d, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(ui, d, ExecuteEvents.beginDragHandler);
-            d.dragging = true;
             for (int i = 1; i <= steps; i++)
             {
                 Vector2 p = Vector2.Lerp(from, to, (float)i / steps);
@@ -157,7 +154,6 @@ namespace StandIn
                 ExecuteEvents.ExecuteHierarchy(ui, d, ExecuteEvents.dragHandler);
                 Step();
             }
-            d.dragging = false;
             ExecuteEvents.ExecuteHierarchy(ui, d, ExecuteEvents.endDragHandler);
             ExecuteEvents.ExecuteHierarchy(ui, d, ExecuteEvents.pointerUpHandler);
         }

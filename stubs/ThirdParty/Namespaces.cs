@@ -16,7 +16,6 @@ namespace XLua
     public class LuaCallCSharpAttribute : System.Attribute { }
 }
 
-namespace Spine { public class SkeletonData { } }
 namespace Spine.Unity { public class SkeletonAnimation : MonoBehaviour { } }
 namespace TFActionSheet { public class ActionSheet : MonoBehaviour { } }
 namespace DEngine.UI { public class UIForm : MonoBehaviour { } }

@@ -1,6 +1,4 @@
 // Engine stand-in: UnityEngine.UI components with the fields the game sets (Image, Text, Slider, ScrollRect, Mask, GridLayoutGroup, CanvasScaler).
-using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -10,49 +8,30 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-        public virtual void SetNativeSize() { }
     }
 
-    public abstract class MaskableGraphic : Graphic
+    public class Image : Graphic
     {
-        public bool maskable = true;
-    }
-
-    public class Image : MaskableGraphic
-    {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
-        public Type type;
-        public float fillAmount = 1;
-        public bool preserveAspect;
 
         /// <summary>Sizes the rect to the sprite's pixel size.</summary>
-        public override void SetNativeSize()
+        public void SetNativeSize()
         {
             if (sprite != null) rectTransform.sizeDelta = sprite.rect.size;
         }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text = "";
         public int fontSize = 14;
     }
 
-    public class Selectable : UIBehaviour
+    public class Slider : UIBehaviour
     {
-        public bool interactable = true;
-    }
-
-    public class Slider : Selectable
-    {
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
         public float minValue = 0, maxValue = 1;
         public bool wholeNumbers;
-        public SliderEvent onValueChanged = new SliderEvent();
         [SerializeField] float m_Value;
 
         public float value
@@ -60,10 +39,7 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set
             {
-                float v = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue);
-                if (v == m_Value) return;
-                m_Value = v;
-                onValueChanged.Invoke(v);
+                m_Value = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue);
             }
         }
     }
@@ -74,8 +50,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content, viewport;
         [SerializeField] bool m_Horizontal = true, m_Vertical = true;
-        public bool inertia = true;
-        public Vector2 velocity;
 
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
@@ -90,15 +64,11 @@ namespace UnityEngine.UI
             content.anchoredPosition += d;
         }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public void StopMovement() { velocity = Vector2.zero; }
         public bool IsActive() { return isActiveAndEnabled; }
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Mask : UIBehaviour
-    {
-        public bool showMaskGraphic = true;
-    }
+    public class Mask : UIBehaviour { }
 
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
@@ -113,8 +83,5 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(Canvas))]
-    public class CanvasScaler : UIBehaviour
-    {
-        public Vector2 referenceResolution = new Vector2(800, 600);
-    }
+    public class CanvasScaler : UIBehaviour { }
 }

@@ -13,31 +13,19 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1;
-        public float pitch = 1;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
-        float m_start, m_end;
+        float m_end;
         bool m_playing;
 
         public bool isPlaying { get { return m_playing && (loop || Time.time < m_end); } }
-        public float time { get { return isPlaying ? Time.time - m_start : 0; } }
 
         public void Play() { PlayDelayed(0); }
         public void PlayDelayed(float delay)
         {
             m_playing = clip != null;
-            m_start = Time.time + delay;
-            m_end = m_start + (clip != null ? clip.length : 0);
-        }
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1)
-        {
-            if (oneShot == null) return;
-            m_playing = true;
-            m_end = System.Math.Max(isPlaying ? m_end : 0, Time.time + oneShot.length);
+            m_end = Time.time + delay + (clip != null ? clip.length : 0);
         }
         public void Stop() { m_playing = false; }
-        public void Pause() { m_playing = false; }
     }
 
     public sealed class AudioListener : Behaviour

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -20,7 +19,6 @@ namespace UnityEngine
         internal bool m_destroyed;
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
-        public int GetInstanceID() { return m_id; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
         public override bool Equals(object o) { Object other = o as Object; return (o == null || other != null) && this == other; }
         public override int GetHashCode() { return m_id; }
@@ -47,15 +45,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return Alive(o); }
 
-        public static Object Instantiate(Object original) { return Runtime.Instantiate(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Runtime.Instantiate(original, parent, false, null); }
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) { return Runtime.Instantiate(original, parent, worldPositionStays, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Runtime.Instantiate(original, null, true, new Pose(position, rotation)); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Runtime.Instantiate(original, parent, true, new Pose(position, rotation)); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Runtime.Instantiate(original, null, false, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Runtime.Instantiate(original, parent, false, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Runtime.Instantiate(original, parent, worldPositionStays, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Runtime.Instantiate(original, null, true, new Pose(position, rotation)); }
+        public static Object Instantiate(Object original) { return Runtime.Instantiate(original); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Runtime.Instantiate(original); }
 
         /// <summary>Takes effect at the end of the frame (or after t seconds).</summary>
         public static void Destroy(Object obj, float t = 0) { Runtime.DestroyLater(obj, t); }
@@ -74,12 +65,6 @@ namespace UnityEngine
             }
             return null;
         }
-    }
-
-    internal struct Pose
-    {
-        public Vector3 position; public Quaternion rotation;
-        public Pose(Vector3 p, Quaternion r) { position = p; rotation = r; }
     }
 
     public sealed class GameObject : Object
@@ -122,7 +107,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public Scene scene { get { return new Scene(m_transform.root.gameObject.m_scene); } }
 
         public string tag
         {
@@ -213,12 +197,6 @@ namespace UnityEngine
                 if (go.m_tag == tag && go.activeInHierarchy) return go;
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            Tags.Check(tag);
-            return Runtime.LiveObjects().Where(go => go.m_tag == tag && go.activeInHierarchy).ToArray();
-        }
     }
 
     /// <summary>The project's tag list: Unity's built-in tags and the project's "Canvas".</summary>
@@ -238,11 +216,7 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject.m_transform; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public bool CompareTag(string t) { return m_gameObject.CompareTag(t); }
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
@@ -282,15 +256,8 @@ namespace UnityEngine
             return Runtime.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
         }
         public void StopCoroutine(string methodName) { Runtime.StopCoroutines(this, c => c.m_name == methodName); }
-        public void StopCoroutine(IEnumerator routine) { Runtime.StopCoroutines(this, c => c.m_root == routine); }
-        public void StopCoroutine(Coroutine routine) { Runtime.StopCoroutines(this, c => c == routine); }
-        public void StopAllCoroutines() { Runtime.StopCoroutines(this, c => true); }
 
-        public void Invoke(string methodName, float time) { Runtime.Invoke(this, methodName, time, -1); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Runtime.Invoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Runtime.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Runtime.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return Runtime.IsInvoking(this, methodName); }
+        public void Invoke(string methodName, float time) { Runtime.Invoke(this, methodName, time); }
 
         public static void print(object message) { Debug.Log(message); }
     }
@@ -316,9 +283,7 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] m_bytes;
-        public TextAsset(string text) { m_bytes = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(m_bytes); } }
-        public byte[] bytes { get { return m_bytes; } }
     }
 }

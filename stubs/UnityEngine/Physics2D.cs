@@ -8,7 +8,6 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger;
 
         /// <summary>Does the world point lie inside this collider's shape?</summary>
         public bool OverlapPoint(Vector2 point)
@@ -51,9 +50,6 @@ namespace UnityEngine
     public sealed class PolygonCollider2D : Collider2D
     {
         public Vector2[] points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
-        public int pathCount { get { return 1; } }
-        public Vector2[] GetPath(int index) { return points; }
-        public void SetPath(int index, Vector2[] path) { points = path; }
         internal override bool Contains(Vector2 l)
         {
             Vector2 p = l - offset;
@@ -84,10 +80,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public static implicit operator bool(RaycastHit2D h) { return h.collider != null; }
     }
 
     public static class Physics2D
@@ -100,11 +93,6 @@ namespace UnityEngine
                 .Where(go => go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0)
                 .SelectMany(go => go.GetComponents<Collider2D>())
                 .Where(c => c.enabled);
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            return OverlapPointAll(point, layerMask).FirstOrDefault();
         }
 
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
@@ -124,16 +112,11 @@ namespace UnityEngine
                 {
                     Vector2 p = origin + dir * d;
                     if (!c.OverlapPoint(p)) continue;
-                    hits.Add(new RaycastHit2D { collider = c, point = p, distance = d });
+                    hits.Add(new RaycastHit2D { collider = c, distance = d });
                     break;
                 }
             }
             return hits.OrderBy(h => h.distance).ThenBy(h => h.collider.transform.position.z).ToArray();
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
         }
     }
 }

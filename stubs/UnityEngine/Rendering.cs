@@ -1,33 +1,26 @@
 // Engine stand-in: textures with real pixel buffers, sprites, materials, renderers, the orthographic camera and canvases. Nothing is drawn.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
-    public class Texture : Object
-    {
-        public virtual int width { get { return 0; } }
-        public virtual int height { get { return 0; } }
-    }
+    public class Texture : Object { }
 
     public class Texture2D : Texture
     {
         int m_width, m_height;
         Color[] m_pixels;
         internal bool m_readable = true;
-        public TextureFormat format;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            m_width = width; m_height = height; format = textureFormat;
+            m_width = width; m_height = height;
             m_pixels = new Color[width * height];
         }
 
@@ -40,9 +33,8 @@ namespace UnityEngine
             return t;
         }
 
-        public override int width { get { return m_width; } }
-        public override int height { get { return m_height; } }
-        public bool isReadable { get { return m_readable; } }
+        public int width { get { return m_width; } }
+        public int height { get { return m_height; } }
 
         void CheckReadable()
         {
@@ -57,36 +49,12 @@ namespace UnityEngine
         }
         public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * m_width), (int)(v * m_height)); }
         public Color[] GetPixels() { CheckReadable(); return (Color[])m_pixels.Clone(); }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            CheckReadable();
-            Color[] r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = m_pixels[(y + j) * m_width + x + i];
-            return r;
-        }
-        public Color32[] GetPixels32()
-        {
-            CheckReadable();
-            Color32[] r = new Color32[m_pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = m_pixels[i];
-            return r;
-        }
         public void SetPixel(int x, int y, Color c)
         {
             if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
             m_pixels[y * m_width + x] = c;
         }
         public void SetPixels(Color[] colors) { Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length)); }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < Math.Min(colors.Length, m_pixels.Length); i++) m_pixels[i] = colors[i];
-        }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) m_readable = false; }
 
         public void Resize(int width, int height)
@@ -121,16 +89,6 @@ namespace UnityEngine
             using (MemoryStream ms = new MemoryStream())
             {
                 img.Save(ms, new SixLabors.ImageSharp.Formats.Jpeg.JpegEncoder { Quality = quality });
-                return ms.ToArray();
-            }
-        }
-
-        public byte[] EncodeToPNG()
-        {
-            using (Image<Rgba32> img = ToImage())
-            using (MemoryStream ms = new MemoryStream())
-            {
-                img.Save(ms, new SixLabors.ImageSharp.Formats.Png.PngEncoder());
                 return ms.ToArray();
             }
         }
@@ -187,7 +145,6 @@ namespace UnityEngine
 
         public Texture2D texture { get { return m_texture; } }
         public Rect rect { get { return m_rect; } }
-        public Rect textureRect { get { return m_rect; } }
         /// <summary>In pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get { return m_pivot; } }
         public float pixelsPerUnit { get { return m_ppu; } }
@@ -209,7 +166,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, object> m_props = new Dictionary<string, object>();
         public Shader shader;
 
         public Material(Shader shader) { this.shader = shader; }
@@ -217,19 +173,8 @@ namespace UnityEngine
         {
             name = source.name;
             shader = source.shader;
-            m_props = new Dictionary<string, object>(source.m_props);
         }
         internal Material() { }
-
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public bool HasProperty(string n) { return m_props.ContainsKey(n); }
-        public void SetTexture(string n, Texture t) { m_props[n] = t; }
-        public Texture GetTexture(string n) { object v; return m_props.TryGetValue(n, out v) ? v as Texture : null; }
-        public void SetFloat(string n, float f) { m_props[n] = f; }
-        public float GetFloat(string n) { object v; return m_props.TryGetValue(n, out v) && v is float ? (float)v : 0; }
-        public void SetColor(string n, Color c) { m_props[n] = c; }
-        public Color GetColor(string n) { object v; return m_props.TryGetValue(n, out v) && v is Color ? (Color)v : Color.white; }
 
         internal override Object InternalClone() { return new Material(this); }
     }
@@ -250,7 +195,6 @@ namespace UnityEngine
         public int sortingOrder;
 
         public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
-        public bool isVisible { get { return m_enabled && gameObject.activeInHierarchy; } }
         public Material sharedMaterial { get { return m_material; } set { m_material = value; m_instanced = false; } }
         /// <summary>The first read makes this renderer's own copy of the shared material.</summary>
         public Material material
@@ -264,7 +208,6 @@ namespace UnityEngine
         }
         public string sortingLayerName { get { return m_sortingLayerName; } set { m_sortingLayerName = SortingLayers.Valid(value); } }
         public int sortingLayerID { get { return Array.IndexOf(SortingLayers.Names, m_sortingLayerName); } }
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         internal static Bounds WorldBounds(Transform t, Bounds local)
         {
@@ -282,7 +225,6 @@ namespace UnityEngine
         static Material s_default;
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
 
         public SpriteRenderer()
         {
@@ -290,10 +232,6 @@ namespace UnityEngine
             sharedMaterial = s_default;
         }
 
-        public override Bounds bounds
-        {
-            get { return sprite == null ? new Bounds(transform.position, Vector3.zero) : WorldBounds(transform, sprite.bounds); }
-        }
     }
 
     public struct LayerMask
@@ -303,17 +241,14 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
         public static int NameToLayer(string layerName) { return Array.IndexOf(s_names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < s_names.Length ? s_names[layer] : ""; }
     }
 
     /// <summary>Orthographic camera; screen points map onto Screen.width x Screen.height pixels.</summary>
     public sealed class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000;
+        public float nearClipPlane = 0.3f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
-        public float depth;
 
         public static Camera main
         {
@@ -346,31 +281,16 @@ namespace UnityEngine
             return new Vector3(c.x + (s.x / pixelWidth * 2 - 1) * orthographicSize * aspect,
                                c.y + (s.y / pixelHeight * 2 - 1) * orthographicSize, c.z + s.z);
         }
-
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            Vector3 s = WorldToScreenPoint(p);
-            return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 v) { return ScreenToWorldPoint(new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z)); }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode;
         public Camera worldCamera;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public bool overrideSorting;
-        public float scaleFactor = 1;
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha = 1;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }

@@ -103,9 +103,6 @@ namespace UnityEngine
         public string url { get; private set; }
         public bool isDone { get { return Time.frameCount >= m_doneFrame; } }
         public override bool keepWaiting { get { return !isDone; } }
-        public string error { get { return null; } }
-        public byte[] bytes { get { return File.Exists(m_path) ? File.ReadAllBytes(m_path) : new byte[0]; } }
-        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture
         {
             get

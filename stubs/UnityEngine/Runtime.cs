@@ -32,7 +32,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour m_owner;
         internal string m_name;
-        internal IEnumerator m_root;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_wait;
         internal int m_yieldFrame, m_yieldPass;
@@ -45,11 +44,7 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float realtimeSinceStartup { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time - Runtime.s_levelLoadTime; } }
         public static int frameCount { get; internal set; }
-        public static float timeScale = 1;
     }
 
     internal class SceneData
@@ -57,7 +52,6 @@ namespace UnityEngine
         public string name;
         public int buildIndex;
         public readonly List<GameObject> roots = new List<GameObject>();
-        public bool loaded = true;
     }
 
     internal static class Runtime
@@ -66,7 +60,6 @@ namespace UnityEngine
         internal static SceneData s_active, s_building;
         internal static SceneData s_dontDestroy;
         internal static int s_suspended;
-        internal static float s_levelLoadTime;
         internal static Action<float> s_tweenTick;
         internal static Action s_frameStart, s_frameEnd, s_reset;
 
@@ -79,7 +72,7 @@ namespace UnityEngine
         static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
         static int s_pass;
 
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float at, repeat; }
+        class InvokeEntry { public MonoBehaviour owner; public string method; public float at; }
 
         internal static void Reset()
         {
@@ -91,7 +84,7 @@ namespace UnityEngine
             s_active = s_building = null;
             s_dontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
             s_suspended = 0;
-            Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0; s_levelLoadTime = 0;
+            Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;
             if (s_reset != null) s_reset();
         }
 
@@ -159,8 +152,7 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
                 throw new ArgumentException("AddComponent asking for invalid type " + type.Name);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1 })
-                    if (r != null && go.GetComponent(r) == null) AddComponent(go, r);
+                if (go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0);
             if (type == typeof(Transform)) return go.transform;
             if (type == typeof(RectTransform)) { ToRect(go); return go.transform; }
             if (typeof(Renderer).IsAssignableFrom(type) && go.GetComponent<Renderer>() != null)
@@ -343,7 +335,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { m_owner = owner, m_name = name, m_root = routine };
+            Coroutine co = new Coroutine { m_owner = owner, m_name = name };
             co.m_stack.Push(routine);
             s_coroutines.Add(co);
             StepCoroutine(co);
@@ -419,17 +411,9 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void Invoke(MonoBehaviour owner, string method, float time)
         {
-            s_invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            s_invokes.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Any(e => e.owner == (object)owner && e.method == method);
+            s_invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time });
         }
 
         static void RunInvokes()
@@ -438,7 +422,7 @@ namespace UnityEngine
             {
                 if (e.owner.m_destroyed) { s_invokes.Remove(e); continue; }
                 if (Time.time < e.at - 1e-4f) continue;
-                if (e.repeat > 0) e.at += e.repeat; else s_invokes.Remove(e);
+                s_invokes.Remove(e);
                 MethodInfo m = FindMessage(e.owner.GetType(), e.method, null);
                 if (m == null) Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called.");
                 else Call(e.owner, m);
@@ -518,7 +502,7 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Pose? pose)
+        internal static Object Instantiate(Object original)
         {
             if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
@@ -542,12 +526,6 @@ namespace UnityEngine
                     clone.transform.m_localPosition = src.transform.position;
                     clone.transform.m_localRotation = src.transform.rotation;
                     clone.transform.m_localScale = src.transform.lossyScale;
-                }
-                if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
-                if (pose.HasValue)
-                {
-                    clone.transform.position = pose.Value.position;
-                    clone.transform.rotation = pose.Value.rotation;
                 }
             }
             finally { s_suspended--; }

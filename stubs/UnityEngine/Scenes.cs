@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool isDone { get { return m_done || (m_doneFrame >= 0 && Time.frameCount >= m_doneFrame); } }
         public float progress { get { return isDone ? 1 : m_progress; } }
         public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; } }
-        public int priority { get; set; }
         internal override bool keepWaiting { get { return !isDone; } }
 
         internal void Complete()
@@ -39,12 +38,7 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData d) { m_data = d; }
         public string name { get { return m_data != null ? m_data.name : null; } }
         public int buildIndex { get { return m_data != null ? m_data.buildIndex : -1; } }
-        public bool isLoaded { get { return m_data != null && m_data.loaded; } }
-        public bool IsValid() { return m_data != null; }
-        public int rootCount { get { return m_data != null ? m_data.roots.Count(o => !o.m_destroyed) : 0; } }
         public GameObject[] GetRootGameObjects() { return m_data.roots.Where(o => !o.m_destroyed).ToArray(); }
-        public static bool operator ==(Scene a, Scene b) { return a.m_data == b.m_data; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_data != b.m_data; }
         public override bool Equals(object o) { return o is Scene && ((Scene)o).m_data == m_data; }
         public override int GetHashCode() { return m_data != null ? m_data.GetHashCode() : 0; }
     }
@@ -69,13 +63,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount { get { return Runtime.s_scenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(Runtime.s_active); }
         public static Scene GetSceneAt(int index) { return new Scene(Runtime.s_scenes[index]); }
-        public static Scene GetSceneByName(string name) { return new Scene(Runtime.s_scenes.FirstOrDefault(s => s.name == name)); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.m_data == null || !scene.m_data.loaded) return false;
-            Runtime.s_active = scene.m_data;
-            return true;
-        }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { Load(sceneName, mode); }
 
@@ -116,7 +103,6 @@ namespace UnityEngine.SceneManagement
         static void Unload(SceneData s)
         {
             foreach (GameObject root in s.roots.ToArray()) Runtime.DestroyNow(root);
-            s.loaded = false;
             Runtime.s_scenes.Remove(s);
             if (sceneUnloaded != null) sceneUnloaded(new Scene(s));
         }
@@ -124,10 +110,7 @@ namespace UnityEngine.SceneManagement
         static void Load(string name, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
-            {
                 foreach (SceneData old in Runtime.s_scenes.ToArray()) Unload(old);
-                Runtime.s_levelLoadTime = Time.time;
-            }
             int index;
             if (!s_buildIndex.TryGetValue(name, out index)) s_buildIndex[name] = index = s_buildIndex.Count;
             SceneData s = new SceneData { name = name, buildIndex = index };
