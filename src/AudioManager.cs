@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -30,7 +29,6 @@ public class AudioManager : MonoBehaviour
 
     public float bgMusicVolume
     {
-        get { return m_bgVolume; }
         set
         {
             m_bgVolume = value;

@@ -118,7 +118,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Norm(ex * Mathf.Rad2Deg), Norm(ey * Mathf.Rad2Deg), Norm(ez * Mathf.Rad2Deg));
             }
-            set { this = Euler(value); }
         }
 
         static float Norm(float a)
@@ -203,12 +202,12 @@ namespace UnityEngine
     {
         Vector3 m_center, m_extents;
         public Bounds(Vector3 center, Vector3 size) { m_center = center; m_extents = size * 0.5f; }
-        public Vector3 center { get { return m_center; } set { m_center = value; } }
-        public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
+        public Vector3 center { get { return m_center; } }
+        public Vector3 extents { get { return m_extents; } }
         /// <summary>Setting size keeps the centre.</summary>
         public Vector3 size { get { return m_extents * 2; } set { m_extents = value * 0.5f; } }
         public Vector3 min { get { return m_center - m_extents; } set { SetMinMax(value, max); } }
-        public Vector3 max { get { return m_center + m_extents; } set { SetMinMax(min, value); } }
+        public Vector3 max { get { return m_center + m_extents; } }
         public void SetMinMax(Vector3 mn, Vector3 mx) { m_extents = (mx - mn) * 0.5f; m_center = mn + m_extents; }
         public void Encapsulate(Vector3 p) { SetMinMax(Min(min, p), Max(max, p)); }
         public bool Contains(Vector3 p)

@@ -95,12 +95,10 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             m_path = url.StartsWith("file://") ? url.Substring(7) : url;
             m_doneFrame = Time.frameCount + 1;
         }
 
-        public string url { get; private set; }
         public bool isDone { get { return Time.frameCount >= m_doneFrame; } }
         public override bool keepWaiting { get { return !isDone; } }
         public Texture2D texture

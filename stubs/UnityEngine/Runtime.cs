@@ -43,7 +43,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
     }
 
@@ -84,7 +83,7 @@ namespace UnityEngine
             s_active = s_building = null;
             s_dontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
             s_suspended = 0;
-            Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;
+            Time.time = 0; Time.frameCount = 0;
             if (s_reset != null) s_reset();
         }
 
@@ -294,7 +293,6 @@ namespace UnityEngine
         internal static void Frame(float dt)
         {
             Time.frameCount++;
-            Time.deltaTime = dt;
             Time.time += dt;
             if (s_frameStart != null) s_frameStart();
             SceneManagement.SceneManager.ProcessLoads();
