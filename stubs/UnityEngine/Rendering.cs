@@ -47,7 +47,16 @@ namespace UnityEngine
             x = Mathf.Clamp(x, 0, m_width - 1); y = Mathf.Clamp(y, 0, m_height - 1);
             return m_pixels[y * m_width + x];
         }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * m_width), (int)(v * m_height)); }
+        /// <summary>Blends the four pixels around (u, v), as the engine does; u and v are 0..1 across the texture, clamped at the edges.</summary>
+        public Color GetPixelBilinear(float u, float v)
+        {
+            float fx = u * m_width - 0.5f, fy = v * m_height - 0.5f;
+            int x = Mathf.FloorToInt(fx), y = Mathf.FloorToInt(fy);
+            float tx = fx - x, ty = fy - y;
+            Color bottom = GetPixel(x, y) * (1 - tx) + GetPixel(x + 1, y) * tx;
+            Color top = GetPixel(x, y + 1) * (1 - tx) + GetPixel(x + 1, y + 1) * tx;
+            return bottom * (1 - ty) + top * ty;
+        }
         public Color[] GetPixels() { CheckReadable(); return (Color[])m_pixels.Clone(); }
         public void SetPixel(int x, int y, Color c)
         {
