@@ -252,7 +252,7 @@ namespace UnityEngine
     public static class Random
     {
         internal static System.Random s_random = new System.Random(1);
-        /// <summary>Float range is inclusive of both ends.</summary>
+        /// <summary>Float range: from min up to, but not quite, max.</summary>
         public static float Range(float min, float max) { return min + (float)s_random.NextDouble() * (max - min); }
         /// <summary>Int range excludes max, and returns min when max &lt;= min.</summary>
         public static int Range(int min, int max) { return max <= min ? min : s_random.Next(min, max); }
