@@ -62,7 +62,7 @@ namespace DG.Tweening
             return Axis(t, duration, () => t.localScale, v => t.localScale = v, 1, endValue);
         }
 
-        /// <summary>Fast takes the shortest way to each angle; the axis-add modes turn by the given angles, whole turns included.</summary>
+        /// <summary>Fast takes the shortest way to each angle; LocalAxisAdd turns by the given angles, whole turns included.</summary>
         static Tweener Rotate(Transform t, Vector3 endValue, float duration, RotateMode mode, bool local)
         {
             Quaternion s = Quaternion.identity;
@@ -78,7 +78,6 @@ namespace DG.Tweening
             }, k =>
             {
                 if (mode == RotateMode.LocalAxisAdd) set(s * Quaternion.Euler(endValue * k));
-                else if (mode == RotateMode.WorldAxisAdd) set(Quaternion.Euler(endValue * k) * s);
                 else set(Quaternion.Euler(se + delta * k));
             });
         }

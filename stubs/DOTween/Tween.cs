@@ -10,8 +10,8 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InSine, OutSine, InOutSine, InQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack, InOutBack }
-    public enum RotateMode { Fast, WorldAxisAdd, LocalAxisAdd }
+    public enum Ease { Unset, Linear, OutSine, InBack, OutBack }
+    public enum RotateMode { Fast, LocalAxisAdd }
 
     public abstract class Tween
     {
@@ -310,22 +310,9 @@ namespace DG.Tweening.Core.Easing
             switch (ease)
             {
                 case Ease.Linear: return t;
-                case Ease.InSine: return 1 - (float)Math.Cos(t * Math.PI / 2);
                 case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
-                case Ease.InOutSine: return -0.5f * ((float)Math.Cos(Math.PI * t) - 1);
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t);
-                case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: return 1 - (1 - t) * (1 - t) * (1 - t);
-                case Ease.InOutCubic: return t < 0.5f ? 4 * t * t * t : 1 - 4 * (1 - t) * (1 - t) * (1 - t);
                 case Ease.InBack: return t * t * ((Overshoot + 1) * t - Overshoot);
                 case Ease.OutBack: { float u = t - 1; return u * u * ((Overshoot + 1) * u + Overshoot) + 1; }
-                case Ease.InOutBack:
-                    {
-                        float s = Overshoot * 1.525f;
-                        if (t < 0.5f) { float u = 2 * t; return 0.5f * u * u * ((s + 1) * u - s); }
-                        float v = 2 * t - 2; return 0.5f * (v * v * ((s + 1) * v + s) + 2);
-                    }
                 default: return 1 - (1 - t) * (1 - t);
             }
         }

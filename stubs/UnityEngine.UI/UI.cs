@@ -31,16 +31,12 @@ namespace UnityEngine.UI
     public class Slider : UIBehaviour
     {
         public float minValue = 0, maxValue = 1;
-        public bool wholeNumbers;
         [SerializeField] float m_Value;
 
         public float value
         {
             get { return m_Value; }
-            set
-            {
-                m_Value = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue);
-            }
+            set { m_Value = Mathf.Clamp(value, minValue, maxValue); }
         }
     }
 

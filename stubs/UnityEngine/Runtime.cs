@@ -60,7 +60,7 @@ namespace UnityEngine
         internal static SceneData s_dontDestroy;
         internal static int s_suspended;
         internal static Action<float> s_tweenTick;
-        internal static Action s_frameStart, s_frameEnd, s_reset;
+        internal static Action s_reset;
 
         static readonly List<GameObject> s_objects = new List<GameObject>();
         static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
@@ -294,7 +294,6 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.time += dt;
-            if (s_frameStart != null) s_frameStart();
             SceneManagement.SceneManager.ProcessLoads();
             RunStarts();
             foreach (MonoBehaviour mb in s_behaviours.ToArray())
@@ -306,7 +305,6 @@ namespace UnityEngine
                 if (mb.m_started && mb.m_onEnabled && !mb.m_destroyed) Send(mb, "LateUpdate");
             RunCoroutines(true);
             RunDestroyQueue();
-            if (s_frameEnd != null) s_frameEnd();
         }
 
         static void RunStarts()

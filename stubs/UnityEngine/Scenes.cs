@@ -13,18 +13,11 @@ namespace UnityEngine
         internal int m_doneFrame = -1;
         internal bool m_dataLoaded;
         bool m_allow = true;
-        public event Action<AsyncOperation> completed;
 
         public bool isDone { get { return m_done || (m_doneFrame >= 0 && Time.frameCount >= m_doneFrame); } }
         public float progress { get { return isDone ? 1 : m_progress; } }
         public bool allowSceneActivation { get { return m_allow; } set { m_allow = value; } }
         internal override bool keepWaiting { get { return !isDone; } }
-
-        internal void Complete()
-        {
-            m_done = true;
-            if (completed != null) completed(this);
-        }
     }
 }
 
@@ -46,7 +39,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         static readonly Dictionary<string, int> s_buildIndex = new Dictionary<string, int>();
         static readonly List<KeyValuePair<AsyncOperation, KeyValuePair<string, LoadSceneMode>>> s_pending =
@@ -57,7 +49,6 @@ namespace UnityEngine.SceneManagement
             s_buildIndex.Clear();
             s_pending.Clear();
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
 
         public static int sceneCount { get { return Runtime.s_scenes.Count; } }
@@ -96,7 +87,7 @@ namespace UnityEngine.SceneManagement
                 KeyValuePair<string, LoadSceneMode> req = s_pending[0].Value;
                 s_pending.RemoveAt(0);
                 Load(req.Key, req.Value);
-                op.Complete();
+                op.m_done = true;
             }
         }
 
@@ -104,7 +95,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (GameObject root in s.roots.ToArray()) Runtime.DestroyNow(root);
             Runtime.s_scenes.Remove(s);
-            if (sceneUnloaded != null) sceneUnloaded(new Scene(s));
         }
 
         static void Load(string name, LoadSceneMode mode)

@@ -107,8 +107,7 @@ namespace UnityEngine
         Vector2 AnchorOffset()
         {
             Rect pr = ParentRect();
-            Vector2 ref0 = new Vector2(pr.x + pr.width * (m_anchorMin.x + m_anchorMax.x) / 2, pr.y + pr.height * (m_anchorMin.y + m_anchorMax.y) / 2);
-            return ref0;
+            return new Vector2(pr.x + pr.width * (m_anchorMin.x + m_anchorMax.x) / 2, pr.y + pr.height * (m_anchorMin.y + m_anchorMax.y) / 2);
         }
         Rect ParentRect()
         {
