@@ -55,6 +55,8 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     public void PlaySoundEffect(string path, float delay = 0, float volume = 1)
     {
+        // Effects that have ended are gone; only the ones still to stop are kept.
+        m_effects.RemoveAll(s => s == null);
         AudioSource source = NewSource(path, Resources.Load<AudioClip>(path), volume, false);
         m_effects.Add(source);
         source.PlayDelayed(delay);
