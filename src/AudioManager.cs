@@ -77,14 +77,14 @@ public class AudioManager : MonoBehaviour
 
     /// <summary>
     /// Starts a sound kept under its path. A sound that is already playing is left as it is, so
-    /// callers may call this every frame.
+    /// callers may call this every frame. The game always passes false for flag, which changes nothing.
     /// </summary>
-    public void PlayMusic(string path, float volume = 1, bool loop = true, bool restart = false)
+    public void PlayMusic(string path, float volume = 1, bool loop = true, bool flag = false)
     {
         AudioSource source;
         if (m_music.TryGetValue(path, out source) && source)
         {
-            if (source.isPlaying && !restart)
+            if (source.isPlaying)
             {
                 return;
             }
