@@ -8,10 +8,25 @@ public static class Messenger
 {
     static readonly Dictionary<string, Delegate> m_events = new Dictionary<string, Delegate>();
 
-    public static void AddListener(string eventName, Action handler) { Add(eventName, handler); }
-    public static void AddListener<T>(string eventName, Action<T> handler) { Add(eventName, handler); }
-    public static void RemoveListener(string eventName, Action handler) { Remove(eventName, handler); }
-    public static void RemoveListener<T>(string eventName, Action<T> handler) { Remove(eventName, handler); }
+    public static void AddListener(string eventName, Action handler)
+    {
+        Add(eventName, handler);
+    }
+
+    public static void AddListener<T>(string eventName, Action<T> handler)
+    {
+        Add(eventName, handler);
+    }
+
+    public static void RemoveListener(string eventName, Action handler)
+    {
+        Remove(eventName, handler);
+    }
+
+    public static void RemoveListener<T>(string eventName, Action<T> handler)
+    {
+        Remove(eventName, handler);
+    }
 
     public static void DispatchEvent(string eventName)
     {

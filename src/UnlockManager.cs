@@ -108,10 +108,25 @@ public class UnlockManager
         Set(KEY_RATED, true);
     }
 
-    public void setDecorationUnlocked(bool unlocked) { Set(KEY_DECORATION, unlocked); }
-    public void setFoodUnlocked(bool unlocked) { Set(KEY_FOOD, unlocked); }
-    public void setAllUnlocked(bool unlocked) { Set(KEY_ALL, unlocked); }
-    public void setAdsUnlocked(bool unlocked) { Set(KEY_ADS, unlocked); }
+    public void setDecorationUnlocked(bool unlocked)
+    {
+        Set(KEY_DECORATION, unlocked);
+    }
+
+    public void setFoodUnlocked(bool unlocked)
+    {
+        Set(KEY_FOOD, unlocked);
+    }
+
+    public void setAllUnlocked(bool unlocked)
+    {
+        Set(KEY_ALL, unlocked);
+    }
+
+    public void setAdsUnlocked(bool unlocked)
+    {
+        Set(KEY_ADS, unlocked);
+    }
 
     static bool IsSet(string key)
     {
