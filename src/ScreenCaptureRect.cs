@@ -14,13 +14,13 @@ public class ScreenCaptureRect : MonoBehaviour
     public Vector3 m_rightBottom;
 
     // Captures kept by name until GameDatas.ClearCaptureDic.
-    static readonly Dictionary<string, Texture2D> s_captures = new Dictionary<string, Texture2D>();
+    static readonly Dictionary<string, Texture2D> m_captures = new Dictionary<string, Texture2D>();
 
     public Texture2D texture { get; private set; }
 
     public static void ClearCaptures()
     {
-        s_captures.Clear();
+        m_captures.Clear();
     }
 
     public void SetCaptureList(params Transform[] roots)
@@ -44,18 +44,18 @@ public class ScreenCaptureRect : MonoBehaviour
         texture = Compose(false);
         if (keep)
         {
-            s_captures[gameObject.name] = texture;
+            m_captures[gameObject.name] = texture;
         }
     }
 
     // Share of the food left (1 = whole) vs the capture under key, stored untouched first (eat layers pass their name).
     public float CaculateTransparentPercent(string key)
     {
-        if (!s_captures.ContainsKey(key))
+        if (!m_captures.ContainsKey(key))
         {
-            s_captures[key] = Compose(true);
+            m_captures[key] = Compose(true);
         }
-        float before = Opaque(s_captures[key]);
+        float before = Opaque(m_captures[key]);
         return before > 0 ? Opaque(Compose(false)) / before : 0;
     }
 

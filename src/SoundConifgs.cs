@@ -102,18 +102,18 @@ public static class SoundConifgs
     public const string Vo_which_sprinkles_favorite = "Voices/Vo_which_sprinkles_favorite";
     public const string Vo_yummy_pizza_lunch = "Voices/Vo_yummy_pizza_lunch";
 
-    static readonly string[] s_goodJob = { Vo_good, Vo_good_job, Vo_great, Vo_nice, Vo_well_done };
-    static readonly string[] s_greatChoice = { Vo_great_choice, Vo_good, Vo_nice };
+    static readonly string[] m_goodJob = { Vo_good, Vo_good_job, Vo_great, Vo_nice, Vo_well_done };
+    static readonly string[] m_greatChoice = { Vo_great_choice, Vo_good, Vo_nice };
 
     /// <summary>One praise voice, picked at random.</summary>
     public static string GoodJob()
     {
-        return s_goodJob[Random.Range(0, s_goodJob.Length)];
+        return m_goodJob[Random.Range(0, m_goodJob.Length)];
     }
 
     /// <summary>One voice praising the player's pick, at random.</summary>
     public static string GreateChoice()
     {
-        return s_greatChoice[Random.Range(0, s_greatChoice.Length)];
+        return m_greatChoice[Random.Range(0, m_greatChoice.Length)];
     }
 }
