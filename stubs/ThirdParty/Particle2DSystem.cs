@@ -12,11 +12,9 @@ public class Particle2DSystem : MonoBehaviour
 
     public ConfigValues configValues = new ConfigValues();
     public string sortingLayerName = "Default";
+    public int sortingOrder;
     public bool playOnAwake = true;
-    [SerializeField] int m_sortingOrder;
     public bool isPlaying { get; private set; }
-
-    public int sortingOrder { get { return m_sortingOrder; } set { m_sortingOrder = value; } }
 
     void OnEnable()
     {
