@@ -57,6 +57,6 @@ public static class Native2dScreenUtil
 
     public static float GetScreenWidth()
     {
-        return GetScreenMiddleRight().x - GetScreenMiddleLeft().x;
+        return UnityHelp.GetMainCameraSize().x;
     }
 }
