@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Loads sprites from StreamingAssets (through WWW, ready a frame later) or Resources and keeps them
-/// by url; a url already loaded calls back at once.
+/// Loads sprites from StreamingAssets (through WWW, ready a frame later) and keeps them by url; a
+/// url already loaded calls back at once.
 /// </summary>
 public class ResManager : MonoBehaviour
 {
@@ -16,20 +16,17 @@ public class ResManager : MonoBehaviour
 
     public enum AssetPath
     {
-        StreamingAssets,
-        Resources
+        StreamingAssets
     }
 
     public class Asset
     {
         public string url;
-        public AssetPath path;
         public Sprite sprite;
 
         public Asset(string url, AssetType type = AssetType.Sprite, AssetPath path = AssetPath.StreamingAssets, bool flag = false)
         {
             this.url = url;
-            this.path = path;
         }
     }
 
@@ -56,11 +53,6 @@ public class ResManager : MonoBehaviour
         if (m_cache.TryGetValue(asset.url, out sprite))
         {
             asset.sprite = sprite;
-            done(asset);
-        }
-        else if (asset.path == AssetPath.Resources)
-        {
-            asset.sprite = m_cache[asset.url] = Resources.Load<Sprite>(asset.url);
             done(asset);
         }
         else
