@@ -160,7 +160,7 @@ namespace UnityEngine
             return default(T);
         }
 
-        /// <summary>"/Name" searches root objects only; "A/B" is a path from a root; a plain name searches every active object.</summary>
+        /// <summary>"/Name" searches root objects only; "A/B" is a path below any object named A; a plain name searches every active object.</summary>
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
