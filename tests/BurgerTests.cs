@@ -264,6 +264,7 @@ public class BurgerTests : GameTest
         Assert.True(Reached(8));
         Assert.Same(layer.m_plate.transform, layer.m_meat.transform.parent);
         Assert.True(layer.m_meat.activeSelf);
+        Assert.Equal(Vector3.one * 0.5f, layer.m_meat.transform.localScale);
         Assert.Equal("burger/roast/3/4.png", layer.m_meat.GetComponent<DynamicAsset>().url);
         Assert.Empty(Host.Exceptions);
     }
@@ -630,6 +631,7 @@ public class BurgerTests : GameTest
         RecipeLayer recipe = layer.m_recipy.GetComponent<RecipeLayer>();
         Host.Run(1f);
         Assert.True(Host.RunUntil(() => recipe.m_btnNext.activeSelf, 5));
+        Assert.False(m_ui.GetButton("Btn_Back").activeSelf);
         Host.Tap(Vector3.zero);
         Assert.Equal(1f, Left(layer), 3);
         Host.Click(recipe.m_btnNext);

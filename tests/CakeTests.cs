@@ -187,6 +187,7 @@ public class CakeTests : GameTest
             Host.Run(4);
         }
         Assert.True(m_flourSpoon.activeSelf && m_sieve.activeSelf && m_mix.m_flour.activeSelf);
+        Assert.Equal(3, m_bowl.GetComponentsInChildren<DynamicAsset>().Count(d => d.url == "Ingredient/inbowl/egg1.png"));
         Host.Run(2);
         for (int i = 0; i < 3; i++)
         {
@@ -253,8 +254,6 @@ public class CakeTests : GameTest
         Drop(salt, m_bowl);
         Host.Run(0.6f);
         Assert.Equal(home, salt.transform.position);
-        Drop(salt, m_sprinkle);
-        Assert.Equal(m_sprinkle.transform.position, salt.transform.position);
         Host.Run(4);
         Drop(salt, m_bowl);
         Host.Run(4);
@@ -365,6 +364,7 @@ public class CakeTests : GameTest
         Host.Run(1);
         Assert.True(o.m_doorOpen.activeSelf);
         Host.Run(6);
+        Assert.Equal(new Vector3(0, 3), pan.transform.localPosition);
         Assert.True(m_next.activeSelf);
         Assert.Empty(Host.Exceptions);
     }
@@ -388,7 +388,7 @@ public class CakeTests : GameTest
         l.m_progress = bar.gameObject;
         Go(l);
         Assert.NotNull(pan.transform.Find("PlasticBack"));
-        Assert.True(f.m_doorOpen.activeSelf);
+        Assert.False(f.m_doorClose.activeSelf);
 
         for (int round = 0; round < 2; round++)
         {

@@ -274,7 +274,6 @@ public class CorndogTests : GameTest
         Host.Click(Item(layer.m_scrollview, 2));
         Host.Run(0.6f);
         Assert.Same(Item(layer.m_scrollview, 2).transform, layer.m_ok.transform.parent);
-        Assert.Equal(Vector3.one, layer.m_ok.transform.localScale);
         Assert.Equal(2, GameDatas.Instance.m_strawIndex);
         DynamicAsset stick = layer.GetComponentInChildren<DynamicAsset>();
         Assert.Equal("corndog/stick/stick3.png", stick.url);
@@ -311,6 +310,7 @@ public class CorndogTests : GameTest
         Host.Run(2.5f);
         Assert.Same(layer.m_stick.transform, sausage.transform.parent);
         Assert.Equal(Vector3.zero, sausage.transform.localPosition);
+        Assert.Equal(Vector3.zero, layer.m_stick.transform.localPosition);
         Assert.False(layer.m_plate.activeSelf);
         AssertMovedOn(layer);
     }

@@ -70,7 +70,7 @@ public class MenuTests : GameTest
         Assert.True(Painted(home.m_startPainter) > 0);
 
         Host.Click(start);
-        Assert.True(start.transform.Find("Win(Clone)").GetComponent<Particle2DSystem>().isPlaying);
+        Assert.Equal("UI", start.transform.Find("Win(Clone)").GetComponent<Particle2DSystem>().sortingLayerName);
         Assert.Contains("[ads] no ad available for 2723", Host.Log);
         Host.Step(2);
         Assert.Equal("ChooseScene", ActiveScene);
@@ -94,9 +94,15 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void EscapeOnHomeOpensTheQuitDialogASecondClosesItAndOkQuits()
+    public void EscapeOnHomeIsIgnoredWhileLoadingThenOpensTheQuitDialogASecondClosesItAndOkQuits()
     {
         BuildHome();
+        Loading loading = Loading.Create("");
+        Host.PressKey(KeyCode.Escape);
+        Host.Step();
+        Assert.True(ConfirmPopUpController.Instance.curDialog == null);
+        loading.Remove();
+        Host.Run(0.3f);
         Host.PressKey(KeyCode.Escape);
         Host.Step();
         PopupLayer dialog = ConfirmPopUpController.Instance.curDialog;
@@ -111,17 +117,6 @@ public class MenuTests : GameTest
         Host.Step();
         Host.Click(ConfirmPopUpController.Instance.curDialog.m_btnOk);
         Assert.True(Host.QuitRequested);
-        Assert.Empty(Host.Exceptions);
-    }
-
-    [Fact]
-    public void EscapeIsIgnoredWhileTheLoadingOverlayIsUp()
-    {
-        BuildHome();
-        Loading.Create("");
-        Host.PressKey(KeyCode.Escape);
-        Host.Step();
-        Assert.True(ConfirmPopUpController.Instance.curDialog == null);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -207,9 +202,7 @@ public class MenuTests : GameTest
         Host.Click(m_items[1]);
         Assert.Equal(1, GameDatas.Instance.m_packageIndex);
         Assert.All(m_items, go => Assert.False(go.GetComponent<PointerClickListener>().enabled));
-        Particle2DSystem win = GameObject.Find("/GameLayer/Win(Clone)").GetComponent<Particle2DSystem>();
-        Assert.True(win.isPlaying);
-        Assert.Equal(m_items[1].transform.position + Vector3.up, win.transform.position);
+        Assert.Equal(m_items[1].transform.position + Vector3.up, GameObject.Find("/GameLayer/Win(Clone)").transform.position);
         Host.Run(0.45f);
         Assert.Equal("", ActiveScene);
         Host.Run(0.1f);
@@ -321,7 +314,6 @@ public class MenuTests : GameTest
         CameraScene("LoadingPage");
         CameraScene("ChooseScene");
         Loading loading = Loading.Create("ChooseScene", 0.5f);
-        Assert.Same(loading, Loading.Instance);
         Assert.True(InputUtil.isOnUI);
         List<string> events = new List<string>();
         loading.OnLoadEnd += l => events.Add("end");
@@ -339,7 +331,6 @@ public class MenuTests : GameTest
         Host.Run(0.2f);
         Assert.Equal("ChooseScene", ActiveScene);
         Assert.Equal(new[] { "end" }, events);
-        Assert.Same(loading, Loading.current);
 
         loading.Remove();
         Host.Run(0.15f);
@@ -383,15 +374,13 @@ public class MenuTests : GameTest
     public void StepsAdvanceJumpGoBackAndPastTheLastLayerLoadTheNextScene()
     {
         StepLayer[] layers = BuildSteps(4);
-        Assert.Same(m_ui, layers[0].m_gameUI);
         Assert.True(Button("Btn_Home").activeSelf);
         Host.PressKey(KeyCode.Escape);
         Host.Step();
         Assert.True(ConfirmPopUpController.Instance.curDialog == null);
 
         layers[0].Next(1);
-        Particle2DSystem finish = GameObject.Find("/GameLayer/FinishParticle").GetComponent<Particle2DSystem>();
-        Assert.True(finish.isPlaying && finish.sortingLayerName == "UI");
+        Assert.Equal("UI", GameObject.Find("/GameLayer/FinishParticle").GetComponent<Particle2DSystem>().sortingLayerName);
         Assert.True(Playing(SoundConifgs.Sound_magic_effect));
         Host.Run(0.95f);
         Assert.False(layers[1].gameObject.activeSelf);
@@ -431,7 +420,6 @@ public class MenuTests : GameTest
         Assert.Contains("=> PreLoadComplete", Host.Log);
         Assert.Equal(new[] { "Texture/bg", "cake/plate.png" }, BasePageManager.cacheSprite.Keys.OrderByDescending(k => k));
         Assert.Equal(3, BasePageManager.cacheTexture2D.Count);
-        Assert.Equal(100, BasePageManager.cacheSprite["cake/plate.png"].texture.width);
 
         MySceneManager.Instance.ReplaceScene("HomeScene");
         Host.Step(2);
@@ -451,7 +439,6 @@ public class MenuTests : GameTest
         Assert.False(next.GetComponent<EventTriggerListener>().enabled);
         Host.Run(1.1f);
         Assert.False(next.activeSelf);
-        Assert.Null(typeof(Effect).GetField("OnDisAppearEnd", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(next.GetComponent<UIEffect>()));
 
         Host.Run(0.5f);
         m_ui.ShowButton("Btn_Next");

@@ -360,6 +360,7 @@ public class PizzaTests : GameTest
         Assert.Equal("pizza/ingredient/tortilla2.png", Url(Food(pan).GetChild(0)));
         Drop(l.m_oilBrush, l.m_oilPlate);
         Host.Run(1f);
+        Assert.Equal("pizza/tool/brush2.png", Url(l.m_oilBrush));
         Rub(l.m_oilBrush, on, 1, Square);
         Assert.True(l.m_oilRender.GetComponent<PaintCompleteChecker>().Progress >= 0.95f);
         Shown(l.m_sauceSpoon, 1);

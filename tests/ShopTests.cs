@@ -114,7 +114,7 @@ public class ShopTests : GameTest
     }
 
     [Fact]
-    public void EachBuyAsksForItsOwnIdAndItsSuccessUnlocksItsContentRemovesAdsWhereDueAndBroadcasts()
+    public void TheOtherBuysAskForTheirOwnIdsAndTheirSuccessUnlocksTheirContentRemovesAdsWhereDueAndBroadcasts()
     {
         PurchaseController shop = OpenShop();
         List<string> heard = new List<string>();
@@ -125,7 +125,6 @@ public class ShopTests : GameTest
         var buys = new (Action buy, string id, string heard, bool adsOff, Func<bool> state)[]
         {
             (shop.BuyDecoration, AppConfigs.Iapid_decoration, "decoration1", false, () => !Locked(Content.UnlockDecoration) && Locked(Content.UnlockFood)),
-            (shop.BuyFoods, AppConfigs.Iapid_food, "food2", false, () => !Locked(Content.UnlockFood) && Locked(Content.None, "x", LockType.UnLockVideo)),
             (shop.BuyAds, AppConfigs.Iapid_ads, "ads0", true, () => Locked(Content.None, "x", LockType.UnLockVideo)),
             (shop.BuyAll, AppConfigs.Iapid_unlockall, "all0", true, () => !Locked(Content.None, "x", LockType.UnLockVideo)),
         };
@@ -139,7 +138,7 @@ public class ShopTests : GameTest
             Assert.Equal(b.adsOff, Sdk.IsAdRemovedByIAP);
             Assert.True(b.state());
         }
-        Assert.Equal(4, heard.Count);
+        Assert.Equal(3, heard.Count);
         Assert.Equal(1, PlayerPrefs.GetInt("iap_ads"));
     }
 

@@ -104,6 +104,7 @@ public class SodaTests : GameTest
         UICup cup = layer.GetComponentInChildren<UICup>();
         Assert.Equal("soda/cup/3.png", cup.GetComponent<DynamicAsset>().url);
         Assert.True(cup.m_lid.activeSelf);
+        Assert.Equal(Vector3.one * 1.2f, cup.transform.localScale);
         Host.Run(0.6f);
         Assert.Equal(0f, cup.transform.position.x, 2);
 
@@ -563,6 +564,7 @@ public class SodaTests : GameTest
         Click("Btn_DrinkAgain");
         Assert.True(juice.gameObject.activeSelf);
         Assert.Equal(0f, juice.localPosition.y);
+        Host.Run(1f);
         Click("Btn_Next");
         Host.Run(1.5f);
         Sip(drink, 0.5f);
