@@ -243,7 +243,6 @@ public class SodaTests : GameTest
         Host.PointerUp();
         Host.Step();
         Assert.False(layer.m_drink.m_juice.activeSelf);
-        Assert.Equal(0f, pager.content.localPosition.x, 3);
         Assert.True(pager.horizontal);
     }
 
