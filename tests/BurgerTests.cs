@@ -634,10 +634,7 @@ public class BurgerTests : GameTest
         Assert.False(m_ui.GetButton("Btn_Back").activeSelf);
         Host.Tap(Vector3.zero);
         Assert.Equal(1f, Left(layer), 3);
-        Host.Click(recipe.m_btnNext);
-        Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 5));
-        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count", 0));
-        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+        LeaveThroughRecipeCard(recipe);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -605,11 +605,7 @@ public class CorndogTests : GameTest
         Click("Btn_Next");
         Host.Run(1.1f);
         RecipeLayer recipe = layer.m_recipy.GetComponent<RecipeLayer>();
-        Assert.True(recipe.m_btnNext.activeSelf);
-        Host.Click(recipe.m_btnNext);
-        Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 3));
-        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
-        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+        LeaveThroughRecipeCard(recipe);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -551,10 +551,6 @@ public class PizzaTests : GameTest
         Host.Run(1.2f);
         Assert.Empty(Host.Exceptions);
         // Leaving the scene, EatLayer.OnEnd may meet the UI layer already gone (unload order).
-        Host.Click(recipe.m_btnNext);
-        Host.Run(1.2f);
-        Assert.Equal("ChooseScene", ActiveScene);
-        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
-        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
+        LeaveThroughRecipeCard(recipe);
     }
 }

@@ -569,11 +569,7 @@ public class SodaTests : GameTest
         Sip(drink, 0.5f);
         Assert.Equal(0f, juice.localPosition.y);
 
-        Assert.True(recipe.m_btnNext.activeSelf);
-        Host.Click(recipe.m_btnNext);
-        Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 3));
-        Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
-        Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+        LeaveThroughRecipeCard(recipe);
         Assert.Empty(Host.Exceptions);
     }
 

@@ -90,6 +90,16 @@ public abstract class GameTest : IDisposable
         return go;
     }
 
+    /// <summary>The recipe card's Next ends a food: the level is counted and ChooseScene loads.</summary>
+    protected static void LeaveThroughRecipeCard(RecipeLayer recipe)
+    {
+        Xunit.Assert.True(recipe.m_btnNext.activeSelf);
+        Host.Click(recipe.m_btnNext);
+        Xunit.Assert.True(Host.RunUntil(() => ActiveScene == "ChooseScene", 5));
+        Xunit.Assert.Equal(1, PlayerPrefs.GetInt("lv_complete_count"));
+        Xunit.Assert.True(GameDatas.Instance.m_backMapWithCompleted);
+    }
+
     /// <summary>Runs the frames a scene needs to wake up (Start, then a first Update).</summary>
     protected static void Settle()
     {
