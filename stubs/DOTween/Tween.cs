@@ -244,6 +244,7 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t) { return s.Append(t); }
         public static Sequence Join(this Sequence s, Tween t) { return s.Join(t); }
+        public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s.Insert(atPosition, t); }
         public static Sequence AppendInterval(this Sequence s, float interval) { return s.AppendInterval(interval); }
         public static Sequence PrependInterval(this Sequence s, float interval) { return s.PrependInterval(interval); }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return s.InsertCallback(s.Duration, callback); }
