@@ -12,19 +12,23 @@ public class BurgerTests : GameTest
     GameObject[] m_steps;
     GameObject m_cell;
 
-    // BurgerMakeScene with its ten step slots; the layer under test is the current step.
+    // BurgerMakeScene, loaded, with its ten step slots; the layer under test is the current step.
     T Step<T>(int at, int flavor = 0) where T : BaseLayer
     {
-        T layer = Layer<T>();
-        MainCamera();
-        m_ui = Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back", "Btn_Home");
-        m_steps = new GameObject[10];
-        for (int i = 0; i < 10; i++)
+        T layer = null;
+        Host.LoadScene("BurgerMakeScene", () =>
         {
-            m_steps[i] = i == at ? layer.gameObject : Layer<Transform>("Step" + i).gameObject;
-        }
-        m_manager = Controller<BasePageManager>(m_steps);
-        m_manager.m_stepIndex = at;
+            layer = Layer<T>();
+            MainCamera();
+            m_ui = Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back", "Btn_Home");
+            m_steps = new GameObject[10];
+            for (int i = 0; i < 10; i++)
+            {
+                m_steps[i] = i == at ? layer.gameObject : Layer<Transform>("Step" + i).gameObject;
+            }
+            m_manager = Controller<BasePageManager>(m_steps);
+            m_manager.m_stepIndex = at;
+        });
         GameDatas.Instance.m_flavorIndex = flavor;
         return layer;
     }
@@ -592,7 +596,6 @@ public class BurgerTests : GameTest
         layer.m_tapEat = Obj("TapEat", new Vector3(3, 3, 0), layer, false, typeof(UIEffect));
         layer.m_capture = Capture(layer.m_foodRender);
         layer.m_recipy = Recipe();
-        m_ui.GetButton("Btn_Back").SetActive(true);
         return layer;
     }
 
@@ -642,6 +645,7 @@ public class BurgerTests : GameTest
     public void BackLeavesTheBitesAndReturnsToDecorating()
     {
         BurgerPage.EatLayer layer = Eat();
+        m_ui.GetButton("Btn_Back").SetActive(true);
         m_manager.m_stepIndex = 8;
         m_steps[8].SetActive(true);
         Settle();
@@ -665,13 +669,19 @@ public class BurgerTests : GameTest
     public void AFlavourSevenBunIsStackedFromTheRiceKindsOfBothMoulds()
     {
         GameDatas.Instance.m_flavorsIndex = new[] { 2, 0, 1, 1, 2, 0 };
-        Burger burger = Decorate(7).m_burger;
+        BurgerPage.DecorateLayer layer = Decorate(7);
+        Burger burger = layer.m_burger;
 
         Assert.Equal(new[] { "burger/make/finish/rice_down3.png", "burger/make/finish/rice_down1.png", "burger/make/finish/rice_down2.png" },
             Urls(burger.m_down.GetComponent<Container>().foodRoot));
         Assert.Equal(new[] { "burger/make/finish/rice_up2.png", "burger/make/finish/rice_up3.png", "burger/make/finish/rice_up1.png", "burger/make/ingredient/sesame0.png" },
             Urls(burger.m_up.GetComponent<Container>().foodRoot));
         Assert.Equal(0.2f, burger.m_down.transform.localPosition.y, 3);
+
+        // Next with no topping placed hides a Reset that was never shown.
+        DragTo(layer.m_meat, burger.transform.position);
+        Press("Btn_Next");
+        Assert.True(Reached(9));
         Assert.Empty(Host.Exceptions);
     }
 }

@@ -16,15 +16,19 @@ public class CorndogTests : GameTest
     GameObject m_next;
     GameObject m_prefabs;
 
-    // Camera, the layer under test (inactive until Begin), the step after it, then the game UI: a scene change
-    // disables the layers before the UI they unsubscribe from goes.
+    // CorndogMakeScene, loaded: camera, the layer under test (inactive until Begin), the step after it, then the game
+    // UI: a scene change disables the layers before the UI they unsubscribe from goes.
     T Scene<T>() where T : BaseLayer
     {
-        MainCamera();
-        T layer = Layer<T>();
-        m_next = Layer<BaseObject>("Next").gameObject;
-        m_ui = Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back");
-        Controller<BasePageManager>(layer.gameObject, m_next);
+        T layer = null;
+        Host.LoadScene("CorndogMakeScene", () =>
+        {
+            MainCamera();
+            layer = Layer<T>();
+            m_next = Layer<BaseObject>("Next").gameObject;
+            m_ui = Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back");
+            Controller<BasePageManager>(layer.gameObject, m_next);
+        });
         return layer;
     }
 

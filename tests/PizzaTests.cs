@@ -9,16 +9,21 @@ public class PizzaTests : GameTest
 {
     GameObject m_next;
 
-    // The scene around one step: camera, UI buttons, the layer and an empty step after it.
+    // PizzaMakeScene, loaded, around one step: camera, the layer, UI buttons (a scene change disables the layers before
+    // the UI they unsubscribe from goes) and an empty step after the layer.
     T Scene<T>(int shape = 1) where T : BaseLayer
     {
         GameDatas.Instance.m_shapeIndex = shape;
-        MainCamera();
-        Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back");
-        T layer = Layer<T>();
-        m_next = new GameObject("NextStep");
-        m_next.SetActive(false);
-        Controller<BasePageManager>(layer.gameObject, m_next);
+        T layer = null;
+        Host.LoadScene("PizzaMakeScene", () =>
+        {
+            MainCamera();
+            layer = Layer<T>();
+            Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back");
+            m_next = new GameObject("NextStep");
+            m_next.SetActive(false);
+            Controller<BasePageManager>(layer.gameObject, m_next);
+        });
         return layer;
     }
 
@@ -549,8 +554,7 @@ public class PizzaTests : GameTest
         Host.Run(0.6f);
         Host.Click(GameObject.Find("Btn_Next"));
         Host.Run(1.2f);
-        Assert.Empty(Host.Exceptions);
-        // Leaving the scene, EatLayer.OnEnd may meet the UI layer already gone (unload order).
         LeaveThroughRecipeCard(recipe);
+        Assert.Empty(Host.Exceptions);
     }
 }

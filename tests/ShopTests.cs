@@ -281,6 +281,7 @@ public class ShopTests : GameTest
         Host.Step();
         Assert.Equal(new[] { 3, 5, 7, 9 }, Locks(list));
         Assert.False(Locked(Content.None, "candy1", LockType.UnLockInterstitial));
+        Assert.Equal(2, Alerts.Count);
         Assert.True(Pick(list, 1));
         Assert.Empty(Host.Exceptions);
     }

@@ -21,12 +21,15 @@ public class SodaTests : GameTest
         return c;
     }
 
-    /// <summary>Camera, /GameLayer above /Canvas (the steps' OnEnd still reach the UI when the scene unloads) and the buttons.</summary>
+    /// <summary>SodaMakeScene, loaded: camera, /GameLayer above /Canvas (the steps' OnEnd still reach the UI when the scene unloads) and the buttons.</summary>
     void Begin()
     {
-        MainCamera();
-        new GameObject("GameLayer");
-        m_ui = Ui("Btn_Next", "Btn_Back", "Btn_Reset", "Btn_DrinkAgain", "Btn_Home");
+        Host.LoadScene("SodaMakeScene", () =>
+        {
+            MainCamera();
+            new GameObject("GameLayer");
+            m_ui = Ui("Btn_Next", "Btn_Back", "Btn_Reset", "Btn_DrinkAgain", "Btn_Home");
+        });
     }
 
     GameObject Btn(string name) { return m_ui.transform.Find(name).gameObject; }
@@ -40,10 +43,12 @@ public class SodaTests : GameTest
 
     static T With<T>(GameObject go) where T : Component { return go.GetComponent<T>() ?? go.AddComponent<T>(); }
 
+    /// <summary>The components come after the parent, so under an inactive layer they wait for it, as in a loaded scene.</summary>
     static GameObject Rect(string name, Transform parent = null, params System.Type[] types)
     {
-        GameObject go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(types).ToArray());
+        GameObject go = new GameObject(name, typeof(RectTransform));
         if (parent != null) go.transform.SetParent(parent, false);
+        foreach (System.Type t in types) go.AddComponent(t);
         return go;
     }
 

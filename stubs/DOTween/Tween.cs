@@ -1,4 +1,4 @@
-// DOTween replacement: tweens and sequences driven by the engine stand-in's simulated clock (autoplay, delays, loops, eases, ids, kill and pause).
+// DOTween replacement: tweens and sequences driven by the engine stand-in's simulated clock (autoplay, delays, loops, eases, ids, kill, pause and safe mode).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +42,7 @@ namespace DG.Tweening
             if (TargetDead) { TweenManager.Kill(this, false); return; }
             bool done = loops >= 0 && elapsed >= FullDuration - 1e-5f;
             Goto(done ? FullDuration : elapsed);
-            if (done) Finish();
+            if (done && !isKilled) Finish();
         }
 
         internal void Finish()
@@ -73,10 +73,10 @@ namespace DG.Tweening
             TweenManager.Add(this);
         }
 
+        /// <summary>As in DOTween's safe mode, a failing target, getter or setter kills the tween with a warning.</summary>
         internal override void Goto(float position)
         {
-            if (position < delay) return;
-            if (!m_startupDone) { m_startupDone = true; m_startup(); }
+            if (position < delay || isKilled) return;
             float local = position - delay;
             float t = 1;
             if (duration > 0)
@@ -87,7 +87,16 @@ namespace DG.Tweening
                 t = frac / duration;
             }
             if (TargetDead) return;
-            m_apply(EaseManager.Evaluate(ease, t));
+            try
+            {
+                if (!m_startupDone) { m_startupDone = true; m_startup(); }
+                m_apply(EaseManager.Evaluate(ease, t));
+            }
+            catch (Exception e)
+            {
+                UnityEngine.Debug.LogWarning("DOTween: a tween's target, getter or setter failed, so the tween was killed (" + e.Message + ")");
+                TweenManager.Kill(this, false);
+            }
         }
     }
 
@@ -191,6 +200,7 @@ namespace DG.Tweening
                 float span = Span(t);
                 t.started = true;
                 t.Goto(Math.Min(p - i.start, span));
+                if (t.isKilled) continue;
                 if (p - i.start >= span - 1e-5f)
                 {
                     i.done = true;
@@ -244,7 +254,6 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t) { return s.Append(t); }
         public static Sequence Join(this Sequence s, Tween t) { return s.Join(t); }
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s.Insert(atPosition, t); }
         public static Sequence AppendInterval(this Sequence s, float interval) { return s.AppendInterval(interval); }
         public static Sequence PrependInterval(this Sequence s, float interval) { return s.PrependInterval(interval); }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return s.InsertCallback(s.Duration, callback); }
@@ -285,7 +294,7 @@ namespace DG.Tweening.Core
             if (complete && !t.isComplete && t.loops >= 0)
             {
                 t.Goto(t.FullDuration);
-                t.Finish();
+                if (!t.isKilled) t.Finish();
             }
             t.isKilled = true;
             Remove(t);

@@ -292,6 +292,8 @@ namespace UnityEngine
 
         internal static void Frame(float dt)
         {
+            // What the host destroyed between frames goes first, as at the end of a frame: it gets no Start.
+            RunDestroyQueue();
             Time.frameCount++;
             Time.time += dt;
             SceneManagement.SceneManager.ProcessLoads();
