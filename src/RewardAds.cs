@@ -57,7 +57,7 @@ public class RewardAds : MonoBehaviour
 
     void OnAdsShowHander(AdType adType)
     {
-        // Music is muted here but no path in this class restores the volume.
+        // Music is muted while the ad plays; removeAdsView sets it back.
         AudioManager.Instance.bgMusicVolume = 0f;
     }
 
@@ -73,6 +73,7 @@ public class RewardAds : MonoBehaviour
 
     void removeAdsView()
     {
+        AudioManager.Instance.bgMusicVolume = m_volume;
         Destroy(this.gameObject);
     }
 }

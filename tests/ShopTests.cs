@@ -20,13 +20,18 @@ public class ShopTests : GameTest
         return UnlockManager.instance.Islocked(content, type, UnlockManager.UnLockTime.UnLockInTime, id);
     }
 
-    static PurchaseController OpenShop()
+    /// <summary>Taps the home screen's Btn_Shop (made on first use) and returns the window it opens.</summary>
+    static ShopLayer OpenShop()
     {
-        GameObject button = Ui("Btn_Shop").GetButton("Btn_Shop");
-        button.SetActive(true);
-        Settle();
+        GameObject button = GameObject.Find("Btn_Shop");
+        if (button == null)
+        {
+            button = Ui("Btn_Shop").GetButton("Btn_Shop");
+            button.SetActive(true);
+        }
+        Host.Run(0.6f);
         Host.Click(button);
-        return UnityEngine.Object.FindObjectOfType<PurchaseController>();
+        return UnityEngine.Object.FindObjectOfType<ShopLayer>();
     }
 
     static Transform Canvas()
@@ -89,13 +94,13 @@ public class ShopTests : GameTest
     }
 
     [Fact]
-    public void TheHomeShopButtonOpensTheShopWhereAnUnpaidBuyUnlocksNothingAndAPaidOneUnlocksTheFood()
+    public void TheHomeShopButtonOpensTheShopWhereAnUnpaidBuyUnlocksNothingAndAPaidOneUnlocksTheFoodAndCloses()
     {
         MainCamera();
-        PurchaseController shop = OpenShop();
+        ShopLayer shop = OpenShop();
         Assert.Same(Canvas(), shop.transform.parent);
 
-        shop.BuyFoods();
+        Host.Click(shop.m_btnFood);
         Assert.Contains("[store] purchase " + AppConfigs.Iapid_food, Host.Log);
         Assert.NotNull(Find<BlockLayer>());
         Host.Run(1.1f);
@@ -104,34 +109,37 @@ public class ShopTests : GameTest
         Assert.NotNull(Find<BlockLayer>());
         Host.Run(2);
         Assert.Null(Find<BlockLayer>());
+        Assert.Same(shop, Find<ShopLayer>());
 
+        Host.Click(shop.m_btnFood);
         Sdk.OnPurchaseSuccessEvent(AppConfigs.Iapid_food);
         Assert.False(Locked(Content.UnlockFood));
         Assert.True(Locked(Content.UnlockDecoration));
         Assert.Equal("Thank you for your purchase.", Alerts.Last());
         Assert.False(Sdk.IsAdRemovedByIAP);
+        Host.Step();
+        Assert.Null(Find<ShopLayer>());
         Assert.Empty(Host.Exceptions);
     }
 
     [Fact]
     public void TheOtherBuysAskForTheirOwnIdsAndTheirSuccessUnlocksTheirContentRemovesAdsWhereDueAndBroadcasts()
     {
-        PurchaseController shop = OpenShop();
         List<string> heard = new List<string>();
         foreach (string e in new[] { "decoration", "food", "all", "ads" })
         {
             Messenger.AddListener<int>("event_unlock_" + e, p => heard.Add(e + p));
         }
-        var buys = new (Action buy, string id, string heard, bool adsOff, Func<bool> state)[]
+        var buys = new (Func<ShopLayer, GameObject> button, string id, string heard, bool adsOff, Func<bool> state)[]
         {
-            (shop.BuyDecoration, AppConfigs.Iapid_decoration, "decoration1", false, () => !Locked(Content.UnlockDecoration) && Locked(Content.UnlockFood)),
-            (shop.BuyAds, AppConfigs.Iapid_ads, "ads0", true, () => Locked(Content.None, "x", LockType.UnLockVideo)),
-            (shop.BuyAll, AppConfigs.Iapid_unlockall, "all0", true, () => !Locked(Content.None, "x", LockType.UnLockVideo)),
+            (s => s.m_btnDecoration, AppConfigs.Iapid_decoration, "decoration1", false, () => !Locked(Content.UnlockDecoration) && Locked(Content.UnlockFood)),
+            (s => s.m_btnAds, AppConfigs.Iapid_ads, "ads0", true, () => Locked(Content.None, "x", LockType.UnLockVideo)),
+            (s => s.m_btnAll, AppConfigs.Iapid_unlockall, "all0", true, () => !Locked(Content.None, "x", LockType.UnLockVideo)),
         };
         foreach (var b in buys)
         {
             Sdk.IsAdRemovedByIAP = false;
-            b.buy();
+            Host.Click(b.button(OpenShop()));
             Assert.Equal("[store] purchase " + b.id, Host.Log.Last());
             Sdk.OnPurchaseSuccessEvent(b.id);
             Assert.Equal(b.heard, heard.Last());
@@ -145,8 +153,8 @@ public class ShopTests : GameTest
     [Fact]
     public void RestoreAndTheStoresFailuresAreReportedToThePlayer()
     {
-        PurchaseController shop = OpenShop();
-        shop.Restore();
+        ShopLayer shop = OpenShop();
+        Host.Click(shop.m_btnRestore);
         Assert.Contains("[store] restore", Host.Log);
         Host.Run(1.1f);
         Assert.Equal(new[] { "No purchase record has been found." }, Alerts);
@@ -162,7 +170,7 @@ public class ShopTests : GameTest
         Sdk.OnNoRestoreEvent();
         Sdk.OnProductsNotReadyEvent();
         Host.Reachability = NetworkReachability.NotReachable;
-        shop.BuyAll();
+        Host.Click(shop.m_btnAll);
         Host.Run(1.1f);
         string[] told = { "Your purchase was canceled", "We have detected a problem restoring", "Sorry, restore transaction failed",
             "Sorry! It looks like you haven't purchased", "Purchase not ready.", "Please connect to internet" };
@@ -174,9 +182,10 @@ public class ShopTests : GameTest
         Assert.True(Locked(Content.UnlockFood));
         Assert.False(Sdk.IsAdRemovedByIAP);
 
-        // A closed shop hears no more store answers.
-        UnityEngine.Object.Destroy(shop.gameObject);
+        // Close removes the window, and a closed shop hears no more store answers.
+        Host.Click(shop.m_btnClose);
         Host.Step();
+        Assert.Null(Find<ShopLayer>());
         Sdk.OnPurchaseSuccessEvent?.Invoke(AppConfigs.Iapid_unlockall);
         Assert.True(Locked(Content.UnlockFood));
     }
@@ -239,10 +248,16 @@ public class ShopTests : GameTest
         Assert.Null(Find<RewardAds>());
         Assert.Equal(new[] { 1, 3, 5, 7, 9 }, Locks(list));
 
+        // The music is muted while the ad shows and back when its view goes.
+        AudioManager.Instance.PlayBgMusic(SoundConifgs.Bgm_home, true);
+        AudioSource music = GameObject.Find("[AudioManager]/BgMusic").GetComponent<AudioSource>();
         Assert.False(Pick(list, 1));
+        Sdk.OnAdsShowHandler(AdType.AdTypeRewardedAds);
+        Assert.Equal(0f, music.volume);
         Sdk.OnAdsRewardHandler("candy", 1, false);
         Host.Step();
         Assert.Null(Find<RewardAds>());
+        Assert.Equal(1f, music.volume);
         Assert.Equal(new[] { 3, 5, 7, 9 }, Locks(list));
         Assert.False(Locked(Content.None, "candy1", LockType.UnLockVideo));
         Assert.True(Pick(list, 1));
@@ -344,20 +359,21 @@ public class ShopTests : GameTest
     public void ShopPurchasesUnlockTheMatchingLiveLockIcons()
     {
         MainCamera();
-        OpenShop();
         ScrollViewController decorations = List("candy", Content.UnlockDecoration);
         ScrollViewController food = List("fruit", Content.UnlockFood);
-        Settle();
+        OpenShop();
         Sdk.OnPurchaseSuccessEvent(AppConfigs.Iapid_food);
         Host.Step();
         Assert.Empty(Locks(food));
         Assert.True(Pick(food, 1));
         Assert.Equal(new[] { 1, 3, 5, 7, 9 }, Locks(decorations));
 
+        OpenShop();
         Sdk.OnPurchaseSuccessEvent(AppConfigs.Iapid_ads);
         Host.Step();
         Assert.Equal(new[] { 1, 3, 5, 7, 9 }, Locks(decorations));
 
+        OpenShop();
         Sdk.OnPurchaseSuccessEvent(AppConfigs.Iapid_unlockall);
         Host.Step();
         Assert.Empty(Locks(decorations));
