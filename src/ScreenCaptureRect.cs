@@ -38,10 +38,15 @@ public class ScreenCaptureRect : MonoBehaviour
         m_rightBottom = world;
     }
 
-    /// <summary>Takes the picture; keep also stores it under this object's name.</summary>
+    /// <summary>Takes the picture and shows it on this object's SpriteRenderer, if it has one; keep also stores it under this object's name.</summary>
     public void Capture(bool keep = false)
     {
         texture = Compose(false);
+        SpriteRenderer shown = GetComponent<SpriteRenderer>();
+        if (shown != null)
+        {
+            shown.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
+        }
         if (keep)
         {
             m_captures[gameObject.name] = texture;

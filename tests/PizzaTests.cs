@@ -9,20 +9,30 @@ public class PizzaTests : GameTest
 {
     GameObject m_next;
 
-    // PizzaMakeScene, loaded, around one step: camera, the layer, UI buttons (a scene change disables the layers before
-    // the UI they unsubscribe from goes) and an empty step after the layer.
-    T Scene<T>(int shape = 1) where T : BaseLayer
+    // PizzaMakeScene, loaded: camera, the step layers, UI buttons (a scene change disables the layers before the UI they
+    // unsubscribe from goes) and the controller.
+    static void Load(int shape, Func<GameObject[]> steps)
     {
         GameDatas.Instance.m_shapeIndex = shape;
-        T layer = null;
         Host.LoadScene("PizzaMakeScene", () =>
         {
             MainCamera();
-            layer = Layer<T>();
+            GameObject[] layers = steps();
             Ui("Btn_Next", "Btn_Reset", "Btn_EatAgain", "Btn_Back");
+            Controller<BasePageManager>(layers);
+        });
+    }
+
+    // The scene around one step: the layer and an empty step after it.
+    T Scene<T>(int shape = 1) where T : BaseLayer
+    {
+        T layer = null;
+        Load(shape, () =>
+        {
+            layer = Layer<T>();
             m_next = new GameObject("NextStep");
             m_next.SetActive(false);
-            Controller<BasePageManager>(layer.gameObject, m_next);
+            return new[] { layer.gameObject, m_next };
         });
         return layer;
     }
@@ -328,185 +338,102 @@ public class PizzaTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
-    // ---- 3. Toppings ----
+    // ---- 3 to 6. Toppings, bake, cut and eat: one pizza through the last four steps ----
 
     static readonly float[] Square = { -0.3f, -0.3f, 0.3f, -0.3f, 0.3f, 0.3f, -0.3f, 0.3f, -0.3f, -0.3f };
+    static readonly Vector3 On = new Vector3(0, -1);
 
-    [Fact]
-    public void ToppingsGoOnAPizzaPreparedWithOilSauceAndCheese()
+    PizzaPage.DecorateLayer m_decorate;
+    PizzaPage.BakeLayer m_bake;
+    SlicePizzaLayer m_cut;
+    PizzaPage.EatLayer m_eat;
+    RecipeLayer m_recipe;
+
+    // The scene hands the toppings' holder and the cheese on to the bake step, and the bake step's picture (a sprite
+    // with a ScreenCaptureRect) to the cut and eat steps as their decoration.
+    void Pizza()
     {
-        PizzaPage.DecorateLayer l = Scene<PizzaPage.DecorateLayer>();
+        Load(1, () => new[] { (m_decorate = Layer<PizzaPage.DecorateLayer>()).gameObject, (m_bake = Layer<PizzaPage.BakeLayer>()).gameObject,
+            (m_cut = Layer<SlicePizzaLayer>()).gameObject, (m_eat = Layer<PizzaPage.EatLayer>()).gameObject });
+        m_recipe = Recipe(GameObject.Find("/Canvas"));
+
+        PizzaPage.DecorateLayer l = m_decorate;
         TypeScrollViewController types = List<TypeScrollViewController>(l, "pizza");
         types.m_autoLoad = true;
         l.m_typeScrollView = types.gameObject;
-        ScrollViewController items = List<ScrollViewController>(l, "vegetable");
-        l.m_decorateionScrollView = items.gameObject;
+        l.m_decorateionScrollView = List<ScrollViewController>(l, "vegetable").gameObject;
         l.m_banner = Go("Banner", Vector3.zero, l, false, typeof(UIEffect));
-        Vector3 on = new Vector3(0, -1);
-        GameObject pan = l.m_pan = Go("Pan", on, l, true);
-        Box(pan);
+        Box(l.m_pan = Go("Pan", On, l, true));
         Type[] painter = { typeof(RenderTexturePainter), typeof(PaintCompleteChecker) };
-        l.m_oilRender = Go("Oil", on, l, false, painter).GetComponent<RenderTexturePainter>();
-        l.m_sauceRender = Go("Sauce", on, l, false, painter).GetComponent<RenderTexturePainter>();
-        l.m_cheeseSlices = Go("CheeseSlices", on, l, false, typeof(SpriteMask2));
+        l.m_oilRender = Go("Oil", On, l, false, painter).GetComponent<RenderTexturePainter>();
+        l.m_sauceRender = Go("Sauce", On, l, false, painter).GetComponent<RenderTexturePainter>();
+        l.m_cheeseSlices = Go("CheeseSlices", On, l, false, typeof(SpriteMask2));
         l.checkData = Enumerable.Repeat(Check(0.2f, 0.5f, 0.8f), 4).ToArray();
-        l.m_shapeCol = Enumerable.Range(0, 4).Select(i => Go("Shape" + i, on, l, true)).ToArray();
-        Transform decorations = l.m_decorations = Child(l, "Decorations").transform;
+        l.m_shapeCol = Enumerable.Range(0, 4).Select(i => Go("Shape" + i, On, l, true)).ToArray();
+        l.m_decorations = Child(l, "Decorations").transform;
+        l.m_decorations.position = On;
         Type[] tool = { typeof(UIEffect), typeof(SortLayerManager) };
         l.m_oilPlate = Go("OilPlate", new Vector3(-5, 2), l, true, typeof(UIEffect));
         l.m_oilBrush = Tipped(Tool("Brush", new Vector3(-3, 2), l, 0, l.m_oilPlate, tool));
         l.m_saucePlate = Go("SaucePlate", new Vector3(5, 2), l, true, typeof(UIEffect));
         l.m_sauceSpoon = Tipped(Tool("Spoon", new Vector3(3, 2), l, 0, l.m_saucePlate, tool));
-        l.m_grater = Tipped(Tool("Grater", new Vector3(-5, -3), l, 0, pan, tool));
+        l.m_grater = Tipped(Tool("Grater", new Vector3(-5, -3), l, 0, l.m_pan, tool));
         l.m_cheesePlate = Go("CheesePlate", new Vector3(5, -3), l, false, typeof(UIEffect));
-        l.m_cheese = Tipped(Tool("Cheese", new Vector3(3, -3), l, 0, pan, tool));
-        Open(l, types.gameObject, items.gameObject, l.m_banner, decorations.gameObject, l.m_saucePlate, l.m_sauceSpoon, l.m_grater, l.m_cheesePlate, l.m_cheese);
-        Host.Run(1.1f);
-        Assert.Equal("pizza/ingredient/tortilla2.png", Url(Food(pan).GetChild(0)));
-        Drop(l.m_oilBrush, l.m_oilPlate);
-        Host.Run(1f);
-        Assert.Equal("pizza/tool/brush2.png", Url(l.m_oilBrush));
-        Rub(l.m_oilBrush, on, 1, Square);
-        Assert.True(l.m_oilRender.GetComponent<PaintCompleteChecker>().Progress >= 0.95f);
-        Shown(l.m_sauceSpoon, 1);
-        Drop(l.m_sauceSpoon, l.m_saucePlate);
-        Host.Run(1f);
-        Rub(l.m_sauceSpoon, on, 1, Square);
-        Shown(l.m_grater, 1);
-        Drop(l.m_grater, pan);
-        Shown(l.m_cheese, 1);
-        Rub(l.m_cheese, on, 260);
-        Assert.Equal(125, l.m_cheeseSlices.GetComponent<SpriteMask2>().maskRenderer.Count);
-        Assert.True(Host.RunUntil(() => types.m_content.transform.childCount == 3, 2));
+        l.m_cheese = Tipped(Tool("Cheese", new Vector3(3, -3), l, 0, l.m_pan, tool));
+        foreach (GameObject go in new[] { types.gameObject, l.m_decorateionScrollView, l.m_banner, l.m_decorations.gameObject, l.m_saucePlate, l.m_sauceSpoon, l.m_grater, l.m_cheesePlate, l.m_cheese })
+        {
+            go.SetActive(false);
+        }
 
-        // A tap before a topping is chosen places nothing.
-        Host.Tap(on);
-        Assert.Equal(0, decorations.childCount);
-        Host.Click(types.m_content.transform.GetChild(0).gameObject);
-        Host.Click(items.ItemsList[2]);
-        Host.Tap(on);
-        Host.Tap(new Vector3(6, 0));
-        BakeUtil topping = decorations.Cast<Transform>().Single().GetComponent<BakeUtil>();
-        Assert.Equal("pizza/bake/before/vegetable/3.png", Url(topping));
-        Assert.Equal("pizza/bake/after/vegetable/3.png", topping.m_pathPre + topping.m_backedName);
-        GameObject falling = l.GetComponentsInChildren<BakeUtil>().Single(b => b.transform.parent == l.transform).gameObject;
-        Host.Run(2.1f);
-        Assert.True(falling == null);
+        PizzaPage.BakeLayer b = m_bake;
+        b.m_bg = Go("Oven", new Vector3(3, 1), b, true);
+        Tipped(b.m_tool = Tool("Peel", new Vector3(-6, -2), b, 0, b.m_bg)).GetComponent<SpriteDrag>().triggerPos.localPosition = new Vector3(1, 0);
+        Box(b.m_pan = Child(b.m_tool.GetComponent<SpriteDrag>().triggerPos, "Pan"));
+        b.m_cheese = l.m_cheeseSlices;
+        b.m_decoration = l.m_decorations.gameObject;
+        b.m_light = Go("Light", new Vector3(3, 1), b, false);
+        b.m_progress = Bar(b);
+        b.m_capture = Child(b, "Picture", typeof(SpriteRenderer), typeof(ScreenCaptureRect)).GetComponent<ScreenCaptureRect>();
 
-        Host.Click(GameObject.Find("Btn_Reset"));
-        Host.Step();
-        Assert.Equal(0, decorations.childCount);
-        Host.Tap(on);
-        Host.Run(0.6f);
-        Host.Click(GameObject.Find("Btn_Next"));
-        Host.Run(1.6f);
-        Assert.True(m_next.activeSelf);
-        Assert.Equal(1, decorations.childCount);
-        Assert.Empty(Host.Exceptions);
+        SlicePizzaLayer c = m_cut;
+        c.m_decoration = m_eat.m_decoration = b.m_capture.gameObject;
+        c.m_pizza = Go("Pizza", Vector3.zero, c, true, typeof(UIEffect));
+        c.m_pizza.GetComponent<BoxCollider2D>().size = new Vector2(4, 3.8f);
+        Child(c.m_pizza, "Pieces");
+        for (int i = 0; i < 3; i++)
+        {
+            Go("Line" + i, Vector3.zero, c.m_pizza, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker));
+        }
+        c.m_pizzaCenter = Child(c.m_pizza, "Center").transform;
+        c.m_knife = Tool("Knife", new Vector3(3, 3), c, 0, c.m_pizza, typeof(UIEffect), typeof(SortLayerManager));
+        c.m_knife.GetComponent<SpriteDrag>().triggerPos = Child(c.m_knife, "Triggle1").transform;
+        Child(c.m_knife, "Triggle2");
+        Child(c.m_knife, "Triggle3");
+        c.checkData = Enumerable.Repeat(Check(0.5f), 12).ToArray();
+        c.m_recipy = m_recipe.gameObject;
+
+        m_eat.m_pizza = Child(m_eat, "Pizza");
+        m_eat.m_tapEat = Go("TapEat", new Vector3(0, 3), m_eat, false, typeof(UIEffect));
+        m_eat.m_recipy = m_recipe.gameObject;
     }
 
-    // ---- 4. Bake ----
-
-    [Fact]
-    public void ThePeelBakesThePizzaInTheOvenAndBringsItOutForItsPicture()
+    // The bake step's picture of one topping on the pizza: the topping opaque in the middle, the strip below it clear.
+    static void AssertToppingSeen(Texture2D picture)
     {
-        PizzaPage.BakeLayer l = Scene<PizzaPage.BakeLayer>();
-        l.m_bg = Go("Oven", new Vector3(3, 1), l, true);
-        Transform tip = Tipped(l.m_tool = Tool("Peel", new Vector3(-6, -2), l, 0, l.m_bg)).GetComponent<SpriteDrag>().triggerPos;
-        tip.localPosition = new Vector3(1, 0);
-        l.m_pan = Child(tip, "Pan");
-        Box(l.m_pan);
-        l.m_cheese = Go("Cheese", Vector3.zero, l, false);
-        Go("Piece", Vector3.zero, l.m_cheese, false);
-        l.m_decoration = Child(l, "Decoration");
-        BakeUtil topping = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/BakeUtil"))).GetComponent<BakeUtil>();
-        topping.transform.SetParent(l.m_decoration.transform);
-        topping.GetComponent<DynamicAsset>().url = "pizza/bake/before/meat/2.png";
-        topping.m_pathPre = "pizza/bake/after/meat/";
-        topping.m_backedName = "2.png";
-        l.m_light = Go("Light", new Vector3(3, 1), l, false);
-        l.m_progress = Bar(l);
-        l.m_capture = Child(l, "PizzaCapture", typeof(ScreenCaptureRect)).GetComponent<ScreenCaptureRect>();
-        Open(l);
-        Assert.Equal(new[] { "pizza/ingredient/tortilla2.png", "pizza/ingredient/oil2.png", "pizza/ingredient/sauce2.png" },
-            Food(l.m_pan).Cast<Transform>().Select(Url));
-
-        Host.Run(2.1f);
-        Host.Drag(l.m_tool.transform.position, l.m_tool.transform.position + l.m_bg.transform.position - tip.position, 5);
-        Assert.Same(l.m_bg.transform, l.m_pan.transform.parent);
-        Assert.True(Host.RunUntil(() => Url(topping) != "pizza/bake/before/meat/2.png", 8));
-        Assert.Equal("pizza/bake/after/meat/2.png", Url(topping));
-        Assert.Equal(1, l.m_progress.GetComponent<Progress>().m_check.transform.childCount);
-        Assert.Equal("pizza/bake/tortilla2.png", Url(Food(l.m_pan).Cast<Transform>().Last()));
-        Assert.True(Host.RunUntil(() => l.m_tool.GetComponent<SpriteDrag>().canDrag, 10));
-        Host.Run(0.2f);
-
-        Host.Drag(l.m_tool.transform.position, l.m_tool.transform.position + l.m_bg.transform.position - tip.position, 5);
-        Assert.Same(l.m_tool.transform, l.m_pan.transform.parent);
-        Host.Run(2.1f);
-        Assert.Equal(Vector3.one, l.m_bg.transform.localScale);
-        Assert.Equal(new Vector3(0, -1), l.m_pan.transform.position);
-        Texture2D picture = l.m_capture.texture;
-        Assert.Equal(new Vector3(100, 120, 1), new Vector3(picture.width, picture.height, picture.GetPixel(50, 70).a));
-        Host.Run(1.1f);
-        Assert.True(m_next.activeSelf);
-        Assert.Same(topping.transform, l.m_decoration.transform.Cast<Transform>().Single());
-        Assert.Equal(new[] { "pizza/bake/tortilla2.png" }, Food(l.m_pan).Cast<Transform>().Select(Url));
-        Assert.Empty(Host.Exceptions);
+        Assert.Equal(new Vector2(100, 120), new Vector2(picture.width, picture.height));
+        Assert.Equal(new Vector2(1, 0), new Vector2(picture.GetPixel(50, 70).a, picture.GetPixel(50, 5).a));
     }
 
-    // ---- 5. Cut ----
+    static Texture2D Picture(GameObject go)
+    {
+        return go.GetComponent<SpriteRenderer>().sprite.texture;
+    }
 
     // Drags the knife from its place along a guide line y = a x + b across the pizza.
     static void Cut(GameObject knife, float a, float b)
     {
         Rub(knife, new Vector3(-1.6f, -1.6f * a + b), 1, Enumerable.Range(1, 14).SelectMany(k => new[] { 0.2f * k, 0.2f * k * a }).ToArray());
     }
-
-    [Fact]
-    public void ThreeCutsAlongTheGuidesPartSixSlices()
-    {
-        SlicePizzaLayer l = Scene<SlicePizzaLayer>();
-        l.m_decoration = Go("Decoration", Vector3.zero, l, false);
-        l.m_pizza = Go("Pizza", Vector3.zero, l, true, typeof(UIEffect));
-        l.m_pizza.GetComponent<BoxCollider2D>().size = new Vector2(4, 3.8f);
-        Transform pieces = Child(l.m_pizza, "Pieces").transform;
-        for (int i = 0; i < 3; i++)
-        {
-            Go("Line" + i, Vector3.zero, l.m_pizza, false, typeof(RenderTexturePainter), typeof(PaintCompleteChecker));
-        }
-        l.m_pizzaCenter = Child(l.m_pizza, "Center").transform;
-        l.m_knife = Tool("Knife", new Vector3(3, 3), l, 0, l.m_pizza, typeof(UIEffect), typeof(SortLayerManager));
-        l.m_knife.GetComponent<SpriteDrag>().triggerPos = Child(l.m_knife, "Triggle1").transform;
-        Child(l.m_knife, "Triggle2");
-        Child(l.m_knife, "Triggle3");
-        l.checkData = Enumerable.Repeat(Check(0.5f), 12).ToArray();
-        RecipeLayer recipe = Recipe(l);
-        l.m_recipy = recipe.gameObject;
-        Open(l, l.m_decoration);
-        Host.Run(1.1f);
-
-        Cut(l.m_knife, -0.8f, -0.2f);
-        Assert.False(l.m_knife.GetComponent<SpriteDrag>().enabled);
-        Host.Run(1.1f);
-        Assert.Equal("pizza/tool/knife2.png", Url(l.m_knife));
-        Cut(l.m_knife, 0.8f, -0.1f);
-        Host.Run(1.1f);
-        Assert.Equal("Triggle3", l.m_knife.GetComponent<SpriteDrag>().triggerPos.name);
-        Cut(l.m_knife, 0, -0.1f);
-        Host.Run(1.3f);
-        Assert.Equal(Enumerable.Range(1, 6).Select(i => "pizza/cut/pizza2/" + i + ".png"), pieces.Cast<Transform>().Select(Url));
-        float d = 0.08f;
-        Vector3[] parted = { new Vector3(0, 3 * d), new Vector3(2 * d, d), new Vector3(2 * d, -d), new Vector3(-2 * d, d), new Vector3(-2 * d, -d), new Vector3(0, -3 * d) };
-        Assert.Equal(parted, pieces.Cast<Transform>().Select(t => t.localPosition));
-        Assert.Equal("recipe/recipe_cupcake.png", Url(recipe.m_foodFrame));
-        Assert.NotNull(recipe.m_food.GetComponent<Image>().sprite);
-        Host.Run(1f);
-        Assert.True(m_next.activeSelf);
-        Assert.Empty(Host.Exceptions);
-    }
-
-    // ---- 6. Eat ----
 
     static float Left(Transform slice)
     {
@@ -525,22 +452,111 @@ public class PizzaTests : GameTest
     }
 
     [Fact]
-    public void SlicesAreEatenTwiceThenTheRecipeLeadsBackToTheFoodChoice()
+    public void ThePlayersToppingIsBakedOnThePizzaShownOnTheCutSlicesAndEatenWithThem()
     {
-        PizzaPage.EatLayer l = Scene<PizzaPage.EatLayer>();
-        l.m_decoration = Go("Decoration", Vector3.zero, l, false);
-        l.m_pizza = Child(l, "Pizza");
-        l.m_tapEat = Go("TapEat", new Vector3(0, 3), l, false, typeof(UIEffect));
-        RecipeLayer recipe = Recipe(l);
-        l.m_recipy = recipe.gameObject;
-        Open(l);
+        Pizza();
+        PizzaPage.DecorateLayer l = m_decorate;
+        TypeScrollViewController types = l.m_typeScrollView.GetComponent<TypeScrollViewController>();
+        ScrollViewController items = l.m_decorateionScrollView.GetComponent<ScrollViewController>();
+        Transform decorations = l.m_decorations;
+        l.gameObject.SetActive(true);
+        Host.Run(1.2f);
+        Assert.Equal("pizza/ingredient/tortilla2.png", Url(Food(l.m_pan).GetChild(0)));
+        Drop(l.m_oilBrush, l.m_oilPlate);
+        Host.Run(1f);
+        Assert.Equal("pizza/tool/brush2.png", Url(l.m_oilBrush));
+        Rub(l.m_oilBrush, On, 1, Square);
+        Assert.True(l.m_oilRender.GetComponent<PaintCompleteChecker>().Progress >= 0.95f);
+        Shown(l.m_sauceSpoon, 1);
+        Drop(l.m_sauceSpoon, l.m_saucePlate);
+        Host.Run(1f);
+        Rub(l.m_sauceSpoon, On, 1, Square);
+        Shown(l.m_grater, 1);
+        Drop(l.m_grater, l.m_pan);
+        Shown(l.m_cheese, 1);
+        Rub(l.m_cheese, On, 260);
+        Assert.Equal(125, l.m_cheeseSlices.GetComponent<SpriteMask2>().maskRenderer.Count);
+        Assert.True(Host.RunUntil(() => types.m_content.transform.childCount == 3, 2));
+
+        // A tap before a topping is chosen places nothing; off the pizza a topping falls away; Reset clears them.
+        Host.Tap(On);
+        Assert.Equal(0, decorations.childCount);
+        Host.Click(types.m_content.transform.GetChild(0).gameObject);
+        Host.Click(items.ItemsList[2]);
+        Host.Tap(On);
+        Host.Tap(new Vector3(6, 0));
+        BakeUtil topping = decorations.Cast<Transform>().Single().GetComponent<BakeUtil>();
+        Assert.Equal("pizza/bake/before/vegetable/3.png", Url(topping));
+        Assert.Equal("pizza/bake/after/vegetable/3.png", topping.m_pathPre + topping.m_backedName);
+        GameObject falling = l.GetComponentsInChildren<BakeUtil>().Single(u => u.transform.parent == l.transform).gameObject;
+        Host.Run(2.1f);
+        Assert.True(falling == null);
+        Host.Click(GameObject.Find("Btn_Reset"));
+        Host.Step();
+        Assert.Equal(0, decorations.childCount);
+        Host.Tap(On);
+        topping = decorations.Cast<Transform>().Single().GetComponent<BakeUtil>();
         Host.Run(0.6f);
-        Transform[] slices = l.m_pizza.transform.Cast<Transform>().ToArray();
+        Host.Click(GameObject.Find("Btn_Next"));
+        Host.Run(1.6f);
+
+        // The peel carries the pizza into the oven, the topping bakes, and the pizza comes out for its picture.
+        PizzaPage.BakeLayer b = m_bake;
+        Assert.True(b.gameObject.activeSelf);
+        Transform tip = b.m_tool.GetComponent<SpriteDrag>().triggerPos;
+        Assert.Equal(new[] { "pizza/ingredient/tortilla2.png", "pizza/ingredient/oil2.png", "pizza/ingredient/sauce2.png" },
+            Food(b.m_pan).Cast<Transform>().Select(Url));
+        Host.Run(2.1f);
+        Host.Drag(b.m_tool.transform.position, b.m_tool.transform.position + b.m_bg.transform.position - tip.position, 5);
+        Assert.Same(b.m_bg.transform, b.m_pan.transform.parent);
+        Assert.True(Host.RunUntil(() => Url(topping) != "pizza/bake/before/vegetable/3.png", 8));
+        Assert.Equal("pizza/bake/after/vegetable/3.png", Url(topping));
+        Assert.Equal(1, b.m_progress.GetComponent<Progress>().m_check.transform.childCount);
+        Assert.Equal("pizza/bake/tortilla2.png", Url(Food(b.m_pan).Cast<Transform>().Last()));
+        Assert.True(Host.RunUntil(() => b.m_tool.GetComponent<SpriteDrag>().canDrag, 10));
+        Host.Run(0.2f);
+        Host.Drag(b.m_tool.transform.position, b.m_tool.transform.position + b.m_bg.transform.position - tip.position, 5);
+        Assert.Same(b.m_tool.transform, b.m_pan.transform.parent);
+        Host.Run(2.1f);
+        Assert.Equal(Vector3.one, b.m_bg.transform.localScale);
+        Assert.Equal(new Vector3(0, -1), b.m_pan.transform.position);
+        AssertToppingSeen(b.m_capture.texture);
+        Assert.Equal(new[] { "pizza/bake/tortilla2.png" }, Food(b.m_pan).Cast<Transform>().Select(Url));
+        Host.Run(1.1f);
+
+        // Three cuts part six slices, each showing the picture.
+        SlicePizzaLayer c = m_cut;
+        Assert.True(c.gameObject.activeSelf);
+        Host.Run(1.1f);
+        Cut(c.m_knife, -0.8f, -0.2f);
+        Assert.False(c.m_knife.GetComponent<SpriteDrag>().enabled);
+        Host.Run(1.1f);
+        Assert.Equal("pizza/tool/knife2.png", Url(c.m_knife));
+        Cut(c.m_knife, 0.8f, -0.1f);
+        Host.Run(1.1f);
+        Assert.Equal("Triggle3", c.m_knife.GetComponent<SpriteDrag>().triggerPos.name);
+        Cut(c.m_knife, 0, -0.1f);
+        Host.Run(1.3f);
+        Transform pieces = c.m_pizza.transform.Find("Pieces");
+        Assert.Equal(Enumerable.Range(1, 6).Select(i => "pizza/cut/pizza2/" + i + ".png"), pieces.Cast<Transform>().Select(Url));
+        float d = 0.08f;
+        Vector3[] parted = { new Vector3(0, 3 * d), new Vector3(2 * d, d), new Vector3(2 * d, -d), new Vector3(-2 * d, d), new Vector3(-2 * d, -d), new Vector3(0, -3 * d) };
+        Assert.Equal(parted, pieces.Cast<Transform>().Select(t => t.localPosition));
+        AssertToppingSeen(Picture(pieces.GetChild(0).Find("dec").gameObject));
+        Assert.Equal("recipe/recipe_cupcake.png", Url(m_recipe.m_foodFrame));
+        Assert.NotNull(m_recipe.m_food.GetComponent<Image>().sprite);
+        Host.Run(1f);
+
+        // The slices are eaten with the topping on them, twice, then the recipe card leads back to the food choice.
+        PizzaPage.EatLayer e = m_eat;
+        Assert.True(e.gameObject.activeSelf);
+        Host.Run(0.6f);
+        Transform[] slices = e.m_pizza.transform.Cast<Transform>().ToArray();
         Assert.Equal(6, slices.Length);
         Assert.Equal("pizza/cut/pizza2/6.png", Url(slices[0]));
+        AssertToppingSeen(Picture(slices[0].Find("Render1").gameObject));
         float whole = Left(slices[0]);
-
-        EatAll(l.m_pizza.transform, slices);
+        EatAll(e.m_pizza.transform, slices);
         Assert.InRange(Left(slices[0]), 0, whole * 0.9f);
         GameObject again = GameObject.Find("Btn_EatAgain");
         Assert.True(GameObject.Find("Btn_Next") != null && again != null);
@@ -549,12 +565,11 @@ public class PizzaTests : GameTest
         Host.Run(0.6f);
         Assert.All(slices, t => Assert.True(t.gameObject.activeSelf));
         Assert.Equal(whole, Left(slices[0]));
-        EatAll(l.m_pizza.transform, slices);
-
+        EatAll(e.m_pizza.transform, slices);
         Host.Run(0.6f);
         Host.Click(GameObject.Find("Btn_Next"));
         Host.Run(1.2f);
-        LeaveThroughRecipeCard(recipe);
+        LeaveThroughRecipeCard(m_recipe);
         Assert.Empty(Host.Exceptions);
     }
 }
