@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The cup list: Start builds m_cupCount cup icons in a row under m_content; a tap on one raises
-/// onCupClick(cell, index). Each cell's BaseObject tag is its index.
+/// The cup list: Start builds m_cupCount cup icons in a row under m_content, and hands them to a
+/// RewardManager on this object to lock; a tap on one raises onCupClick(cell, index). Each cell's
+/// BaseObject tag is its index.
 /// </summary>
 public class CupScrollView : MonoBehaviour
 {
@@ -16,6 +18,7 @@ public class CupScrollView : MonoBehaviour
 
     void Start()
     {
+        List<GameObject> cups = new List<GameObject>();
         for (int i = 0; i < m_cupCount; i++)
         {
             int index = i;
@@ -31,7 +34,14 @@ public class CupScrollView : MonoBehaviour
                     onCupClick(go, index);
                 }
             };
+            cups.Add(cell);
         }
         ((RectTransform)m_content.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, m_cellWidth * m_cupCount);
+        RewardManager rm = gameObject.GetComponent<RewardManager>();
+        if (rm != null)
+        {
+            rm.m_utils = cups;
+            rm.AddLock();
+        }
     }
 }

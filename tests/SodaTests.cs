@@ -56,10 +56,15 @@ public class SodaTests : GameTest
     {
         Begin();
         SlushyPage.ChooseCupLayer layer = Layer<SlushyPage.ChooseCupLayer>();
-        if (rewards) layer.gameObject.AddComponent<RewardManager>();
         layer.m_ok = new GameObject("ok", typeof(ScaleEffect));
         layer.m_ok.SetActive(false);
         GameObject list = Rect("cups", layer.transform, typeof(UIEffect), typeof(CupScrollView));
+        if (rewards)
+        {
+            // The list's RewardManager locks every other cup; the layer's asks it on a tap.
+            list.AddComponent<RewardManager>().m_lockKey = "cup";
+            layer.gameObject.AddComponent<RewardManager>();
+        }
         cells = (list.GetComponent<CupScrollView>().m_content = Rect("content", list.transform)).transform;
         layer.m_scrollview = list.GetComponent<CupScrollView>();
         Scene(layer.gameObject);
@@ -121,25 +126,25 @@ public class SodaTests : GameTest
     }
 
     [Fact]
-    public void ALockedCupSwallowsTheTapAndAnotherCupCanStillBeChosen()
+    public void ALockedCupSwallowsTheTapAndStartsItsUnlockAndAFreeCupCanStillBeChosen()
     {
         Transform cells;
         SlushyPage.ChooseCupLayer layer = ChooseCup(out cells, true);
-        LockIcon lockIcon = new GameObject("rewardIcon").AddComponent<LockIcon>();
-        lockIcon.transform.SetParent(cells.Find("cup1"), false);
-        lockIcon.isLocked = true;
-        lockIcon.unlockType = UnlockManager.UnLockType.UnLockCoin;
-        lockIcon.id = "cup1";
-        Settle();
+        Assert.Equal(new[] { "cup1", "cup3", "cup5" }, cells.Cast<Transform>().Where(c => c.Find("rewardIcon/lockImg") != null).Select(c => c.name));
 
         GameDatas.Instance.m_cupIndex = -1;
         Host.Click(cells.Find("cup1").gameObject);
         Assert.Equal(-1, GameDatas.Instance.m_cupIndex);
         Assert.Null(layer.GetComponentInChildren<UICup>());
+        Assert.NotNull(Object.FindObjectOfType<RewardAds>());
+        Settle();
+        Assert.Null(Object.FindObjectOfType<RewardAds>());
+        Assert.NotNull(cells.Find("cup1/rewardIcon/lockImg"));
 
-        Host.Click(cells.Find("cup3").gameObject);
-        Assert.Equal(3, GameDatas.Instance.m_cupIndex);
+        Host.Click(cells.Find("cup2").gameObject);
+        Assert.Equal(2, GameDatas.Instance.m_cupIndex);
         Assert.NotNull(layer.GetComponentInChildren<UICup>());
+        Assert.Empty(Host.Exceptions);
     }
 
     [Fact]
