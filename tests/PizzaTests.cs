@@ -380,10 +380,6 @@ public class PizzaTests : GameTest
         l.m_grater = Tipped(Tool("Grater", new Vector3(-5, -3), l, 0, l.m_pan, tool));
         l.m_cheesePlate = Go("CheesePlate", new Vector3(5, -3), l, false, typeof(UIEffect));
         l.m_cheese = Tipped(Tool("Cheese", new Vector3(3, -3), l, 0, l.m_pan, tool));
-        foreach (GameObject go in new[] { types.gameObject, l.m_decorateionScrollView, l.m_banner, l.m_decorations.gameObject, l.m_saucePlate, l.m_sauceSpoon, l.m_grater, l.m_cheesePlate, l.m_cheese })
-        {
-            go.SetActive(false);
-        }
 
         PizzaPage.BakeLayer b = m_bake;
         b.m_bg = Go("Oven", new Vector3(3, 1), b, true);
@@ -459,8 +455,8 @@ public class PizzaTests : GameTest
         TypeScrollViewController types = l.m_typeScrollView.GetComponent<TypeScrollViewController>();
         ScrollViewController items = l.m_decorateionScrollView.GetComponent<ScrollViewController>();
         Transform decorations = l.m_decorations;
-        l.gameObject.SetActive(true);
-        Host.Run(1.2f);
+        Open(l, types.gameObject, items.gameObject, l.m_banner, decorations.gameObject, l.m_saucePlate, l.m_sauceSpoon, l.m_grater, l.m_cheesePlate, l.m_cheese);
+        Host.Run(1.1f);
         Assert.Equal("pizza/ingredient/tortilla2.png", Url(Food(l.m_pan).GetChild(0)));
         Drop(l.m_oilBrush, l.m_oilPlate);
         Host.Run(1f);
