@@ -4,9 +4,8 @@ using UnityEngine.UI;
 public class BlockLayer : MonoBehaviour {
     static BlockLayer m_instance;
 	// Use this for initialization
-	void Start () {
-        // m_instance is set in Start, not at Instantiate, so Remove called in the same frame as
-        // Show finds no instance.
+	// Set in Awake, which runs inside Instantiate, so Remove in the same frame as Show finds it.
+	void Awake () {
         m_instance = this;
 	}
 
@@ -29,7 +28,9 @@ public class BlockLayer : MonoBehaviour {
 
     public void Dispose()
     {
-        Destroy(m_instance.gameObject);
-        m_instance = null;
+        // Destroys this layer, not a newer one shown while this one's delayed Dispose waited.
+        Destroy(gameObject);
+        if (m_instance == this)
+            m_instance = null;
     }
 }

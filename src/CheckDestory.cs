@@ -14,9 +14,10 @@ public class CheckDestory : MonoBehaviour {
         }
         else
         {
-            // Integer pixel division is used here. A width of 1920 gives a min x of -9.
+            // The screen in world units (100 pixels each), by integer pixel division: a width of
+            // 1920 gives x from -9 to 9.
             m_checkRect.min = new Vector2(-Camera.main.pixelWidth / 200, -Camera.main.pixelHeight / 200);
-            m_checkRect.size = new Vector2(Camera.main.pixelWidth, Camera.main.pixelHeight);
+            m_checkRect.max = new Vector2(Camera.main.pixelWidth / 200, Camera.main.pixelHeight / 200);
         }
 	}
 	

@@ -139,14 +139,12 @@ public class MySceneManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Sends the scene event here and again when the loading screen is removed, so a delayed
-    /// replace reports the scene twice.
+    /// The scene event is sent once, when the loading screen is removed, as without a delay.
     /// </summary>
     IEnumerator delayReplaceScene(string nextScene, bool showLoading, float delay) {
         yield return new WaitForSeconds(delay);
         _currentScene = nextScene;
         doReplaceScene(nextScene, showLoading);
-        EventHelper.sendEventByScene(nextScene);
     }
 
     /// <summary>
@@ -251,8 +249,8 @@ public class MySceneManager : MonoBehaviour {
         }
 
         if (callback != null) {
-            // Only the latest callback is kept, so one subscribed earlier and not removed by
-            // removeAdsAction stays attached to the plugin events.
+            // Only the latest callback is kept; an earlier one is taken off the plugin events first.
+            removeAdsAction();
             OnAdsRemove = callback;
             PluginManager.Instance.OnAdsRemoveHandler += OnAdsRemove;
             PluginManager.Instance.OnAdsShowTimeoutHandler += OnAdsRemove;
@@ -262,6 +260,7 @@ public class MySceneManager : MonoBehaviour {
             _eventName = eventName;
             PluginManager.Instance.OnAdsShowWithAdIdHandler += ShowCrossAdsHandler;
         } else if (callback != null) {
+            removeAdsAction();
             callback(AdType.AdTypeCrossPromoAds);
         }
     }

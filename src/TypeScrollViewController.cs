@@ -199,8 +199,8 @@ public class TypeScrollViewController : MonoBehaviour
 		var index = int.Parse(iName);
 
 		var cell = go.GetComponent<ItemCell>();
-		// With fading on, clicking the selected item again reports -1 with the first entry, but
-		// m_curItem is left unchanged.
+		// With fading on, clicking the selected item again reports -1 with the first entry and
+		// clears m_curItem, so a further click selects it again.
 		if (m_allowFade)
 		{
 			if (go == m_curItem)
@@ -214,6 +214,7 @@ public class TypeScrollViewController : MonoBehaviour
 				{
 					cell.SetItemHighlight(false);
 				}
+				m_curItem = null;
 			}
 			else
 			{
@@ -269,8 +270,8 @@ public class TypeScrollViewController : MonoBehaviour
 			{
 				if (m_curItem != null)
 				{
-					// Zoom resets to 1, not to m_scale.
-					m_curItem.transform.DOScale(1f, 0.3f);
+					// Zoom resets to the cells' own scale.
+					m_curItem.transform.DOScale(m_scale, 0.3f);
 				}
 
 				go.transform.DOScale(1.1f, 0.3f);

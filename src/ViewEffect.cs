@@ -37,9 +37,9 @@ public class ViewEffect: UIEffect {
             // The mask was set to alpha 0 in Start and fades up to half opacity.
             mask.DOFade(0.5f, 0.25f);
         }
-        // This is a local move, although targetPos was computed in world space from
-        // effectTarget.position.
-        effectTarget.DOLocalMove(targetPos, tweenTime).SetEase(Ease.OutBack).OnComplete(() => {
+        // targetPos was computed in world space from effectTarget.position, so the move is in
+        // world space too.
+        effectTarget.DOMove(targetPos, tweenTime).SetEase(Ease.OutBack).OnComplete(() => {
             showEnd();
 
         });

@@ -501,6 +501,26 @@ public class CakeTests : GameTest
     }
 
     [Fact]
+    public void AFadingTypeListDeselectsTheChosenTypeOnASecondClickAndSelectsItOnAThird()
+    {
+        Begin<CakePage.DecorateLayer>();
+        TypeScrollViewController types = List<TypeScrollViewController>("Types", out m_types);
+        types.m_decType = "cake";
+        types.m_autoLoad = types.m_allowFade = true;
+        types.m_hightLight = "h";
+        var picks = new System.Collections.Generic.List<int>();
+        types.onItemSelected = (index, type) => picks.Add(index);
+        types.gameObject.SetActive(true);
+        Settle();
+        for (int i = 0; i < 3; i++)
+        {
+            Pick(m_types, 2);
+        }
+        Assert.Equal(new[] { 2, -1, 2 }, picks);
+        Assert.True(m_types.GetChild(2).GetComponent<ItemCell>().m_Bg_h.activeSelf);
+    }
+
+    [Fact]
     public void DecorateTheCake()
     {
         BuildDecorate();

@@ -79,6 +79,18 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void WithNoCrossAdTheCallbackRunsOnceAndLaterAdRemovalsDoNotRunItAgain()
+    {
+        Host.LoadScene("ChooseScene", () => MainCamera());
+        int calls = 0;
+        MySceneManager.Instance.ShowVideoCross("subapp_back_ads_showed", t => calls++);
+        Assert.Equal(1, calls);
+        PluginManager.Instance.OnAdsRemoveHandler?.Invoke(AdType.AdTypeInterstitialAds);
+        PluginManager.Instance.OnAdsShowTimeoutHandler?.Invoke(AdType.AdTypeCrossPromoAds);
+        Assert.Equal(1, calls);
+    }
+
+    [Fact]
     public void HomeRateAndPolicyButtonsOpenThePopUpAndTheAddressHalfASecondApart()
     {
         BuildHome();
@@ -493,10 +505,55 @@ public class MenuTests : GameTest
         Host.Run(0.1f);
         Assert.Null(GameObject.Find("/BlockLayer(Clone)"));
         BlockLayer.Show();
-        Host.Step();
         BlockLayer.Remove();
         Host.Step();
         Assert.Null(GameObject.Find("/BlockLayer(Clone)"));
+
+        // A Show while an older layer's delayed removal waits: the old one goes, the new one stays.
+        BlockLayer.Show();
+        Host.Step();
+        GameObject old = GameObject.Find("/BlockLayer(Clone)");
+        BlockLayer.Remove(0.5f);
+        BlockLayer.Show();
+        Host.Run(0.6f);
+        Assert.True(old == null);
+        Assert.NotNull(GameObject.Find("/BlockLayer(Clone)"));
+        BlockLayer.Remove();
+        Host.Step();
+        Assert.Null(GameObject.Find("/BlockLayer(Clone)"));
+    }
+
+    [Fact]
+    public void APanelUnderAScaledCanvasSlidesBackToWhereItStood()
+    {
+        GameObject canvas = new GameObject("Canvas", typeof(Canvas));
+        canvas.transform.localScale = Vector3.one * 0.01f;
+        GameObject panel = new GameObject("Panel");
+        panel.SetActive(false);
+        panel.transform.SetParent(canvas.transform, false);
+        GameObject content = new GameObject("Content");
+        content.transform.SetParent(panel.transform, false);
+        content.transform.localPosition = new Vector3(100, 50);
+        ViewEffect effect = panel.AddComponent<ViewEffect>();
+        effect.effectTarget = content.transform;
+        panel.SetActive(true);
+        Host.Step();
+        effect.show();
+        Host.Run(1);
+        Assert.True(Vector3.Distance(new Vector3(1, 0.5f), content.transform.position) < 0.01f);
+    }
+
+    [Fact]
+    public void CheckDestoryKeepsAnObjectOnTheScreenAndDestroysItOnceItLeaves()
+    {
+        MainCamera();
+        GameObject go = new GameObject("Falling");
+        go.AddComponent<CheckDestory>().m_checkTransform = new GameObject("Screen");
+        Host.Step(2);
+        Assert.True(go != null);
+        go.transform.position = new Vector3(0, -20);
+        Host.Step(2);
+        Assert.True(go == null);
     }
 
     [Fact]

@@ -207,7 +207,7 @@ namespace UnityEngine
         /// <summary>Setting size keeps the centre.</summary>
         public Vector3 size { get { return m_extents * 2; } set { m_extents = value * 0.5f; } }
         public Vector3 min { get { return m_center - m_extents; } set { SetMinMax(value, max); } }
-        public Vector3 max { get { return m_center + m_extents; } }
+        public Vector3 max { get { return m_center + m_extents; } set { SetMinMax(min, value); } }
         public void SetMinMax(Vector3 mn, Vector3 mx) { m_extents = (mx - mn) * 0.5f; m_center = mn + m_extents; }
         public void Encapsulate(Vector3 p) { SetMinMax(Min(min, p), Max(max, p)); }
         public bool Contains(Vector3 p)
