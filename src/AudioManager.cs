@@ -29,6 +29,10 @@ public class AudioManager : MonoBehaviour
 
     public float bgMusicVolume
     {
+        get
+        {
+            return m_bgVolume;
+        }
         set
         {
             m_bgVolume = value;

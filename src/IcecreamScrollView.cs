@@ -70,14 +70,14 @@ public class IcecreamScrollView : MonoBehaviour
         if (sr.horizontal){
             int m_rows = m_col_row;
             // The count is rounded up to whole columns; with 5 cells, 2 rows and 100 per cell,
-            // (5+1)*100/2 = 300 wide.
-            float width = (m_cellCount + m_rows - 1) * (m_cellSize.x + m_spacing.x)/m_rows;
+            // (5+1)/2*100 = 300 wide.
+            float width = (m_cellCount + m_rows - 1) / m_rows * (m_cellSize.x + m_spacing.x);
             float height = (m_cellSize.y + m_spacing.y) * m_rows;
             m_content.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
             m_content.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
         }else if (sr.vertical){
             int m_rows = m_col_row;
-            float height = (m_cellCount + m_rows - 1) * (m_cellSize.y + m_spacing.y)/m_rows;
+            float height = (m_cellCount + m_rows - 1) / m_rows * (m_cellSize.y + m_spacing.y);
             float width = (m_cellSize.x + m_spacing.x) * m_rows;
             m_content.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
             m_content.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);

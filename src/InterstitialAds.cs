@@ -37,6 +37,7 @@ public class InterstitialAds : MonoBehaviour
 
     void OnEnable()
     {
+        m_volume = AudioManager.Instance.bgMusicVolume;
         PluginManager.Instance.OnAdsShowHandler += OnAdsShowHander;
         PluginManager.Instance.OnAdsRemoveHandler += removeAdsView;
         PluginManager.Instance.OnAdsFailedHandler += OnAdsFailedHandler;
@@ -60,8 +61,7 @@ public class InterstitialAds : MonoBehaviour
 
     void OnAdsShowHander(AdType adType)
     {
-        // Music is muted while the ad plays; removeAdsView sets it back to 1, not to the earlier
-        // volume.
+        // Music is muted while the ad plays; removeAdsView sets it back to the earlier volume.
         AudioManager.Instance.bgMusicVolume = 0f;
 
         m_adsShowed = true;

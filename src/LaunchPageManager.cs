@@ -108,9 +108,8 @@ public class LaunchPageManager : MonoBehaviour {
 		async.allowSceneActivation = false;
 
 		while (async.progress < 0.9f) {
-			// Maps load progress 0 to 0.9 onto 80 to 152; since currentProgress is already about
-			// 80 this mostly jumps straight past 100.
-			targetProgress = (int)(async.progress * 80 +80);
+			// Maps load progress 0 to 1 onto the bar's last part, 80 to 100.
+			targetProgress = (int)(async.progress * 20 +80);
 			yield return UpdateProgress();
 		}
 

@@ -91,10 +91,9 @@ public class Loading : MonoBehaviour {
 
 		yield return new WaitForSeconds (delay);
 
-		studioAnim.SetActive (true);
-		// studioAnim is activated before this check, so a missing studioAnim throws before
-		// reaching it.
+		// studioAnim is optional; without one the loading goes on.
 		if (studioAnim) {
+			studioAnim.SetActive (true);
 
 			studioAnim.GetComponent<Bone2D.Armature> ().animIndex = 1;
 		}

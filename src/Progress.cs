@@ -142,9 +142,9 @@ public class Progress : MonoBehaviour
 	public void UpdateManualPercent(float percent)
 	{
 		Debug.Log("==========UpdateManualPercent==========="+percent);
-		// Values over 100 clamp to 100 once; after the bar is full they are ignored, so the finish
-		// callback does not repeat.
-		if (percent > 100)
+		// Values of 100 and over clamp to 100 once; after the bar is full they are ignored, so the
+		// finish callback does not repeat.
+		if (percent >= 100)
 		{
 			if (m_percent >= 100)
 			{
@@ -310,7 +310,7 @@ public class Progress : MonoBehaviour
 		{
 			StopCoroutine("UpdatePercent");
 		}
-		else if(m_type == ProgressType.BadTime)
+		else if(m_type == ProgressType.BadTime || m_type == ProgressType.Manual)
 		{
 			// The ids paused here must match the SetId strings used in UpdateBadPercent.
 			m_bar.transform.DOPause();

@@ -34,6 +34,7 @@ public class RewardAds : MonoBehaviour
 
     void OnEnable()
     {
+        m_volume = AudioManager.Instance.bgMusicVolume;
         PluginManager.Instance.OnAdsRewardHandler += OnAdsRewardHandler;
         PluginManager.Instance.OnAdsShowHandler += OnAdsShowHander;
         PluginManager.Instance.OnAdsFailedHandler += OnAdsFailedHandler;

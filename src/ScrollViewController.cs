@@ -159,7 +159,7 @@ public class ScrollViewController : MonoBehaviour
 		if (gameObject.GetComponent<ScrollRect>().vertical)
 		{
 			// Line count rounds up: 7 cells over 3 columns gives 3 lines.
-			var x = (m_cellCount + m_col_row - 1) / m_col_row * (grid.cellSize.y + grid.spacing.y) + grid.spacing.x + grid.padding.top;
+			var x = (m_cellCount + m_col_row - 1) / m_col_row * (grid.cellSize.y + grid.spacing.y) + grid.spacing.y + grid.padding.top;
 			var y = 1.2f * (grid.cellSize.x + grid.spacing.x) * m_col_row;
 			grid.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, y);
 			grid.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, x);

@@ -223,7 +223,7 @@ public class UIEffect : Effect {
 			});
 
 		} else {
-			effectTarget.DOMove (m_targetPos, tweenTime).OnComplete ((()=> {
+			effectTarget.DOMove (m_targetPos, tweenTime).SetEase(easeShow).OnComplete ((()=> {
                 if (drag != null) {
                     drag.enabled = true;
                 }

@@ -290,10 +290,14 @@ public class ShopTests : GameTest
         Assert.Null(Find<InterstitialAds>());
         Assert.Equal(new[] { 1, 3, 5, 7, 9 }, Locks(list));
 
+        // The music goes back to the volume it had before the ad.
+        AudioManager.Instance.PlayBgMusic(SoundConifgs.Bgm_home, true);
+        AudioManager.Instance.bgMusicVolume = 0.5f;
         Assert.False(Pick(list, 1));
         Sdk.OnAdsShowHandler(AdType.AdTypeInterstitialAds);
         Sdk.OnAdsRemoveHandler(AdType.AdTypeInterstitialAds);
         Host.Step();
+        Assert.Equal(0.5f, GameObject.Find("[AudioManager]/BgMusic").GetComponent<AudioSource>().volume);
         Assert.Equal(new[] { 3, 5, 7, 9 }, Locks(list));
         Assert.False(Locked(Content.None, "candy1", LockType.UnLockInterstitial));
         Assert.Equal(2, Alerts.Count);
