@@ -97,7 +97,7 @@ public class RecipeLayer : MonoBehaviour
 
     /// <summary>
     /// With an action, the texture is handed over and not destroyed, so the receiver owns it;
-    /// otherwise it is stored as JPG bytes.
+    /// otherwise it is stored as JPG bytes and written to m_tempPath for the share buttons.
     /// </summary>
     IEnumerator UploadPNG(Action<Texture2D> action = null)
     {
@@ -125,6 +125,7 @@ public class RecipeLayer : MonoBehaviour
             action(tex);
         } else {
             m_bytes = tex.EncodeToJPG();
+            File.WriteAllBytes(m_tempPath, m_bytes);
             Destroy(tex);
             m_btnNext.SetActive(true);
         }

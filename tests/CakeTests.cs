@@ -640,10 +640,14 @@ public class CakeTests : GameTest
         Settle();
         int gone = 0;
         recipe.onRecipyDisappear = () => gone++;
+        string shared = Application.persistentDataPath + "/screenshot.png";
+        System.IO.File.Delete(shared);
         recipe.GetComponent<UIEffect>().show();
         Host.Run(1.1f);
         Assert.True(recipe.m_btnNext.activeSelf);
         Assert.True(GameObject.Find("/Canvas/GameUILayer").activeSelf);
+        // The share buttons send the capture's file.
+        Assert.True(new System.IO.FileInfo(shared).Length > 0);
 
         // Denied once: nothing is saved, and the button works again.
         PluginManager.Instance.permissionGranted = false;
