@@ -73,7 +73,7 @@ public class PourIngredient : MonoBehaviour
             seq.AppendInterval(pourTime);
         }else if(animationType == PourAnimationType.Jump){
             Vector3 pos = target.transform.position + targetOffset;
-            seq.Append(gameObject.transform.DOLocalJump(pos, 1, 4, pourTime, false));
+            seq.Append(gameObject.transform.DOJump(pos, 1, 4, pourTime, false));
         }else if(animationType == PourAnimationType.Circle) {
             seq.Append(gameObject.transform.DOLocalJump(new Vector3(targetOffset.x, 0, 0), targetOffset.y, 1, pourTime * 0.5f, false));
             seq.Append(gameObject.transform.DOLocalJump(new Vector3(-targetOffset.x, 0, 0), -targetOffset.y, 1, pourTime * 0.5f, false));

@@ -154,6 +154,7 @@ public class SodaTests : GameTest
         GameDatas.Instance.m_cupIndex = 1;
         GameDatas.Instance.m_shapeIndex = 2;
         PourIceCupLayer layer = Layer<PourIceCupLayer>();
+        layer.transform.position = new Vector3(1, 0, 0);
         layer.m_drink = MakeDrink(layer.transform);
         GameObject mould = Art("mould", new Vector3(-4, 2, 0), layer.transform, true);
         layer.m_model = mould;
@@ -162,6 +163,7 @@ public class SodaTests : GameTest
         mould.AddComponent<SpriteDrag>();
         mould.AddComponent<CollisionSpriteTool>().collidersContainer = layer.m_drink.transform;
         mould.AddComponent<PourIngredient>().target = layer.m_drink.gameObject;
+        mould.GetComponent<PourIngredient>().animationType = PourIngredient.PourAnimationType.Jump;
         Scene(layer.gameObject);
 
         Assert.Equal("tool/module/mold/3.png", mould.GetComponent<DynamicAsset>().url);
@@ -171,6 +173,7 @@ public class SodaTests : GameTest
 
         Host.Drag(mould.transform.position, layer.m_drink.transform.position);
         Host.Run(3.5f);
+        Assert.Equal(0, mould.transform.position.x, 3);
         Assert.Equal(1, mould.transform.childCount);
         SpriteRenderer[] ice = layer.m_drink.GetComponentsInChildren<SpriteRenderer>().Where(r => r.name == "ice(Clone)").ToArray();
         Assert.Equal(4, ice.Length);
