@@ -203,6 +203,7 @@ public class PourBatterLayer : BaseLayer
         }
         else if (go == m_butterSpray)
         {
+            AudioManager.Instance.StopMusicByPath(SoundConifgs.Sound_butter_spray);
             go.GetComponent<DynamicAsset>().url = "Ingredient/butter_spray1.png";
             Transform spray = m_butterSpray.transform.Find("Spray");
             if (spray)
