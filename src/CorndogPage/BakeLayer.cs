@@ -225,9 +225,11 @@ namespace CorndogPage
                         if (k > 0)
                         {
                             s.AppendInterval(0.3f);
-                            // This sound plays at once while the sequence is being built, not when
-                            // the interval runs, so both sounds start together.
-                            AudioManager.Instance.PlaySoundEffect(SoundConifgs.Sound_pouring_sauce, 0, 1);
+                            // The sound plays when the interval has run, with each later pour.
+                            s.AppendCallback(()=>
+                            {
+                                AudioManager.Instance.PlaySoundEffect(SoundConifgs.Sound_pouring_sauce, 0, 1);
+                            });
                         }
                         s.AppendCallback(()=>
                         {
