@@ -295,11 +295,13 @@ namespace CorndogPage
             else if (go.name == "Sausage")
             {
                 Sequence s2 = DOTween.Sequence();
-                // Sausages alternate left and right. An even m_addCount gives x = -1 with a 270°
-                // turn, and an odd one gives x = 1.1 with 450°. The row height is 0.58 *
-                // (m_addCount / 2), so sausages 0–5 fill rows 0, 0, 1, 1, 2, 2.
-                s2.Append(go.transform.DOLocalRotate(new Vector3(0, 0, 270 + 180 * (m_addCount % 2)), 0.5f, RotateMode.LocalAxisAdd));
-                s2.Join(go.transform.DOMove(m_oven.transform.position +  new Vector3(-1+2.1f*(m_addCount % 2), 0.58f * (m_addCount / 2), 0), 0.5f));
+                // The slot is counted at the drop, so a sausage dropped while another still moves
+                // gets the next slot. Sausages alternate left and right. An even index gives x = -1
+                // with a 270° turn, and an odd one gives x = 1.1 with 450°. The row height is 0.58 *
+                // (index / 2), so sausages 0–5 fill rows 0, 0, 1, 1, 2, 2.
+                int index = m_addCount++;
+                s2.Append(go.transform.DOLocalRotate(new Vector3(0, 0, 270 + 180 * (index % 2)), 0.5f, RotateMode.LocalAxisAdd));
+                s2.Join(go.transform.DOMove(m_oven.transform.position +  new Vector3(-1+2.1f*(index % 2), 0.58f * (index / 2), 0), 0.5f));
                 s2.Join(go.transform.DOScale(Vector3.one * 0.5f, 0.5f));
                 s2.AppendCallback(()=>
                 {
@@ -326,14 +328,12 @@ namespace CorndogPage
 
                     //把SPrite的Layer设置回default
                     go.GetComponent<SortLayerManager>().SetSortLayer("Default");
-                    // m_addCount is read here and in the tween above before it is incremented. The
-                    // slot index and the placement therefore agree.
-                    m_oven.GetComponent<CorndogOven>().AddSausage(m_addCount, go);
-                    m_addCount++;
+                    // The same index places the tween above and picks the slot, so they agree.
+                    m_oven.GetComponent<CorndogOven>().AddSausage(index, go);
 
-                    // Reached once, after the sixth sausage. The sprinkle scroll view then takes
-                    // over.
-                    if (m_addCount >= 6)
+                    // Reached once, after the sixth sausage (index 5). The sprinkle scroll view
+                    // then takes over.
+                    if (index >= 5)
                     {
                         //sausage都添加好了
                         m_plate.GetComponent<UIEffect>().disAppear(true);
