@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using StandIn;
 using UnityEngine;
@@ -508,7 +509,7 @@ public class CakeTests : GameTest
         types.m_decType = "cake";
         types.m_autoLoad = types.m_allowFade = true;
         types.m_hightLight = "h";
-        var picks = new System.Collections.Generic.List<int>();
+        List<int> picks = new List<int>();
         types.onItemSelected = (index, type) => picks.Add(index);
         types.gameObject.SetActive(true);
         Settle();
